@@ -1,0 +1,7 @@
+/*
+ * Declares the handler signature for ChildHandleCreatedEventArgs notifications.
+ */
+namespace TelsaNex.UI
+{
+	internal delegate void ChildHandleCreatedEventHandler(object sender, ChildHandleCreatedEventArgs e);
+}
