@@ -29,8 +29,6 @@ namespace RegAPI
 			process.WaitForExit() ;
 			Application.DoEvents();
 			Cursor.Current = Cursors.WaitCursor ;
-			// The exit code is ignored by the caller, so a failed Regasm run still prints the
-			// "done" message.
 			return process.ExitCode ;
 		}
  
@@ -47,8 +45,9 @@ namespace RegAPI
 				if (!install)
 					arguments += " /u" ;
 				// Now call Regasm.exe with the arguments provided
-				RunProcess(exePath, arguments) ;
-				if (install)
+				if (RunProcess(exePath, arguments) != 0)
+					Console.WriteLine("Registration of API failed!") ;
+				else if (install)
 					Console.WriteLine("Registration of API done.") ;
 				else
 					Console.WriteLine("Unregistration of API done.") ;
@@ -61,8 +60,8 @@ namespace RegAPI
 
 		static void ProcessArguments(string[] args)
 		{
-			// Switches apply globally: the last -i or -u on the line wins for every file, whatever
-			// its position.
+			// Switches apply globally: the last -i or -u (or /i, /u) on the line wins for every file,
+			// whatever its position.
 			install = true ;
 			foreach(string arg in args)
 			{
@@ -75,9 +74,11 @@ namespace RegAPI
 					switch(lower)
 					{
 						case "-i":
+						case "/i":
 							install = true ;
 							break ;
 						case "-u":
+						case "/u":
 							install = false ;
 							break ;
 						default:
