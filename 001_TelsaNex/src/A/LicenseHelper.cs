@@ -11,6 +11,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.Windows.Forms;
+using E = TelsaNex.VisualStyler.Protection.ProductLicense;
 
 namespace A {
 	internal sealed class LicenseHelper {
@@ -44,25 +45,25 @@ namespace A {
 		internal static bool IsEvaluationLicense(object value) {
 			E license;
 			license = value as E;
-			return (license != null) && license.C();
+			return (license != null) && license.IsEvaluation();
 		}
 		[DebuggerHidden]
 		internal static bool IsTrialLicense(object value) {
 			E license;
 			license = value as E;
-			return (license != null) && license.A();
+			return (license != null) && license.IsTrial();
 		}
 		[DebuggerHidden]
 		internal static bool IsExpiredLicense(object value) {
 			E license;
 			license = value as E;
-			return (license != null) && license.D();
+			return (license != null) && license.IsExpired();
 		}
 		[DebuggerHidden]
 		internal static bool IsLicensedFor(object value, Type type) {
 			E license;
 			license = value as E;
-			return (license != null) && license.A(type);
+			return (license != null) && license.IsValid(type);
 		}
 		[DebuggerHidden]
 		internal static bool IsRegistryLicenseValid(Type type, string registryPath, int productId) {
@@ -85,8 +86,8 @@ namespace A {
 								}
 							}
 						if (license != null) {
-							if (license.A(type)) {
-								if (!license.D()) {
+							if (license.IsValid(type)) {
+								if (!license.IsExpired()) {
 									return true;
 								}
 							}
@@ -106,16 +107,16 @@ namespace A {
 			if (licenseKey != null) {
 				E license;
 				license = new E(licenseKey, productId);
-				if (license.A(type)) {
-					if (!license.D()) {
+				if (license.IsValid(type)) {
+					if (!license.IsExpired()) {
 						// Notices depend on the day of the month: the first on even days, the
 						// second on days divisible by 3. On day 6 only the first appears when A()
 						// is true, because of the else.
-						if (license.A() && showMessages && DateTime.Now.Day % 2 == 0) {
+						if (license.IsTrial() && showMessages && DateTime.Now.Day % 2 == 0) {
 							MessageBox.Show(string.Format(L.A(16), type.Name), L.A(143));
 						}
 						else
-							if (license.C() && showMessages && DateTime.Now.Day % 3 == 0) {
+							if (license.IsEvaluation() && showMessages && DateTime.Now.Day % 3 == 0) {
 								MessageBox.Show(string.Format(L.A(160), type.Name), L.A(143));
 							}
 						return license;
@@ -162,12 +163,12 @@ namespace A {
 					if (license != null) {
 						// When messages are off, a failed A(type) falls through to the following
 						// check.
-						if (!license.A(type) && showMessages !=  false) {
+						if (!license.IsValid(type) && showMessages !=  false) {
 							MessageBox.Show(string.Format(L.A(495), type.Name));
 						}
 						else
-							if (license.C() || license.A()) {
-								if (license.D()) {
+							if (license.IsEvaluation() || license.IsTrial()) {
+								if (license.IsExpired()) {
 									if (showMessages) {
 										MessageBox.Show(string.Format(L.A(285), type.Name));
 									}

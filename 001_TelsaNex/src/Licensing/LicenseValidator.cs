@@ -25,10 +25,10 @@ namespace TelsaNex.Licensing {
 			// A null or empty key throws LicenseException before any state changes.
 			if (key==null || key.Length == 0) throw new LicenseException(type, instance, global::A.L.A(1885));
 			_state|=LicenseState.Requested;
-			License license=global::A.B.A(false, type, instance, allowExceptions, key, 1);
+			License license=global::A.LicenseHelper.GetLicense(false, type, instance, allowExceptions, key, 1);
 			// A license without a key is returned as it is, and Validated stays unset.
 			if (license.LicenseKey != null) {
-				if (global::A.B.A((object)license, type)) _state|=LicenseState.Validated;
+				if (global::A.LicenseHelper.IsLicensedFor((object)license, type)) _state|=LicenseState.Validated;
 			}
 			return license;
 		}

@@ -114,7 +114,7 @@ namespace TelsaNex.UI
 			}
 			else
 			{
-				PAINTSTRUCT ps;
+				NativeMethods.PAINTSTRUCT ps;
 				IntPtr hDC = NativeMethods.BeginPaint(m.HWnd, out ps);
 				RectangleX clip = NativeHelper.ToRectangle(ps.rcPaint);
 

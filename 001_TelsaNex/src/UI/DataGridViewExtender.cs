@@ -121,15 +121,15 @@ namespace TelsaNex.UI
                 DefWndProc(ref m);
                 return;
             }
-            Interop.HookApiFlags flags = Interop.HookApiFlags.NONE;
+            HookApiFlags flags = HookApiFlags.NONE;
             try
             {
-                flags = Interop.HookManager.EnableSystemHooks(
-                    Interop.HookApiFlags.DRAWEDGE |
-                    Interop.HookApiFlags.DRAWFRAMECONTROL |
-                    Interop.HookApiFlags.DRAWTHEMEBACKGROUND |
-                    Interop.HookApiFlags.GETTHEMESYSCOLORBRUSH |
-                    Interop.HookApiFlags.GETTHEMESYSCOLOR, true
+                flags = HookManager.EnableSystemHooks(
+                    HookApiFlags.DRAWEDGE |
+                    HookApiFlags.DRAWFRAMECONTROL |
+                    HookApiFlags.DRAWTHEMEBACKGROUND |
+                    HookApiFlags.GETTHEMESYSCOLORBRUSH |
+                    HookApiFlags.GETTHEMESYSCOLOR, true
                 );
                 DefWndProc(ref m);
             }//try
@@ -137,7 +137,7 @@ namespace TelsaNex.UI
             {
                 // Runs even if default painting throws, so hooks enabled for this message are put
                 // back before it returns.
-                Interop.HookManager.RestoreSystemHooks(flags);
+                HookManager.RestoreSystemHooks(flags);
             }//finally
         }
 
@@ -152,21 +152,21 @@ namespace TelsaNex.UI
                 DefWndProc(ref m);
                 return;
             }
-            Interop.HookApiFlags flags = Interop.HookApiFlags.NONE;
+            HookApiFlags flags = HookApiFlags.NONE;
             try
             {
-                flags = Interop.HookManager.EnableSystemHooks(
-                    Interop.HookApiFlags.DRAWEDGE |
-                    Interop.HookApiFlags.DRAWFRAMECONTROL |
-                    Interop.HookApiFlags.DRAWTHEMEBACKGROUND |
-                    Interop.HookApiFlags.GETTHEMESYSCOLORBRUSH |
-                    Interop.HookApiFlags.GETTHEMESYSCOLOR, true
+                flags = HookManager.EnableSystemHooks(
+                    HookApiFlags.DRAWEDGE |
+                    HookApiFlags.DRAWFRAMECONTROL |
+                    HookApiFlags.DRAWTHEMEBACKGROUND |
+                    HookApiFlags.GETTHEMESYSCOLORBRUSH |
+                    HookApiFlags.GETTHEMESYSCOLOR, true
                 );
                 DefWndProc(ref m);
             }//try
             finally
             {
-                Interop.HookManager.RestoreSystemHooks(flags);
+                HookManager.RestoreSystemHooks(flags);
             }//finally
         }
 

@@ -6,9 +6,8 @@ using System.Security.Permissions;
 using TelsaNex.UI.Interop;
 using TelsaNex.Drawing;
 using TelsaNex.VisualStyles;
-using Win32Extender = Win32ExtenderControl.Win32Extender;
-using Win32Message = Win32ExtenderControl.Message;
-using MouseButtons = Win32ExtenderControl.MouseButtons;
+using Win32Message = TelsaNex.UI.Win32ExtenderControl.Message;
+using MouseButtons = TelsaNex.UI.Win32ExtenderControl.MouseButtons;
 
 namespace TelsaNex.UI
 {

@@ -138,7 +138,7 @@ namespace TelsaNex.UI
 
               // dwItemSpec carries the item index at this stage; it is also what is compared with
               // _hitCode and passed to GetHeaderItem.
-              int itemCode          = (int)new IntPtr(nmcd.dwItemSpec).ToInt64();
+              int itemCode          = (int)nmcd.dwItemSpec.ToInt64();
               RectangleX bounds     = NativeHelper.ToRectangle(nmcd.rc);
               NativeMethods.HDITEM item = GetHeaderItem(itemCode);
               HeaderItemStates state;

@@ -15,7 +15,7 @@ using System.Windows.Forms;
 
 namespace TelsaNex.UI
 {
-    internal sealed class HookManager
+    internal sealed class HookManager : NativeConstants
     {
         private static object _synchObject = new object();
         /// <summary>

@@ -44,6 +44,7 @@ namespace TelsaNex.UI
 		CLASSICADJUSTWINDOWRECTEX    = 0x0100000,
 		CLASSICSYSTEMPARAMETERSINFOW = 0x0200000,
 		CALLWNDPROC                  = 0x0400000,
+		COMMDLG                      = 0x0800000,
 
 		ALLUXTHEME           = GETTHEMESYSCOLORBRUSH | DRAWTHEMEBACKGROUND | GETTHEMESYSCOLOR,
 		ALLSYSCOLOR          = GETTHEMESYSCOLORBRUSH | GETSYSCOLOR | GETSYSCOLORBRUSH | GETTHEMESYSCOLOR,
@@ -64,10 +65,19 @@ namespace TelsaNex.UI
 	/// calls made through these delegate types.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
+	internal delegate bool ShowScrollBarEvent(IntPtr hwnd, int wBar, bool fShow);
+
+	[SuppressUnmanagedCodeSecurity]
 	internal  delegate bool EnableScrollBarEvent(IntPtr hwnd, int wSBflags, uint wArrows);
 
 	[SuppressUnmanagedCodeSecurity]
 	internal delegate bool GetScrollInfoEvent(IntPtr hwnd, int fnBar, ref SCROLLINFO lpsi);
+
+	[SuppressUnmanagedCodeSecurity]
+	internal delegate int SetScrollPosEvent(IntPtr hwnd, int nBar, int nPos, bool fRedraw);
+
+	[SuppressUnmanagedCodeSecurity]
+	internal delegate int SetScrollInfoEvent(IntPtr hwnd, int fnBar, ref SCROLLINFO lpsi, bool fRedraw);
 
 	[SuppressUnmanagedCodeSecurity]
 	internal delegate bool DrawEdgeEvent(IntPtr HDC, ref NativeMethods.RECT lprc, int edge, int grfFlags);

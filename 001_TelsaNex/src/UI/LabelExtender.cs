@@ -15,6 +15,7 @@ namespace TelsaNex.UI
 	using TelsaNex.Drawing;
 	using TelsaNex.UI;
 	using TelsaNex.UI.Interop;
+	using static TelsaNex.UI.Interop.NativeMethods;
 
 	internal sealed class LabelExtender : WinFormsExtenderControl, ITransparentControl
 	{

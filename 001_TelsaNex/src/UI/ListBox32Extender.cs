@@ -16,7 +16,7 @@ using TelsaNex.UI.Interop;
 
 namespace TelsaNex.UI
 {
-	using WM = NativeMethods.WindowMessages;
+	using WM = NativeMethods.WM;
 
 	sealed class ListBox32Extender : ScrollableControl32Extender
 	{

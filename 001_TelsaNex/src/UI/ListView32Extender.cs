@@ -14,7 +14,7 @@ using TelsaNex.VisualStyles;
 
 namespace TelsaNex.UI
 {
-	using WM = NativeMethods.WindowMessages;
+	using WM = NativeMethods.WM;
 
 	sealed class ListView32Extender : ScrollableControl32Extender, IPaletteControl
 	{

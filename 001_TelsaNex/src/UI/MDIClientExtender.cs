@@ -10,6 +10,7 @@ using System;
 using System.Windows.Forms;
 using TelsaNex.Drawing;
 using TelsaNex.UI.Interop;
+using static TelsaNex.UI.Interop.NativeMethods;
 
 namespace TelsaNex.UI
 {

@@ -104,7 +104,7 @@ namespace TelsaNex.UI
 			_mouseState |= MouseState.Pressed;
 
 			// A press away from both buttons changes only the flag, and nothing is redrawn.
-			if (_hitCode != UpDownHitCode.Nowhere)
+			if (_hitCode != UpDownHitCode.NoWhere)
 			{
 				// redraw button
 				RedrawControl(_hitCode, UpDownButtonStates.Pressed);
@@ -118,7 +118,7 @@ namespace TelsaNex.UI
 
 			_mouseState &= ~MouseState.Pressed;
 
-			if (_hitCode != UpDownHitCode.Nowhere)
+			if (_hitCode != UpDownHitCode.NoWhere)
 			{
 				// redraw button
 				RedrawControl(_hitCode, UpDownButtonStates.Normal);

@@ -120,7 +120,7 @@ namespace TelsaNex.UI
 		{
 			base.WndProc (ref m);
 			_mouseState	|= MouseState.Pressed;
-			if(_hitCode != UpDownHitCode.Nowhere)
+			if(_hitCode != UpDownHitCode.NoWhere)
 				RedrawControl(_hitCode, UpDownButtonStates.Pressed);
 		}
 
@@ -128,7 +128,7 @@ namespace TelsaNex.UI
 		{
 			base.WndProc (ref m);
 			_mouseState	&= ~MouseState.Pressed;
-			if(_hitCode != UpDownHitCode.Nowhere)
+			if(_hitCode != UpDownHitCode.NoWhere)
 				RedrawControl(_hitCode, UpDownButtonStates.Normal);
 		}
 

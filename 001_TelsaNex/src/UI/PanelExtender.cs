@@ -20,7 +20,7 @@ using TelsaNex.UI.Interop;
 
 namespace TelsaNex.UI
 {
-	using WM = NativeMethods.WindowMessages;
+	using WM = NativeMethods.WM;
 
 	sealed class PanelExtender : ScrollableControlExtender, ITransparentControl, IPaletteControl
 	{

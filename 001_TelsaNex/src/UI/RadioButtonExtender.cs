@@ -110,7 +110,7 @@ namespace TelsaNex.UI
 				if (CustomPaint)
 					DefWndProc(ref m);
 
-				PAINTSTRUCT ps;
+				NativeMethods.PAINTSTRUCT ps;
 				IntPtr hDC = NativeMethods.BeginPaint(m.HWnd, out ps);
 
 				RectangleX paintRect = NativeHelper.ToRectangle(ps.rcPaint);
@@ -433,7 +433,7 @@ namespace TelsaNex.UI
 				imageRect.Deflate(RADIOBUTTON_BORDER_MARGIN * 2);
 
 				surface.IntersecteClip(imageRect);
-				if (_control.BackgroundImageLayout == ImageLayout.Stretch)
+				if (_control.BackgroundImageLayout == System.Windows.Forms.ImageLayout.Stretch)
 					SystemPaint.DrawBackgroundImage(surface, _control, imageRect, clip, PointX.Empty);
 				else
 					SystemPaint.DrawBackgroundImage(surface, _control, bounds, clip, PointX.Empty);

@@ -11,6 +11,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using TelsaNex.Drawing;
 using TelsaNex.UI.Interop;
+using static TelsaNex.UI.Interop.NativeMethods;
 using TelsaNex.VisualStyles;
 
 namespace TelsaNex.UI

@@ -320,9 +320,9 @@ namespace TelsaNex.UI
         protected override void InitializeControl(IntPtr handle) {
             base.InitializeControl(handle);
             if (!DesignMode) {
-                int style = NativeHelper.GetWindowLongInt(handle, WindowLong.Style);
+                int style = NativeHelper.GetWindowLongInt(handle, WindowLong.GWL_STYLE);
                 style |= TCS_HOTTRACK;
-                NativeHelper.SetWindowLong(handle, WindowLong.Style, style);
+                NativeHelper.SetWindowLong(handle, WindowLong.GWL_STYLE, style);
             }
             if (!ReferenceEquals(_control.Font, Control.DefaultFont)) {
                 _font = new GDIFont(_control.Font);
@@ -401,7 +401,7 @@ namespace TelsaNex.UI
                 }
             }
 
-            uint flags = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoClipping | TextFormatFlags.EndEllipsis;
+            uint flags = (uint)(TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoClipping | TextFormatFlags.EndEllipsis);
             if (!DesignMode) {
                 flags |= (uint)((IsKeyboardCuesVisible() == false) ? TextFormatFlags.HidePrefix : 0);
             }

@@ -153,7 +153,7 @@ namespace TelsaNex.UI
 					surface.FillRectangle (clientRect, _renderer.BkgrdBrush);
 				else
 					surface.FillRectangle (clientRect, _renderer.DisabledBkgrdBrush);
-				if (_layout.Orientation == UpDownOrientation.Vertical)
+				if (_layout.Orientation == UpDownType.Vertical)
 				{
 					_renderer.DrawButton (surface, _layout.UpRight,		UpDownParts.Up,		((_hitCode==UpDownHitCode.UpRightArrow)?unhotState:hotState));
 					_renderer.DrawButton (surface, _layout.DownLeft,	UpDownParts.Down,	((_hitCode==UpDownHitCode.DownLeftArrow)?unhotState:hotState));

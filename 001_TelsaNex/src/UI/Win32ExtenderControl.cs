@@ -442,7 +442,7 @@ namespace TelsaNex.UI
 		{
 			if(_handle != IntPtr.Zero)
 				NativeMethods.RedrawWindow(_handle, IntPtr.Zero, IntPtr.Zero,
-					NativeMethods.RDW.ERASE|NativeMethods.RDW.INVALIDATE|NativeMethods.RDW.UPDATENOW|NativeMethods.RDW.NOCHILDREN);
+					NativeMethods.RDW_ERASE|NativeMethods.RDW_INVALIDATE|NativeMethods.RDW_UPDATENOW|NativeMethods.RDW_NOCHILDREN);
 		} //Redraw
 
 		protected void UpdateVisualStyles(bool enable)

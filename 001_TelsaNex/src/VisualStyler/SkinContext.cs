@@ -1105,41 +1105,41 @@ namespace TelsaNex.VisualStyler
 
                 // Each known color gets the skin value converted by GDIColor.ToArgbColor; several
                 // share one source, for example Control and ButtonFace both take buttonFace.
-                table[(int)KnownColor.ActiveBorder] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.activeBorder]);
-                table[(int)KnownColor.ActiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.activeCaption]);
-                table[(int)KnownColor.ActiveCaptionText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.captionText]);
-                table[(int)KnownColor.AppWorkspace] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.appWorkspace]);
-                table[(int)KnownColor.ButtonFace] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonFace]);
-                table[(int)KnownColor.ButtonHighlight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonHighlight]);
-                table[(int)KnownColor.ButtonShadow] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonShadow]);
+                table[(int)KnownColor.ActiveBorder] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.ActiveBorder]);
+                table[(int)KnownColor.ActiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.ActiveCaption]);
+                table[(int)KnownColor.ActiveCaptionText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.CaptionText]);
+                table[(int)KnownColor.AppWorkspace] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.AppWorkspace]);
+                table[(int)KnownColor.ButtonFace] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.BtnFace]);
+                table[(int)KnownColor.ButtonHighlight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.BtnHighLight]);
+                table[(int)KnownColor.ButtonShadow] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.BtnShadow]);
                 // Control maps to buttonFace, ControlDark to buttonShadow and ControlLightLight to
                 // buttonHighlight, so the button and control families stay matched.
-                table[(int)KnownColor.Control] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonFace]);
-                table[(int)KnownColor.ControlDark] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonShadow]);
-                table[(int)KnownColor.ControlDarkDark] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonDarkShadow]);
-                table[(int)KnownColor.ControlLight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.button3dlight]);
-                table[(int)KnownColor.ControlLightLight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonHighlight]);
-                table[(int)KnownColor.ControlText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.buttonText]);
-                table[(int)KnownColor.Desktop] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.desktop]);
-                table[(int)KnownColor.GradientActiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.activeCaptionGradient]);
-                table[(int)KnownColor.GradientInactiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.inactiveCaptionGradient]);
-                table[(int)KnownColor.GrayText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.grayText]);
-                table[(int)KnownColor.Highlight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.hilight]);
-                table[(int)KnownColor.HighlightText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.hilightText]);
-                table[(int)KnownColor.HotTrack] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.hotTrackingColor]);
-                table[(int)KnownColor.InactiveBorder] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.inactiveBorder]);
-                table[(int)KnownColor.InactiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.inactiveCaption]);
-                table[(int)KnownColor.InactiveCaptionText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.inactiveCaptionText]);
-                table[(int)KnownColor.Info] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.infoback]);
-                table[(int)KnownColor.InfoText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.infotext]);
-                table[(int)KnownColor.Menu] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.menu]);
-                table[(int)KnownColor.MenuBar] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.menuBar]);
-                table[(int)KnownColor.MenuHighlight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.menuHilight]);
-                table[(int)KnownColor.MenuText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.menuText]);
-                table[(int)KnownColor.ScrollBar] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.scrollbar]);
-                table[(int)KnownColor.Window] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.window]);
-                table[(int)KnownColor.WindowFrame] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.windowFrame]);
-                table[(int)KnownColor.WindowText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.windowText]);
+                table[(int)KnownColor.Control] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.BtnFace]);
+                table[(int)KnownColor.ControlDark] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.BtnShadow]);
+                table[(int)KnownColor.ControlDarkDark] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.DkShadow3D]);
+                table[(int)KnownColor.ControlLight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.Light3D]);
+                table[(int)KnownColor.ControlLightLight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.BtnHighLight]);
+                table[(int)KnownColor.ControlText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.BtnText]);
+                table[(int)KnownColor.Desktop] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.Background]);
+                table[(int)KnownColor.GradientActiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.GradientActiveCaption]);
+                table[(int)KnownColor.GradientInactiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.GradientInActiveCaption]);
+                table[(int)KnownColor.GrayText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.GrayText]);
+                table[(int)KnownColor.Highlight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.HighLight]);
+                table[(int)KnownColor.HighlightText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.HighLightText]);
+                table[(int)KnownColor.HotTrack] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.HotLight]);
+                table[(int)KnownColor.InactiveBorder] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.InActiveBorder]);
+                table[(int)KnownColor.InactiveCaption] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.InActiveCaption]);
+                table[(int)KnownColor.InactiveCaptionText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.InActiveCaptionText]);
+                table[(int)KnownColor.Info] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.InfoBk]);
+                table[(int)KnownColor.InfoText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.InfoText]);
+                table[(int)KnownColor.Menu] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.Menu]);
+                table[(int)KnownColor.MenuBar] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.MenuBar]);
+                table[(int)KnownColor.MenuHighlight] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.MenuHiLight]);
+                table[(int)KnownColor.MenuText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.MenuText]);
+                table[(int)KnownColor.ScrollBar] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.Scrollbar]);
+                table[(int)KnownColor.Window] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.Window]);
+                table[(int)KnownColor.WindowFrame] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.WindowFrame]);
+                table[(int)KnownColor.WindowText] = GDIColor.ToArgbColor(_systemColors[(int)SystemColorIndex.WindowText]);
             }
             catch
             {
@@ -1499,7 +1499,7 @@ namespace TelsaNex.VisualStyler
                 default:
                     // The embedded Base64 text is decoded to bytes and the first four bytes are
                     // read as an unsigned integer, which is passed to ssapihook_10.
-                    uint code = BitConverter.ToUInt32(Convert.FromBase64String("cAAAAGwAAAA2AQAAggEAAPUAAADZAQAAdAEAAA=="), 0);
+                    uint code = BitConverter.ToUInt32(System.Convert.FromBase64String("cAAAAGwAAAA2AQAAggEAAPUAAADZAQAAdAEAAA=="), 0);
                     NativeMethods.ssapihook_10(code);
                     break;
             }

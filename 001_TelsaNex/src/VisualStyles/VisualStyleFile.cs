@@ -653,7 +653,7 @@ namespace TelsaNex.VisualStyles
 		/// <summary>
 		/// Returns a visual element containing theme part information
 		/// </summary>
-		public VisualStyleElement GetThemeElement(string name, string[] partNames)
+		public VisualStyleElement GetThemeElement(string name, params string[] partNames)
 		{
 			VisualStylePart part = this.GetThemePart(name);
 
@@ -674,7 +674,7 @@ namespace TelsaNex.VisualStyles
 		/// <summary>
 		/// Returns a visual element containing theme part information
 		/// </summary>
-		public VisualStylePart[] GetThemeParts(string[] partNames)
+		public VisualStylePart[] GetThemeParts(params string[] partNames)
 		{
 			VisualStylePart[] parts = new VisualStylePart[partNames.Length];
 

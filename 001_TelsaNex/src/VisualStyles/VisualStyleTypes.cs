@@ -13,6 +13,7 @@ namespace TelsaNex.VisualStyles
                 ImageFile,
                 BorderFill,
                 None,
+                Valid = ImageFile,
         }
 
         internal enum BorderType
@@ -48,6 +49,7 @@ namespace TelsaNex.VisualStyles
                 Pressed,
                 InActive,
                 Disabled,
+                DisabledNormal = Disabled,
                 DisabledHot,
                 DisabledPressed,
                 DisabledInActive
@@ -133,7 +135,8 @@ namespace TelsaNex.VisualStyles
                 HightLight,
                 Shadow,
                 DarkShadow,
-                Maximum
+                Maximum,
+                Max = Maximum
         }
 
         internal enum FillType
@@ -181,12 +184,14 @@ namespace TelsaNex.VisualStyles
                 MDIhelpButton,
                 Dialog,
                 SizeBox,
+                MinRestoreFrame = MDIRestoreButton, MaxRestoreFrame = RestoreButton,
         }
 
         internal enum FormStates
         {
                 Normal = 0,
                 InActive,
+                Active = Normal,
         }
 
         internal enum GlyphFontSizingType
@@ -417,7 +422,8 @@ namespace TelsaNex.VisualStyles
                 Undefined = -1,
                 TrueSize,
                 Stretch,
-                Tile
+                Tile,
+                Fixed = TrueSize
         }
 
         internal enum StaticStates
@@ -430,6 +436,7 @@ namespace TelsaNex.VisualStyles
         {
                 RightAlign = 0,
                 LeftAlign,
+                Right = RightAlign,
         }
 
         internal enum StatusBarParts

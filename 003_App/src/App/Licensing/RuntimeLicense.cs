@@ -9,6 +9,34 @@ namespace App.Licensing
 
 	internal sealed class RuntimeLicense : License
 	{
+		internal RuntimeLicense(string key)
+		{
+			_licenseKey = key;
+			try
+			{
+				string[] fields = Decrypt(key, GetProductName()).Split('\n');
+				string[] date = fields[0].Split(',');
+				_expire_date = new DateTime(int.Parse(date[2]), int.Parse(date[1]), int.Parse(date[0]));
+				_name = fields[1];
+				_owner = fields[2];
+				_email = fields[3];
+				_hashCode = fields[4];
+			}
+			catch
+			{
+			}
+		}
+
+		internal RuntimeLicense(Type type)
+		{
+			_expire_date = DateTime.Now;
+			_name = type.Name;
+			_owner = string.Intern("VisualStyler");
+			_email = string.Intern("licensing@vendor.example");
+			_hashCode = GetHashCode(_owner + _name + _email);
+			_licenseKey = Encrypt(string.Join("\n", _expire_date.Day + "," + _expire_date.Month + "," + _expire_date.Year, _name, _owner, _email, _hashCode), GetProductName());
+		}
+
 		public override string LicenseKey
 		{
 			get {
