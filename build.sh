@@ -16,7 +16,7 @@ dotnet build tests/Tests.csproj -c Release -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 cd tests/bin/Release/net48
 status=0
-xvfb-run -a mono "$runner" Tests.dll -noshadow | tee /tmp/xunit-$$.log || status=$?
+xvfb-run -a mono "$runner" Tests.dll -noshadow -parallel none | tee /tmp/xunit-$$.log || status=$?
 # The runner's summary, as a plain closing line.
 sed -nE 's/.*Total: ([0-9]+), Errors: ([0-9]+), Failed: ([0-9]+), Skipped: ([0-9]+).*/\1 \2 \3 \4/p' /tmp/xunit-$$.log |
   awk '{t+=$1; e+=$2; f+=$3; s+=$4} END {print t-e-f-s " passed, " f+e " failed, " s " skipped"}'

@@ -552,6 +552,7 @@ namespace TelsaNex.UI {
 		}
 
 		private void WmWindowPosChanged(ref Message m) {
+			if(m.LParam == IntPtr.Zero) { DefWndProc(ref m); return; } // Mono sends it without a WINDOWPOS
 			NativeMethods.WINDOWPOS wp = new NativeMethods.WINDOWPOS();
 			wp = (NativeMethods.WINDOWPOS) Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.WINDOWPOS));
 			_states[stateSwpWndActivate] = false;

@@ -84,6 +84,7 @@ namespace TelsaNex.UI
 				CreateParams cp = new CreateParams();
 				cp.Style = WS_POPUP;
 				cp.ExStyle = WS_EX_LAYERED | WS_EX_TRANSPARENT | WS_EX_TOOLWINDOW | WS_EX_NOACTIVATE;
+				cp.Caption = ""; // Mono cannot create a window with a null caption
 				CreateHandle(cp);
 			}
 		}
@@ -187,7 +188,7 @@ namespace TelsaNex.UI
 		public void Dispose()
 		{
 			if (IsHandleCreated)
-				DestroyHandle();
+				try { DestroyHandle(); } catch (InvalidCastException) { ReleaseHandle(); } // Mono destroys only a control's window
 			_owner = null;
 			_renderer = null;
 		}
