@@ -60,8 +60,8 @@ namespace RegAPI
 
 		static void ProcessArguments(string[] args)
 		{
-			// Switches apply globally: the last -i or -u (or /i, /u) on the line wins for every file,
-			// whatever its position.
+			// Switches apply globally: the last -i or -u on the line wins for every file, whatever
+			// its position.
 			install = true ;
 			foreach(string arg in args)
 			{
@@ -74,11 +74,9 @@ namespace RegAPI
 					switch(lower)
 					{
 						case "-i":
-						case "/i":
 							install = true ;
 							break ;
 						case "-u":
-						case "/u":
 							install = false ;
 							break ;
 						default:

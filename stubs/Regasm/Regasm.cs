@@ -1,12 +1,16 @@
 // Stand-in for the .NET assembly registration tool (Regasm.exe), which Mono does not ship.
 // It loads the assembly named on its command line, finds its COM-visible public classes and
 // records them in the registry (HKEY_CLASSES_ROOT\<ProgId> and CLSID\{guid}\InprocServer32),
-// or removes them again with /u. A file that is no assembly ends the run with exit code 100.
+// or removes them again with /u. A class's CLSID is its GuidAttribute, else a GUID computed from
+// its full name and its assembly's, the same on every run. A file that is no assembly ends the run
+// with exit code 100.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 
 static class Regasm
@@ -34,7 +38,7 @@ static class Regasm
 		Type[] types = ComVisibleClasses(assembly);
 		foreach (Type type in types)
 		{
-			string clsid = "CLSID\\" + Marshal.GenerateGuidForType(type).ToString("B").ToUpperInvariant();
+			string clsid = "CLSID\\" + ClassId(type).ToString("B").ToUpperInvariant();
 			string progId = Marshal.GenerateProgIdForType(type);
 			if (unregister)
 			{
@@ -59,6 +63,21 @@ static class Regasm
 		Console.WriteLine(types.Length == 0 ? "RegAsm : warning RA0000 : No types were registered"
 			: unregister ? "Types un-registered successfully" : "Types registered successfully");
 		return 0;
+	}
+
+	// Mono's Marshal.GenerateGuidForType gives the empty GUID to a class without a GuidAttribute, so the
+	// name-based GUID (RFC 4122 version 5 layout) is made here from the SHA-1 of the two names.
+	static Guid ClassId(Type type)
+	{
+		var attribute = (GuidAttribute)Attribute.GetCustomAttribute(type, typeof(GuidAttribute), false);
+		if (attribute != null)
+			return new Guid(attribute.Value);
+		byte[] bytes = new byte[16];
+		using (SHA1 sha1 = SHA1.Create())
+			Array.Copy(sha1.ComputeHash(Encoding.UTF8.GetBytes(type.FullName + ", " + type.Assembly.FullName)), bytes, 16);
+		bytes[7] = (byte)((bytes[7] & 0x0F) | 0x50);
+		bytes[8] = (byte)((bytes[8] & 0x3F) | 0x80);
+		return new Guid(bytes);
 	}
 
 	// Public, creatable classes that COM can see: the ones a registration records.

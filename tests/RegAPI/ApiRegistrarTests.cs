@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using Xunit;
@@ -33,8 +34,9 @@ namespace Tests.RegAPI
 				return (string)opened?.GetValue(name);
 		}
 
-		static string RecordedClass() =>
-			Recorded(@"CLSID\{6A0F0B53-2E57-4C4E-9E64-5B8A52B0C001}\InprocServer32", "Class");
+		// The class recorded under the CLSID that the ProgId names, or null.
+		static string RecordedClass(string progId, string clsid = null) =>
+			Recorded(@"CLSID\" + (clsid ?? Recorded(progId + @"\CLSID", "")) + @"\InprocServer32", "Class");
 
 		[Fact]
 		public void NoArgumentsIsAnError() =>
@@ -43,20 +45,29 @@ namespace Tests.RegAPI
 		[Fact]
 		public void MissingFileIsReportedAndSkipped()
 		{
-			string output = Run("no-such-file.dll", "Tests.dll", "/u");
+			string output = Run("no-such-file.dll", "Tests.dll", "-u");
 			Assert.Contains("Processing file : no-such-file.dll\nERROR : File not found", output);
 			Assert.Contains("Unregistration of API done.", output);
 		}
 
+		// Each class of each assembly gets its own CLSID key (its GuidAttribute, else one computed from its
+		// names), so unregistering one assembly leaves the other's keys.
 		[Fact]
 		public void RegistersThenUnregistersAnAssembly()
 		{
-			Assert.Contains("Registration of API done.", Run("Tests.dll"));
-			Assert.Equal(typeof(RegistrationSample).FullName, RecordedClass());
-			Assert.Equal("{6A0F0B53-2E57-4C4E-9E64-5B8A52B0C001}", Recorded(@"Tests.RegistrationSample\CLSID", ""));
+			Assert.Contains("Registration of API done.", Run("Tests.dll", "App.dll"));
+			string[] progIds = { "Tests.RegistrationSample", typeof(ApiRegistrarTests).FullName, "TelsaNexLicenseProvider" };
+			string[] classes = { typeof(RegistrationSample).FullName, progIds[1], progIds[2] };
+			string[] clsids = progIds.Select(progId => Recorded(progId + @"\CLSID", "")).ToArray();
+			Assert.Equal("{6A0F0B53-2E57-4C4E-9E64-5B8A52B0C001}", clsids[0]);
+			Assert.Equal(3, clsids.Distinct().Count());
+			Assert.Equal(classes, progIds.Select(progId => RecordedClass(progId)));
 
-			Assert.Contains("Unregistration of API done.", Run("/u", "Tests.dll"));
-			Assert.Null(RecordedClass());
+			Assert.Contains("Unregistration of API done.", Run("-u", "Tests.dll"));
+			Assert.Null(RecordedClass(null, clsids[0]));
+			Assert.Null(RecordedClass(null, clsids[1]));
+			Assert.Equal(classes[2], RecordedClass(progIds[2]));
+			Run("-u", "App.dll");
 		}
 
 		[Fact]
