@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 # The stand-in for the Windows DLLs; 001's project copies it (with its dll map) beside the library.
 mkdir -p stubs/win32/bin
-gcc -shared -fPIC -O2 -fvisibility=hidden -o stubs/win32/bin/libwin32stub.so stubs/win32/*.c -lgdiplus -lpthread
+gcc -shared -fPIC -O2 -fvisibility=hidden -o stubs/win32/bin/libwin32stub.so stubs/win32/*.c -lgdiplus -lpthread -lX11
 dotnet build stubs/Regasm/Regasm.csproj -c Release -nologo -v q
 # RegAPI looks for the registration tool in the runtime's folder: put the stand-in there.
 runtime_dir=$(dirname "$(readlink -f /usr/lib/mono/4.5/mscorlib.dll)")

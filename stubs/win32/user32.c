@@ -1,9 +1,11 @@
-/* Stands in for user32.dll. Windows are those of Mono's own WinForms driver, of which this knows
-   nothing: each window handle gets a record on first use that holds what was set on it (window longs
-   and procedure, position and size, scroll info, shown or hidden). A window procedure set with
-   SetWindowLong(Ptr) is called by CallWindowProc and by SendMessage. System colours and metrics come
-   from the classic table, drawing draws nothing. */
+/* Stands in for user32.dll. Windows are those of Mono's own WinForms driver: each window handle gets a
+   record on first use that holds what was set on it (window longs and procedure, position and size,
+   scroll info, shown or hidden). A window procedure set with SetWindowLong(Ptr) is called by
+   CallWindowProc and by SendMessage. EnumThreadWindows and GetWindow read the real window tree through
+   libX11; the other window searches find nothing. System colours and metrics come from the classic
+   table, drawing draws nothing. */
 #include "win32.h"
+#include <X11/Xlib.h>
 
 int32_t hooked_syscolor(int32_t index, int32_t *color);   /* ssapihook.c */
 int32_t hooked_metric(int32_t index, int32_t *value);
@@ -100,14 +102,97 @@ EXPORT BOOL ScreenToClient(intptr_t hwnd, POINT *p) { MapWindowPoints(0, hwnd, p
 
 EXPORT intptr_t GetParent(intptr_t hwnd) { return 0; }
 EXPORT intptr_t GetAncestor(intptr_t hwnd, uint32_t flags) { return 0; }
-EXPORT intptr_t GetWindow(intptr_t hwnd, uint32_t cmd) { return 0; }
 EXPORT intptr_t GetFocus(void) { return 0; }
 EXPORT intptr_t FindWindowExW(intptr_t parent, intptr_t after, const WCHAR *cls, const WCHAR *title) { return 0; }
 EXPORT int32_t GetClassNameW(intptr_t hwnd, WCHAR *buf, int32_t size) { if (size > 0) buf[0] = 0; return 0; }
 EXPORT int32_t GetWindowTextW(intptr_t hwnd, WCHAR *buf, int32_t size) { if (size > 0) buf[0] = 0; return 0; }
 EXPORT int32_t GetWindowTextLengthW(intptr_t hwnd) { return 0; }
+
+/* Mono's X11 driver gives each control a "whole" X window and, as its only child, a "client" window,
+   which is the control's Handle. A form's whole window is a child of the root, a child control's is a
+   child of its parent's client window. The tree is read on a connection of its own to the display that
+   DISPLAY names, opened once; no display, no windows. A window that is gone by the time it is asked
+   about gives an X error, which is ignored while these calls run. */
+static Display *x_display(void)
+{
+    static Display *d; static int opened;
+    if (!opened) { opened = 1; if (getenv("DISPLAY")) d = XOpenDisplay(NULL); }
+    return d;
+}
+static int x_ignore(Display *d, XErrorEvent *e) { return 0; }
+/* The window's children, bottom first as XQueryTree lists them (free with XFree), and its parent. */
+static unsigned x_children(Window w, Window **kids, Window *parent)
+{
+    Window root, up = 0; unsigned n = 0;
+    int (*old)(Display *, XErrorEvent *) = XSetErrorHandler(x_ignore);
+    *kids = 0;
+    if (!XQueryTree(x_display(), w, &root, &up, kids, &n)) { *kids = 0; n = 0; }
+    XSetErrorHandler(old);
+    if (parent) *parent = up;
+    return n;
+}
+static Window x_client(Window whole)
+{
+    Window *kids, client = 0;
+    if (x_children(whole, &kids, 0)) client = kids[0];
+    if (kids) XFree(kids);
+    return client;
+}
+/* The client window of the first whole window below index `from` in the list, topmost first. */
+static intptr_t x_next_client(Window *kids, int from)
+{
+    for (int i = from - 1; i >= 0; i--) {
+        Window client = x_client(kids[i]);
+        if (client) return (intptr_t)client;
+    }
+    return 0;
+}
+
+static Window x_parent(Window w)
+{
+    Window *kids, parent = 0;
+    x_children(w, &kids, &parent);
+    if (kids) XFree(kids);
+    return parent;
+}
+
+/* GW_CHILD (5): the topmost child; GW_HWNDNEXT (2): the next sibling below. */
+EXPORT intptr_t GetWindow(intptr_t hwnd, uint32_t cmd)
+{
+    Window *kids, whole = 0, container = 0;
+    intptr_t found = 0;
+    unsigned n, i;
+    if (!x_display() || !hwnd || (cmd != 5 && cmd != 2)) return 0;
+    if (cmd == 2) {
+        whole = x_parent((Window)hwnd);
+        container = whole ? x_parent(whole) : 0;
+        if (!container) return 0;
+    }
+    n = x_children(cmd == 5 ? (Window)hwnd : container, &kids, 0);
+    for (i = 0; cmd == 2 && i < n && kids[i] != whole; i++) ;
+    if (cmd == 5 || i < n) found = x_next_client(kids, cmd == 5 ? n : i);
+    if (kids) XFree(kids);
+    return found;
+}
+
+/* The client window of each viewable top-level window, topmost first. */
 typedef BOOL (*ENUMPROC)(intptr_t hwnd, intptr_t lparam);
-EXPORT BOOL EnumThreadWindows(uint32_t thread, ENUMPROC proc, intptr_t lparam) { return 1; }
+EXPORT BOOL EnumThreadWindows(uint32_t thread, ENUMPROC proc, intptr_t lparam)
+{
+    Window *kids;
+    XWindowAttributes attributes;
+    if (!x_display()) return 1;
+    unsigned n = x_children(DefaultRootWindow(x_display()), &kids, 0);
+    for (int i = (int)n - 1; i >= 0; i--) {
+        int (*old)(Display *, XErrorEvent *) = XSetErrorHandler(x_ignore);
+        int viewable = XGetWindowAttributes(x_display(), kids[i], &attributes) && attributes.map_state == IsViewable;
+        XSetErrorHandler(old);
+        Window client = viewable ? x_client(kids[i]) : 0;
+        if (client && !proc((intptr_t)client, lparam)) break;
+    }
+    if (kids) XFree(kids);
+    return 1;
+}
 
 static intptr_t capture;
 EXPORT intptr_t SetCapture(intptr_t hwnd) { intptr_t old = capture; capture = hwnd; return old; }

@@ -42,63 +42,64 @@ namespace Tests.Styler
 			}
 		}
 
-		// Job 2, behind the licence check: the context the component creates skins the form's controls from
-		// the sample skin, follows the settings the component hands it, and removing the skin restores them.
-		[Fact]
-		public void BehindTheLicenceCheckControlsAreSkinnedFollowTheSettingsAndAreRestored()
+		// Job 2, behind the licence check: in Automatic mode the component's own path skins the shown form and
+		// its controls, the tags pick which controls are skinned; in Manual mode ApplySkin and RemoveSkin do it.
+		// Disposing the component removes the skin.
+		[Theory]
+		[InlineData(SkinMode.Automatic)]
+		[InlineData(SkinMode.Manual)]
+		public void BehindTheLicenceCheckTheComponentSkinsTheFormAndItsControls(SkinMode mode)
 		{
 			using (Form form = new Form())
+			using (var styler = new VisualStyler { SkinMode = mode, ToolStripStyle = ToolStripRenderStyle.Professional })
 			{
 				Button button = new Button();
 				CheckBox check = new CheckBox();
 				TextBox text = new TextBox();
+				ListBox list = new ListBox();
 				ToolStrip strip = new ToolStrip();
-				form.Controls.AddRange(new Control[] { button, check, text, strip });
+				Control[] controls = { form, button, check, text, list, strip };
+				form.Controls.AddRange(controls.Skip(1).ToArray());
 				form.Show();
 				ToolStripRenderer ownRenderer = strip.Renderer;
+				bool Skinned(Control control) => control.WindowTarget is IExtenderControl extender && extender.IsExtended;
 
-				SkinContext context = SkinManager.CreateContext(SkinMode.Automatic);
-				try
+				Assert.Throws<LicenseException>(() => styler.SkinFile = SampleSkin);
+				Assert.Null(SkinManager.CurrentContext);
+
+				styler.ApplySkinFile();
+				SkinContext context = SkinManager.CurrentContext;
+				Assert.NotNull(context.Skin);
+				if (mode == SkinMode.Manual)
 				{
-					context.HostForm = form;
-					using (Stream stream = File.OpenRead(SampleSkin))
-						context.LoadSkin(stream);
-					context.Refresh(SkinContext.RefreshAction.All);
-					context.ApplySkin(form);
+					Assert.DoesNotContain(controls, Skinned);
+					styler.ApplySkin(form);
+				}
+				foreach (Control control in controls)
+				{
+					Assert.True(Skinned(control), control.GetType().Name);
+					Assert.Same(context.Renderer, Extender(context, control).Renderer);
+				}
+				Assert.Same(((IToolStripRenderer)context.Renderer).ToolStripRenderer, strip.Renderer);
+				Assert.IsAssignableFrom<ToolStripProfessionalRenderer>(strip.Renderer);
 
-					Assert.NotNull(context.Skin);
-					foreach (Control control in new Control[] { form, button, check, text, strip })
-					{
-						Assert.True(Extender(context, control).IsExtended);
-						Assert.Same(context.Renderer, Extender(context, control).Renderer);
-					}
-
-					context.ToolStripStyle = ToolStripRenderStyle.Professional;
-					context.Refresh(SkinContext.RefreshAction.ToolStrips);
-					Assert.Same(((IToolStripRenderer)context.Renderer).ToolStripRenderer, strip.Renderer);
-					Assert.True(((ToolStripProfessionalRenderer)strip.Renderer).RoundedEdges);
-
-					context.ShadowStyle = ShadowStyle.None;
-					context.Refresh(SkinContext.RefreshAction.Shadow);
-					Assert.False(((IShadowWindow)Extender(context, form)).Shadow.Enabled);
-
-					context.TargetControls = TargetControls.Forms;
+				if (mode == SkinMode.Manual)
+				{
+					styler.RemoveSkin(form);
+					Assert.DoesNotContain(controls, Skinned);
+				}
+				else
+				{
 					button.Tag = VisualStyler.DefaultExcludeSkinTag;
 					check.Tag = VisualStyler.DefaultIncludeSkinTag;
-					context.Refresh(SkinContext.RefreshAction.Controls);
-					Assert.True(Extender(context, form).IsExtended);
-					Assert.True(Extender(context, check).IsExtended);
-					Assert.False(Extender(context, text).IsExtended);
-					Assert.False(Extender(context, button).IsExtended);
+					styler.TargetControls = TargetControls.Forms;
+					Assert.Equal(new[] { true, false, true, false, false }, controls.Take(5).Select(Skinned));
+				}
 
-					context.RemoveApplicationSkin(false);
-					Assert.Null(Extender(context, check));
-					Assert.Same(ownRenderer, strip.Renderer);
-				}
-				finally
-				{
-					SkinManager.ShutdownContext();
-				}
+				styler.Dispose();
+				Assert.Null(SkinManager.CurrentContext);
+				Assert.DoesNotContain(controls, Skinned);
+				Assert.Same(ownRenderer, strip.Renderer);
 			}
 		}
 

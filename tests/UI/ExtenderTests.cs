@@ -8,7 +8,6 @@ using TelsaNex.Drawing;
 using TelsaNex.UI;
 using TelsaNex.UI.Interop;
 using TelsaNex.VisualStyler;
-using TelsaNex.VisualStyles;
 using Xunit;
 using Gdi = TelsaNex.Drawing.Interop.NativeMethods;
 
@@ -18,20 +17,8 @@ namespace Tests.UI
 	{
 		class MyButton : Button { }
 
-		// The sample skin that ships with the library lands beside the test assembly; until one ships, a skin
-		// imported from the small theme of the MsStyles tests stands in.
-		static string SampleSkin()
-		{
-			string sample = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.vssf").FirstOrDefault();
-			if (sample != null)
-				return sample;
-			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			File.WriteAllBytes(Path.Combine(dir, "t.msstyles"), MsStyles.ThemeFiles.Schema10Theme());
-			using (VisualStyleFile file = MSStylesFile.ToFile(MSStylesFile.GetThemeInfo(Path.Combine(dir, "t.msstyles"))[0]))
-				file.Save(Path.Combine(dir, "Sample.vssf"));
-			return Path.Combine(dir, "Sample.vssf");
-		}
+		// The sample skin that ships with the library lands beside the test assembly.
+		static string SampleSkin => Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.vssf").First();
 
 		static IExtenderControl Extender(SkinContext context, Control control)
 		{
@@ -39,7 +26,7 @@ namespace Tests.UI
 			return provider.Windows[control.Handle] as IExtenderControl;
 		}
 
-		// Issue 6, behind the licence check: each control of the form gets its extender with the skin's renderer as
+		// Behind the licence check: each control of the form gets its extender with the skin's renderer as
 		// its window target, a paint message reaches the renderer and lands in the target DC through GDISurface,
 		// and removing the skin detaches them while the controls keep working.
 		[Fact]
@@ -63,11 +50,9 @@ namespace Tests.UI
 				SkinContext context = SkinManager.CreateContext(SkinMode.Automatic);
 				try
 				{
-					context.HostForm = form;
-					using (Stream stream = File.OpenRead(SampleSkin()))
+					using (Stream stream = File.OpenRead(SampleSkin))
 						context.LoadSkin(stream);
 					context.Refresh(SkinContext.RefreshAction.All);
-					context.ApplySkin(form);
 
 					foreach (Control control in controls.Prepend(form))
 					{

@@ -136,6 +136,24 @@ namespace TelsaNex.VisualStyler
                 }
 
                 /// <summary>
+                /// In SkinMode.Manual, skins the form and its controls.
+                /// </summary>
+                public void ApplySkin(Form form)
+                {
+                        if (_context != null)
+                                _context.ApplySkin(form);
+                }
+
+                /// <summary>
+                /// Takes the skin off the form and its controls.
+                /// </summary>
+                public void RemoveSkin(Form form)
+                {
+                        if (_context != null)
+                                _context.RemoveSkin(form);
+                }
+
+                /// <summary>
                 /// Nothing is skinned unless LicenseValidator has validated a key; an empty key throws
                 /// its LicenseException from here.
                 /// </summary>
@@ -145,6 +163,15 @@ namespace TelsaNex.VisualStyler
                         if ((LicenseValidator.State & (uint)LicenseValidator.LicenseState.Validated) != (uint)LicenseValidator.LicenseState.Validated)
                                 return;
 
+                        ApplySkinFile();
+                }
+
+                /// <summary>
+                /// Once the licence is validated: creates the thread's skin context, loads SkinFile into
+                /// it and applies it.
+                /// </summary>
+                internal void ApplySkinFile()
+                {
                         _context = SkinManager.CreateContext(_skinMode);
                         if (_context == null)
                                 return;
