@@ -43,8 +43,8 @@ namespace Tests.Styler
 		}
 
 		// Job 2, behind the licence check: in Automatic mode the component's own path skins the shown form and
-		// its controls, the tags pick which controls are skinned; in Manual mode ApplySkin and RemoveSkin do it.
-		// Disposing the component removes the skin.
+		// its controls, the settings reach them and the tags pick which controls are skinned; in Manual mode
+		// ApplySkin and RemoveSkin do it. Disposing the component removes the skin.
 		[Theory]
 		[InlineData(SkinMode.Automatic)]
 		[InlineData(SkinMode.Manual)]
@@ -90,6 +90,8 @@ namespace Tests.Styler
 				}
 				else
 				{
+					styler.ShadowStyle = ShadowStyle.None;
+					Assert.False(((IShadowWindow)Extender(context, form)).Shadow.Enabled);
 					button.Tag = VisualStyler.DefaultExcludeSkinTag;
 					check.Tag = VisualStyler.DefaultIncludeSkinTag;
 					styler.TargetControls = TargetControls.Forms;

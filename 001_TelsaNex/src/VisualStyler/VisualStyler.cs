@@ -136,7 +136,7 @@ namespace TelsaNex.VisualStyler
                 }
 
                 /// <summary>
-                /// In SkinMode.Manual, skins the form and its controls.
+                /// Skins the form and its controls; in SkinMode.Manual the only way they are skinned.
                 /// </summary>
                 public void ApplySkin(Form form)
                 {
