@@ -159,18 +159,22 @@ static Window x_parent(Window w)
 /* GW_CHILD (5): the topmost child; GW_HWNDNEXT (2): the next sibling below. */
 EXPORT intptr_t GetWindow(intptr_t hwnd, uint32_t cmd)
 {
-    Window *kids, whole = 0, container = 0;
+    Window *kids, whole, container;
     intptr_t found = 0;
     unsigned n, i;
-    if (!x_display() || !hwnd || (cmd != 5 && cmd != 2)) return 0;
-    if (cmd == 2) {
+    if (!x_display() || !hwnd) return 0;
+    if (cmd == 5) {
+        n = x_children((Window)hwnd, &kids, 0);
+        found = x_next_client(kids, n);
+    } else if (cmd == 2) {
         whole = x_parent((Window)hwnd);
         container = whole ? x_parent(whole) : 0;
         if (!container) return 0;
-    }
-    n = x_children(cmd == 5 ? (Window)hwnd : container, &kids, 0);
-    for (i = 0; cmd == 2 && i < n && kids[i] != whole; i++) ;
-    if (cmd == 5 || i < n) found = x_next_client(kids, cmd == 5 ? n : i);
+        n = x_children(container, &kids, 0);
+        for (i = 0; i < n && kids[i] != whole; i++) ;
+        if (i < n) found = x_next_client(kids, i);
+    } else
+        return 0;
     if (kids) XFree(kids);
     return found;
 }
