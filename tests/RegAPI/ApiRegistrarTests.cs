@@ -34,9 +34,7 @@ namespace Tests.RegAPI
 				return (string)opened?.GetValue(name);
 		}
 
-		// The class recorded under the CLSID that the ProgId names, or null.
-		static string RecordedClass(string progId, string clsid = null) =>
-			Recorded(@"CLSID\" + (clsid ?? Recorded(progId + @"\CLSID", "")) + @"\InprocServer32", "Class");
+		static string RecordedClass(string clsid) => Recorded(@"CLSID\" + clsid + @"\InprocServer32", "Class");
 
 		[Fact]
 		public void NoArgumentsIsAnError() =>
@@ -61,12 +59,13 @@ namespace Tests.RegAPI
 			string[] clsids = progIds.Select(progId => Recorded(progId + @"\CLSID", "")).ToArray();
 			Assert.Equal("{6A0F0B53-2E57-4C4E-9E64-5B8A52B0C001}", clsids[0]);
 			Assert.Equal(3, clsids.Distinct().Count());
-			Assert.Equal(classes, progIds.Select(progId => RecordedClass(progId)));
+			Assert.Equal(classes, clsids.Select(RecordedClass));
 
 			Assert.Contains("Unregistration of API done.", Run("-u", "Tests.dll"));
-			Assert.Null(RecordedClass(null, clsids[0]));
-			Assert.Null(RecordedClass(null, clsids[1]));
-			Assert.Equal(classes[2], RecordedClass(progIds[2]));
+			Assert.Null(RecordedClass(clsids[0]));
+			Assert.Null(RecordedClass(clsids[1]));
+			Assert.Equal(clsids[2], Recorded(progIds[2] + @"\CLSID", ""));
+			Assert.Equal(classes[2], RecordedClass(clsids[2]));
 			Run("-u", "App.dll");
 		}
 
