@@ -216,7 +216,7 @@ namespace TelsaNex.Drawing
 			int		bits = _size.Width * _size.Height;
 			int[]	rgbBits = new int[bits];
 
-			if (NativeMethods.GetBitmapBits(_handle, bits * 4, rgbBits) != bits)
+			if (NativeMethods.GetBitmapBits(_handle, bits * 4, rgbBits) > 0)
 			{
 				int[]	newBits = new int[bits];
 
