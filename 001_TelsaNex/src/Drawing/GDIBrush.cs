@@ -1,7 +1,7 @@
 /*
  * Wraps a native GDI brush, solid or pattern, whose handle is created in the constructor and owned
  * by the instance until Dispose or the finalizer deletes it. Clone builds a new native brush from
- * the stored color instead of sharing the handle, so every copy has to be disposed on its own.
+ * the stored color or pattern bitmap instead of sharing the handle, so every copy has to be disposed on its own.
  */
 using System;
 
@@ -21,12 +21,14 @@ namespace TelsaNex.Drawing
 		/// </summary>
 		private IntPtr _handle;
 		private GDIColor _color;
+		private GDIBitmap _bitmap;
 		private bool _disposed;
 
 		private GDIBrush(GDIBrush source)
 		{
 			_color = source._color;
-			_handle = NativeMethods.CreateSolidBrush(_color.Value);
+			_bitmap = source._bitmap;
+			_handle = _bitmap != null ? NativeMethods.CreatePatternBrush(_bitmap.Handle) : NativeMethods.CreateSolidBrush(_color.Value);
 		}
 		/// <summary>
 		/// Initializes a new instance of the <see cref="GDIBrush"/> class.
@@ -60,6 +62,7 @@ namespace TelsaNex.Drawing
 		{
 			// A pattern brush has no single color, so Color reports Empty.
 			_color = GDIColor.Empty;
+			_bitmap = bitmap;
 			_handle = NativeMethods.CreatePatternBrush(bitmap.Handle);
 		}
 
