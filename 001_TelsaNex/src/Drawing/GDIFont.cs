@@ -39,10 +39,24 @@ namespace TelsaNex.Drawing
 
 		private GDIFont(GDIFont font)
 		{
-			// The copy refers to the same native handle and ownership flag as the source; no new
-			// font is created.
+			// A borrowed handle is shared with the source; an owned handle is copied into a new
+			// native font that this instance owns.
 			_handle		= font._handle;
 			_assigned	= font._assigned;
+
+			if (!_assigned && _handle != IntPtr.Zero)
+			{
+				try
+				{
+					using (Font managed = Font.FromHfont(font._handle))
+						_handle	= managed.ToHfont();
+				}
+				catch
+				{
+					_handle		= NativeMethods.GetStockObject(17);
+					_assigned	= true;
+				}
+			}
 		}
 
 		public GDIFont(IntPtr handle)
