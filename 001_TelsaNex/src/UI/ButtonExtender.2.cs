@@ -120,6 +120,9 @@ namespace TelsaNex.UI
         case SM_NOTIFYDEFAULTBTN:
           SmNotifyDefaultBtn(ref m);
           break;
+        case Messages.BM_SETSTATE:
+          BmSetState(ref m);
+          break;
         default:
           base.WndProc(ref m);
           break;
@@ -532,7 +535,7 @@ namespace TelsaNex.UI
     protected override void InitializeControl(IntPtr handle)
     {
       base.InitializeControl(handle);
-      if (!ReferenceEquals(_control.Font, Control.DefaultFont))
+      if (_font == null && !ReferenceEquals(_control.Font, Control.DefaultFont))
       {
         _font = new GDIFont(_control.Font);
       }
@@ -557,9 +560,13 @@ namespace TelsaNex.UI
     {
       if (IsFlatStylesEnabled() && _renderer.OverrideControlColors)
       {
-        _borderColor = _control.FlatAppearance.BorderColor;
-        _mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
-        _mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+        if (!_flatColorsSaved)
+        {
+          _borderColor = _control.FlatAppearance.BorderColor;
+          _mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
+          _mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+          _flatColorsSaved = true;
+        }
         if (_borderColor.IsSystemColor)
         {
           _control.FlatAppearance.BorderColor = _renderer.GetSystemColor(_borderColor.ToKnownColor()).ToColor();
@@ -583,6 +590,8 @@ namespace TelsaNex.UI
         _control.FlatAppearance.MouseDownBackColor = _mouseDownColor;
         _control.FlatAppearance.MouseOverBackColor = _mouseOverColor;
       }
+
+      _flatColorsSaved = false;
     }
 
     #region fields
@@ -598,6 +607,7 @@ namespace TelsaNex.UI
     private Color _borderColor;
     private Color _mouseDownColor;
     private Color _mouseOverColor;
+    private bool _flatColorsSaved;
     private bool _hideAccel;
     private bool _hideFocus;
     private bool _uiState;
