@@ -53,6 +53,7 @@ namespace TelsaNex.UI
 		private Color _borderColor;
 		private Color _mouseDownColor;
 		private Color _mouseOverColor;
+		private bool _flatColorsSaved;
 		private bool _hideAccel;
 		private bool _hideFocus;
 		/// <summary>
@@ -165,6 +166,9 @@ namespace TelsaNex.UI
 					return;
 				case NativeMethods.WM_KILLFOCUS:
 					WmKillFocus(ref m);
+					return;
+				case NativeMethods.BM_SETSTATE:
+					BmSetState(ref m);
 					return;
 				case NativeMethods.WM_MOVE:
 					WmMove(ref m);
@@ -738,7 +742,7 @@ namespace TelsaNex.UI
 		{
 			base.InitializeControl(handle);
 
-			if (_control.Font != Control.DefaultFont)
+			if (_font == null && _control.Font != Control.DefaultFont)
 			{
 				_font = new GDIFont(_control.Font);
 			}
@@ -771,14 +775,18 @@ namespace TelsaNex.UI
 
 		private void UpdateFlatStyleColors()
 		{
-			// Saves the current colours, then replaces only the system colours with the renderer's
-			// themed equivalents; other colours keep their values.
+			// Saves the current colours once until they are restored, then replaces only the system
+			// colours with the renderer's themed equivalents; other colours keep their values.
 			if (IsFlatStylesEnabled() && _renderer.OverrideControlColors)
 			{
 				// Prepare override of flat style colors.
-				_borderColor = _control.FlatAppearance.BorderColor;
-				_mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
-				_mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+				if (!_flatColorsSaved)
+				{
+					_borderColor = _control.FlatAppearance.BorderColor;
+					_mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
+					_mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+					_flatColorsSaved = true;
+				}
 
 				if (_borderColor.IsSystemColor)
 				{
@@ -806,6 +814,8 @@ namespace TelsaNex.UI
 				_control.FlatAppearance.MouseDownBackColor = _mouseDownColor;
 				_control.FlatAppearance.MouseOverBackColor = _mouseOverColor;
 			}
+
+			_flatColorsSaved = false;
 		}
 
 		#endregion
