@@ -126,12 +126,12 @@ namespace TelsaNex.UI
             if ((_style & NativeMethods.BS_RIGHTBUTTON) == 0)
             {
                rcText.X += _renderer.ButtonSize.Width + 4;
-               if ((_style & NativeMethods.BS_TOP) != 0)
+               if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_TOP)
                {
                   drawFlags |= NativeMethods.DT_TOP;
                   buttonAlign = ContentAlignment.TopLeft;
                }
-               else if ((_style & NativeMethods.BS_BOTTOM) != 0)
+               else if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
                {
                   drawFlags |= NativeMethods.DT_BOTTOM;
                   buttonAlign = ContentAlignment.BottomLeft;
@@ -145,12 +145,12 @@ namespace TelsaNex.UI
             else
             {
                rcText.Right -= _renderer.ButtonSize.Width + 4;
-               if ((_style & NativeMethods.BS_TOP) != 0)
+               if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_TOP)
                {
                   drawFlags |= NativeMethods.DT_TOP;
                   buttonAlign = ContentAlignment.TopRight;
                }
-               else if ((_style & NativeMethods.BS_BOTTOM) != 0)
+               else if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
                {
                   drawFlags |= NativeMethods.DT_BOTTOM;
                   buttonAlign = ContentAlignment.BottomRight;
@@ -190,6 +190,7 @@ namespace TelsaNex.UI
 
       private void WmSetText(ref Win32ExtenderControl.Message m)
       {
+         base.WndProc(ref m);
          _text = Marshal.PtrToStringAuto(m.LParam);
          Redraw();
          m.Result = new IntPtr(1);
@@ -224,6 +225,7 @@ namespace TelsaNex.UI
  
          // Forward the notification to USER32
          base.WndProc(ref m);
+         Redraw();
       }
 
       private void BmSetState(ref Win32ExtenderControl.Message m)
@@ -262,12 +264,14 @@ namespace TelsaNex.UI
       {
          base.WndProc(ref m);
          _focused = true;
+         Redraw();
       }
 
       private void WmKillFocus(ref Win32ExtenderControl.Message m)
       {
          base.WndProc(ref m);
          _focused = false;
+         Redraw();
       }
 
       private void WmMouseMove(ref Win32ExtenderControl.Message m)
@@ -289,7 +293,7 @@ namespace TelsaNex.UI
             // We must receive the MOUSELEAVE message
             NativeMethods.TRACKMOUSEEVENT tME;
             tME = new NativeMethods.TRACKMOUSEEVENT();
-            tME.cbSize = 16;
+            tME.cbSize = (uint)Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
             tME.hwndTrack = m.HWnd;
             tME.dwFlags = NativeMethods.TME_LEAVE;
             tME.dwHoverTime = 0;
