@@ -177,11 +177,11 @@ namespace TelsaNex.UI
             r.X += (_renderer.ButtonSize.Width + 4);
             
             // Vertical alignment
-            if((_style & NativeMethods.BS_TOP)  != 0)
+            if((_style & (NativeMethods.BS_TOP|NativeMethods.BS_BOTTOM)) == NativeMethods.BS_TOP)
             {
               ca = System.Drawing.ContentAlignment.TopLeft;
             }
-            else if((_style & NativeMethods.BS_BOTTOM) != 0)
+            else if((_style & (NativeMethods.BS_TOP|NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
             {
               textFormat  |= (uint)NativeMethods.DT_BOTTOM;
               ca = System.Drawing.ContentAlignment.BottomLeft;
@@ -199,11 +199,11 @@ namespace TelsaNex.UI
             r.Right   -= (_renderer.ButtonSize.Width + 4);
 
             // Vertical alignment
-            if((_style & NativeMethods.BS_TOP) != 0)
+            if((_style & (NativeMethods.BS_TOP|NativeMethods.BS_BOTTOM)) == NativeMethods.BS_TOP)
             {
               ca = System.Drawing.ContentAlignment.TopRight;
             }
-            else if((_style & NativeMethods.BS_BOTTOM) != 0)
+            else if((_style & (NativeMethods.BS_TOP|NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
             {
               textFormat  |= (uint)NativeMethods.DT_BOTTOM;
               ca = System.Drawing.ContentAlignment.BottomRight;
@@ -264,8 +264,9 @@ namespace TelsaNex.UI
 
       private void WmSetText(ref Message m)
       {
-        // The message is not forwarded, so this stored copy is what gets painted; a null LParam
-        // gives a null string, and then no text is drawn.
+        // The native text is updated too; this stored copy is what gets painted, and a null
+        // LParam gives a null string, and then no text is drawn.
+        base.WndProc(ref m);
         _text = Marshal.PtrToStringAuto(m.LParam);
         Redraw();
         m.Result = (IntPtr)1;
@@ -302,6 +303,7 @@ namespace TelsaNex.UI
         }
 
         base.WndProc(ref m);
+        Redraw();
       }
 
       private void BmSetState(ref Message m)
@@ -341,15 +343,17 @@ namespace TelsaNex.UI
       private void WmSetFocus(ref Message m)
       {
         base.WndProc(ref m);
-        // Focus changes only update the flag; the focus rectangle appears or disappears on the
-        // next repaint.
+        // Focus changes update the flag and repaint, so the focus rectangle appears or
+        // disappears at once.
         _focused = true;
+        Redraw();
       }
 
       private void WmKillFocus(ref Message m)
       {
         base.WndProc(ref m);
         _focused = false;
+        Redraw();
       }
 
       private void WmMouseMove(ref Message m)
@@ -375,7 +379,7 @@ namespace TelsaNex.UI
         if(!_mouseTrack)
         {
           NativeMethods.TRACKMOUSEEVENT tme = new NativeMethods.TRACKMOUSEEVENT();
-          tme.cbSize      = 16;
+          tme.cbSize      = (uint)Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
           tme.hwndTrack   = m.HWnd;
           tme.dwFlags     = (uint)NativeMethods.TME.TME_LEAVE;
           tme.dwHoverTime = 0;
