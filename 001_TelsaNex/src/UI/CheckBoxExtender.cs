@@ -58,6 +58,7 @@ namespace TelsaNex.UI
                 case NativeMethods.WM_PRINTCLIENT:      WmPrintClient(ref m);   return;
                 case NativeMethods.WM_MOVE:             WmMove(ref m);          return;
                 case NativeMethods.WM_ENABLE:           WmEnable(ref m);        return;
+                case NativeMethods.BM_SETSTATE:         BmSetState(ref m);      return;
                 case NativeMethods.WM_MOUSEMOVE:        WmMouseMove(ref m);     return;
                 case NativeMethods.WM_MOUSELEAVE:       WmMouseLeave(ref m);    return;
                 case NativeMethods.WM_SETFOCUS:         WmSetFocus(ref m);      return;
@@ -746,7 +747,7 @@ namespace TelsaNex.UI
         {
             base.InitializeControl(handle);
 
-            if(_control.Font != Control.DefaultFont)
+            if(_font == null && _control.Font != Control.DefaultFont)
             {
                 _font = new GDIFont(_control.Font);
             }
@@ -776,10 +777,14 @@ namespace TelsaNex.UI
         {
             if (IsFlatStylesEnabled() && _renderer.OverrideControlColors)
             {
-                _borderColor = _control.FlatAppearance.BorderColor;
-                _checkedBackColor = _control.FlatAppearance.CheckedBackColor;
-                _mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
-                _mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+                if (!_flatColorsSaved)
+                {
+                    _borderColor = _control.FlatAppearance.BorderColor;
+                    _checkedBackColor = _control.FlatAppearance.CheckedBackColor;
+                    _mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
+                    _mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+                    _flatColorsSaved = true;
+                }
 
                 if (_borderColor.IsSystemColor)
                 {
@@ -812,6 +817,8 @@ namespace TelsaNex.UI
                 _control.FlatAppearance.MouseDownBackColor = _mouseDownColor;
                 _control.FlatAppearance.MouseOverBackColor = _mouseOverColor;
             }
+
+            _flatColorsSaved = false;
         }
 
         #endregion
@@ -831,6 +838,7 @@ namespace TelsaNex.UI
         private Color                   _mouseDownColor;
         private Color                   _mouseOverColor;
         private Color                   _checkedBackColor;
+        private bool                    _flatColorsSaved;
         private bool                    _focused;
         private bool                    _hideAccel;
         private bool                    _uiState;
