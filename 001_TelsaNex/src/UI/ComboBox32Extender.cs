@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using TelsaNex.Drawing;
 using TelsaNex.UI.Interop;
@@ -55,6 +56,14 @@ namespace TelsaNex.UI
 					WmMouseLeave(ref m);
 					break;
 
+				case (Int32) 0x0007 /*WM_SETFOCUS*/:
+					WmSetFocus(ref m);
+					break;
+
+				case (Int32) 0x0008 /*WM_KILLFOCUS*/:
+					WmKillFocus(ref m);
+					break;
+
 				case (Int32)WindowMessages.WM_LBUTTONUP:
 					WmLButtonUp(ref m);
 					break;
@@ -102,7 +111,7 @@ namespace TelsaNex.UI
 
 				GDISurface surface = _renderer.GetSurface(client.Size);
 
-				surface.FillRectangle(client, System.Drawing.Color.Red);
+				surface.FillRectangle(client, _renderer.BackColor);
 
 				OnPaint(surface, client, client);
 
@@ -243,7 +252,7 @@ namespace TelsaNex.UI
 				if (!_mouseTrack)
 				{
 					NativeMethods.TRACKMOUSEEVENT trackmouse = new NativeMethods.TRACKMOUSEEVENT();
-					trackmouse.cbSize = (UInt32) 16;
+					trackmouse.cbSize = (UInt32) Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
 					trackmouse.hwndTrack = m.HWnd;
 					trackmouse.dwFlags = 0x00000002 /*TME_LEAVE*/;
 					trackmouse.dwHoverTime = 0;
@@ -333,6 +342,10 @@ namespace TelsaNex.UI
 
 			_style = NativeHelper.GetWindowLongInt(Handle, WindowLong.GWL_STYLE);
 			_dropDownStyle = _style & 0x000F;
+
+			// a drop down list with an edit box is treated as a drop down
+			if (_editHWND != IntPtr.Zero && _dropDownStyle == ComboBoxStyles.CBS_DROPDOWNLIST)
+				_dropDownStyle = ComboBoxStyles.CBS_DROPDOWN;
 
 			// check ownerdrawn style
 			_ownerDrawn = ((_style & (0x00000020 | 0x00000010)) != 0);
