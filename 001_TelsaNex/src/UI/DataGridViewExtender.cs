@@ -323,12 +323,17 @@ namespace TelsaNex.UI
                         // that can PaintContent draw text and glyphs over the themed background.
                         surface.Detach(hdc);
                         e.Graphics.ReleaseHdc(hdc);
-                        e.PaintContent(e.CellBounds);
-                        // Handled makes the grid skip its own painting of this cell. Clearing hdc
-                        // marks it released, so the catch block won't release it again.
-                        e.Handled = true;
+                        // Clearing hdc marks it released, so the catch block won't release it again.
                         hdc = IntPtr.Zero;
+                        e.PaintContent(e.CellBounds);
+                        // Handled makes the grid skip its own painting of this cell.
+                        e.Handled = true;
                     }//surface
+                    else
+                    {
+                        e.Graphics.ReleaseHdc(hdc);
+                        hdc = IntPtr.Zero;
+                    }
                 }
             }//try
             catch
