@@ -200,7 +200,7 @@ namespace TelsaNex.UI {
 							_mouseState |= MouseState.Pressed;
 						else 
 							_mouseState = MouseState.None;
-						DrawButton((_mouseState == MouseState.Pressed ? DateTimeButtonStates.Pressed : DateTimeButtonStates.Normal));
+						DrawButton(((_mouseState & MouseState.Pressed) != 0 ? DateTimeButtonStates.Pressed : DateTimeButtonStates.Normal));
 					}
 				}
 			}
