@@ -20,6 +20,7 @@ namespace TelsaNex.UI
 		const int stateInternalStyleChanging = 16;
 		const int stateLayered = 32;
 		const int stateRgnUpdating = 64;
+		const int stateWindowRgn = 128;
 		const int SM_BORDERPADDING = 4;
 		const int SM_CXFRAME = 4;
 		const int SM_CYFRAME = 4;
@@ -178,7 +179,7 @@ namespace TelsaNex.UI
 			GDISurface mem = ((IRendererContext)_renderer).GetSurface(windowRect.Size);
 			if (_states[stateLayered])
 			{
-				Margins frameTH = Margins.FromLTRB(clientRect.Left, clientRect.Top, clientRect.Right, clientRect.Bottom);
+				Margins frameTH = Margins.FromLTRB(clientRect.Left, clientRect.Top, windowRect.Right - clientRect.Right, windowRect.Bottom - clientRect.Bottom);
 				mem.FillRectangle(new RectangleX(windowRect.Size), frameTH, _renderer.TransparentRegionColor);
 			}
 			NativeMethods.ExcludeClipRect(dc, clientRect.Left, clientRect.Top, clientRect.Right, clientRect.Bottom);
@@ -885,7 +886,7 @@ namespace TelsaNex.UI
 
 			if (_winStyles.Sizable)
 			{
-				_layout.BorderWidth = _renderer.FixedFrameWidth;
+				_layout.BorderWidth = _renderer.SizingFrameWidth;
 			}
 			else if (_winStyles.FixedFrame)
 			{
@@ -1194,13 +1195,14 @@ namespace TelsaNex.UI
 		{
 			if (!_winStyles.Caption)
 			{
-				if (_formRegion != IntPtr.Zero)
+				if (_formRegion != IntPtr.Zero || _states[stateWindowRgn])
 				{
 					NativeMethods.DeleteObject(_formRegion);
 					_formRegion = IntPtr.Zero;
 
 					// Restore window region to normal
 					NativeMethods.SetWindowRgn(Handle, IntPtr.Zero, true);
+					_states[stateWindowRgn] = false;
 				}
 			}
 			else
@@ -1227,8 +1229,10 @@ namespace TelsaNex.UI
 					NativeMethods.DeleteObject(_formRegion);
 					_formRegion = IntPtr.Zero;
 				}
-				_formRegion = rgn;
-				NativeMethods.SetWindowRgn(Handle, _formRegion, true);
+				// The window owns the region once it is set.
+				_formRegion = IntPtr.Zero;
+				NativeMethods.SetWindowRgn(Handle, rgn, true);
+				_states[stateWindowRgn] = rgn != IntPtr.Zero;
 			}
 		}
 
@@ -1257,6 +1261,8 @@ namespace TelsaNex.UI
 			if (_winStates.Maximized)
 			{
 				NativeMethods.SetWindowRgn(Handle, _formRegion, true);
+				_formRegion = IntPtr.Zero;
+				_states[stateWindowRgn] = true;
 			}
 		}
 
@@ -1513,7 +1519,8 @@ namespace TelsaNex.UI
 						for (int y = yTop; y < yBottom; ++y)
 						{
 							int j = y;
-							while ((Marshal.ReadInt32(new IntPtr(ptr + x * 4)) & 0x00FFFFFF) == keyColorRGB && j < yBottom)
+							ptr = ((IntPtr)surface.Buffer).ToInt64() + y * bufferWidth * 4;
+							while (j < yBottom && (Marshal.ReadInt32(new IntPtr(ptr + x * 4)) & 0x00FFFFFF) == keyColorRGB)
 							{
 								j++;
 								ptr += bufferWidth * 4;
@@ -1540,7 +1547,8 @@ namespace TelsaNex.UI
 						for (int y = yTop; y < yBottom; ++y)
 						{
 							int j = y;
-							while ((Marshal.ReadInt32(new IntPtr(ptr + x * 4)) & 0x00FFFFFF) == keyColorRGB && j < yBottom)
+							ptr = ((IntPtr)surface.Buffer).ToInt64() + y * bufferWidth * 4;
+							while (j < yBottom && (Marshal.ReadInt32(new IntPtr(ptr + x * 4)) & 0x00FFFFFF) == keyColorRGB)
 							{
 								j++;
 								ptr += bufferWidth * 4;
