@@ -606,8 +606,8 @@ namespace TelsaNex.UI {
 			base.WndProc(ref m);
 			int action = NativeHelper.LOWORD(m.WParam);
 			int state = NativeHelper.HIWORD(m.WParam);
-			bool hideFocus = false;
-			bool hideAccel = false;
+			bool hideFocus = _states[stateHideFocus];
+			bool hideAccel = _states[stateHideAccel];
 			if(action == HookManager.UIS_SET) {
 				if((state&HookManager.UISF_HIDEFOCUS) != 0) hideFocus = true;
 				if((state&HookManager.UISF_HIDEACCEL) != 0) hideAccel = true;
@@ -1214,10 +1214,10 @@ namespace TelsaNex.UI {
 					case HookManager.HTMINBUTTON:
 					case HookManager.HTMAXBUTTON:
 					case HookManager.HTHELP:
-						break;
-					default:
 						hitCode = HookManager.HTNOWHERE;
 						return;
+					default:
+						break;
 				}
 			}
 			if(!_winStyles.Sizable && hitCode >= HookManager.HTSIZEFIRST && hitCode <= HookManager.HTSIZELAST){
@@ -2334,7 +2334,12 @@ namespace TelsaNex.UI {
 				_formRegion = IntPtr.Zero;
 			}
             _formRegion = hRegion;
-		    NativeMethods.SetWindowRgn(_form.Handle, _formRegion, true);
+			IntPtr hWndRgn = IntPtr.Zero;
+			if(_formRegion != IntPtr.Zero) {
+				hWndRgn = NativeMethods.CreateRectRgn(0, 0, 0, 0);
+				NativeMethods.CombineRgn(hWndRgn, _formRegion, IntPtr.Zero, RegionCombineMode.RGN_COPY);
+			}
+		    NativeMethods.SetWindowRgn(_form.Handle, hWndRgn, true);
 		}
 
 		private void CreateLayeredRegion(RectangleX bounds) {
@@ -2360,7 +2365,12 @@ namespace TelsaNex.UI {
 			_formRegion = hRegion;
 			if(_winStates.Maximized) { 
 				if(_form.MaximumSize.IsEmpty) {
-                    NativeMethods.SetWindowRgn(_form.Handle, _formRegion, true);
+					IntPtr hWndRgn = IntPtr.Zero;
+					if(_formRegion != IntPtr.Zero) {
+						hWndRgn = NativeMethods.CreateRectRgn(0, 0, 0, 0);
+						NativeMethods.CombineRgn(hWndRgn, _formRegion, IntPtr.Zero, RegionCombineMode.RGN_COPY);
+					}
+                    NativeMethods.SetWindowRgn(_form.Handle, hWndRgn, true);
 				}
 				else {
 					NativeMethods.SetWindowRgn(_form.Handle, IntPtr.Zero, true);
@@ -2785,8 +2795,9 @@ namespace TelsaNex.UI {
 						foundPixel = false;
 						for(int j = btm; j < size; j++) {
 							int nextPos = j;
-							while((Marshal.ReadInt32(new IntPtr(ptr + (i*4)))& 0xFFFFFF) == rgbColor
-								&& nextPos < size) {
+							ptr = ((IntPtr) surface.Buffer).ToInt64() + j * (virtualWidth*4);
+							while(nextPos < size
+								&& (Marshal.ReadInt32(new IntPtr(ptr + (i*4)))& 0xFFFFFF) == rgbColor) {
 								nextPos++;
 								ptr += (virtualWidth*4);
 							}
@@ -2807,8 +2818,9 @@ namespace TelsaNex.UI {
 						foundPixel = false;
 						for(int j = btm; j < size; j++) {
 							int nextPos = j;
-							while((Marshal.ReadInt32(new IntPtr(ptr + (i*4))) & 0xFFFFFF) == rgbColor
-								&& nextPos < size) {
+							ptr = ((IntPtr) surface.Buffer).ToInt64() + j * (virtualWidth*4);
+							while(nextPos < size
+								&& (Marshal.ReadInt32(new IntPtr(ptr + (i*4))) & 0xFFFFFF) == rgbColor) {
 								nextPos++;
 								ptr += (virtualWidth*4);
 							}
