@@ -44,7 +44,7 @@ namespace TelsaNex.UI
             GDISurface surface = _renderer.GetSurface(client.Size);
 
             surface.SelectClip(target);
-            surface.FillRectangle(target, GDIColor.Red);
+            surface.FillRectangle(target, _renderer.BackColor);
             surface.BitBlt(m.WParam, target);
          }
          m.Result = new System.IntPtr(1);
