@@ -128,7 +128,7 @@ namespace TelsaNex.UI
 				else if (backColor.IsSystemColor)
 				{
 					NativeMethods.SetBkColor(dc, _renderer.GetSystemColor(backColor.ColorIndex).Value);
-					m.Result = _renderer.DisabledBkgrdBrush.Handle;
+					m.Result = _renderer.GetSystemBrush(backColor.ColorIndex).Handle;
 				}
 				// create custom brush
 				else
