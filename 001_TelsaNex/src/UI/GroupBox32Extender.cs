@@ -85,6 +85,7 @@ namespace TelsaNex.UI
 
         private void WmSetText(ref Message m)
         {
+            base.WndProc(ref m);
             _text = Marshal.PtrToStringAuto(m.LParam);
             Redraw();
             m.Result = new IntPtr(1);
@@ -109,6 +110,7 @@ namespace TelsaNex.UI
             }
 
             base.WndProc(ref m);
+            Redraw();
         }
 
         public override object Renderer {
