@@ -259,7 +259,7 @@ namespace TelsaNex.UI
 
 			if ((_pageSize >= 0) && (_pageSize <= _maximum) && (_maximum != _minimum) && (_track.Width > MINIMUM_THUMB_WIDTH))
 			{
-				int thumbWidth	= (_pageSize - 1) * _track.Width / (_maximum - _minimum);
+				int thumbWidth	= (int) ((long) (_pageSize - 1) * _track.Width / ((long) _maximum - _minimum));
 
 				if (thumbWidth < MINIMUM_THUMB_WIDTH)	thumbWidth = MINIMUM_THUMB_WIDTH;
 				if (thumbWidth > _track.Width)			thumbWidth = _track.Width;
@@ -268,7 +268,7 @@ namespace TelsaNex.UI
 
 				if (pos == 0) pos = 1;
 
-				int thumbPos = (_track.Width - thumbWidth) * (_position - _minimum) / pos;
+				int thumbPos = (int) ((long) (_track.Width - thumbWidth) * ((long) _position - _minimum) / pos);
 
 				if (_track.Left + thumbPos + thumbWidth > _track.Right)
 					thumbPos = _track.Width - thumbWidth;
