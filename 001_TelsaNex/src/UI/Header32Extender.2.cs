@@ -135,7 +135,7 @@ namespace TelsaNex.UI {
 
 			if(!_mouseTrack) {
 				NativeMethods.TRACKMOUSEEVENT tme = new NativeMethods.TRACKMOUSEEVENT();
-				tme.cbSize = 16u;
+				tme.cbSize = (uint)Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
 				tme.hwndTrack = m.HWnd;
 				tme.dwFlags = NativeMethods.TME_LEAVE;
 				tme.dwHoverTime = 0;
