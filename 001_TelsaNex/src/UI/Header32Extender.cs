@@ -251,7 +251,7 @@ namespace TelsaNex.UI
         if(!_mouseTrack)
         {
           NativeMethods.TRACKMOUSEEVENT tme = new NativeMethods.TRACKMOUSEEVENT();
-          tme.cbSize      = 16;
+          tme.cbSize      = (uint)Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
           tme.hwndTrack   = m.HWnd;
           tme.dwFlags     = (uint)NativeMethods.TME.TME_LEAVE;
           tme.dwHoverTime = 0;
