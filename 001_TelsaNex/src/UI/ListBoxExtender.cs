@@ -120,6 +120,18 @@ namespace TelsaNex.UI
 					this.WmPaint(ref m);
 					break;
 
+				case NativeConstants.WM_PRINTCLIENT:
+					this.WmPrintClient(ref m);
+					break;
+
+				case NativeConstants.WM_LBUTTONDOWN:
+					this.WmLButtonDown(ref m);
+					break;
+
+				case NativeConstants.WM_LBUTTONUP:
+					this.WmLButtonUp(ref m);
+					break;
+
 				case SM_UPDATEFRAME:
 					this.SmUpdateFrame(ref m);
 					break;
