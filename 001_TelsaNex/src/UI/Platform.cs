@@ -22,7 +22,7 @@ namespace TelsaNex.UI
             osvi.dwOSVersionInfoSize = 
                 System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.OSVERSIONINFO));
             NativeMethods.GetVersionExW(ref osvi);
-            SystemEvents.UserPreferenceChanging += new UserPreferenceChangingEventHandler(SystemEvents_UserPreferenceChanging);
+            SystemEvents.UserPreferenceChanged += new UserPreferenceChangedEventHandler(SystemEvents_UserPreferenceChanged);
 
             _platformID = osvi.dwPlatformId;
             _majorVer = osvi.dwMajorVersion;
@@ -33,7 +33,7 @@ namespace TelsaNex.UI
                 if ((_majorVer > 5) || ((_majorVer == 5) && (_minorVer >= 1)))
                 {
                     _appThemed = NativeMethods.IsAppThemed();
-                    if (_majorVer == 6 && _minorVer >= 0)
+                    if (_majorVer >= 6)
                     {
                         NativeMethods.DwmIsCompositionEnabled(out _dwmEnabled);
                     }
@@ -41,14 +41,14 @@ namespace TelsaNex.UI
             }
         }
 
-        private static void SystemEvents_UserPreferenceChanging(object sender, UserPreferenceChangingEventArgs e)
+        private static void SystemEvents_UserPreferenceChanged(object sender, UserPreferenceChangedEventArgs e)
         {
             if (_platformID == VER_PLATFORM_WIN32_NT)
             {
                 if ((_majorVer > 5) || ((_majorVer == 5) && (_minorVer >= 1)))
                 {
                     _appThemed = NativeMethods.IsAppThemed();
-                    if (_majorVer == 6 && _minorVer >= 0)
+                    if (_majorVer >= 6)
                     {
                         NativeMethods.DwmIsCompositionEnabled(out _dwmEnabled);
                     }
@@ -145,7 +145,7 @@ namespace TelsaNex.UI
 		{ 
 			get 
 			{return (_platformID == VER_PLATFORM_WIN32_NT && 
-					 (_majorVer == 6 && _minorVer >= 0));
+					 (_majorVer >= 6));
 			}
 		}
         
