@@ -121,9 +121,9 @@ namespace TelsaNex.UI
                 {
                     format.X += (_renderer.ButtonSize.Width + 4);
 
-                    if ((_style & NativeMethods.BS_TOP) != 0)
+                    if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_TOP)
                         textAlign = ContentAlignment.TopLeft;
-                    else if ((_style & NativeMethods.BS_BOTTOM) != 0)
+                    else if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
                     {
                         textFormat |= NativeMethods.DT_BOTTOM;
                         textAlign = ContentAlignment.BottomLeft;
@@ -138,9 +138,9 @@ namespace TelsaNex.UI
                 {
                     format.Right -= (_renderer.ButtonSize.Width + 4);
 
-                    if ((_style & NativeMethods.BS_TOP) != 0)
+                    if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_TOP)
                         textAlign = ContentAlignment.TopRight;
-                    else if ((_style & NativeMethods.BS_BOTTOM) != 0)
+                    else if ((_style & (NativeMethods.BS_TOP | NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
                     {
                         textFormat |= NativeMethods.DT_BOTTOM;
                         textAlign = ContentAlignment.BottomRight;
@@ -176,6 +176,7 @@ namespace TelsaNex.UI
 
         private void WmSetText(ref Win32ExtenderControl.Message m)
         {
+            base.WndProc(ref m);
             _text = Marshal.PtrToStringAuto(m.LParam);
             Redraw();
             m.Result = new IntPtr(1);
@@ -201,6 +202,7 @@ namespace TelsaNex.UI
                     _hideFocus = false;
             }
             base.WndProc(ref m);
+            Redraw();
         }
 
         private void BmSetState(ref Win32ExtenderControl.Message m)
@@ -232,12 +234,14 @@ namespace TelsaNex.UI
         {
             base.WndProc(ref m);
             _focused = true;
+            Redraw();
         }
 
         private void WmKillFocus(ref Win32ExtenderControl.Message m)
         {
             base.WndProc(ref m);
             _focused = false;
+            Redraw();
         }
 
         private void WmMouseMove(ref Win32ExtenderControl.Message m)
@@ -258,7 +262,7 @@ namespace TelsaNex.UI
                 NativeMethods.TRACKMOUSEEVENT tme;
 
                 tme = new NativeMethods.TRACKMOUSEEVENT();
-                tme.cbSize = 16;
+                tme.cbSize = (uint)Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
                 tme.hwndTrack = m.HWnd;
                 tme.dwFlags = NativeMethods.TME_LEAVE;
                 tme.dwHoverTime = 0;
