@@ -22,6 +22,7 @@ namespace TelsaNex.UI
 		private Color _mouseDownColor;
 		private Color _mouseOverColor;
 		private Color _checkedBackColor;
+		private bool _flatColorsSaved;
 		private bool _hideAccel = true, _hideFocus = false;
 		private bool _uiState, _focused, _mouseTrack;
 
@@ -69,6 +70,12 @@ namespace TelsaNex.UI
 					break;
 				case NativeMethods.WM_KILLFOCUS:
 					WmKillFocus(ref m);
+					break;
+				case NativeMethods.BM_SETSTATE:
+					BmSetState(ref m);
+					break;
+				case NativeMethods.WM_ENABLE:
+					WmEnable(ref m);
 					break;
 				case NativeMethods.WM_MOUSEMOVE:
 					WmMouseMove(ref m);
@@ -512,7 +519,7 @@ namespace TelsaNex.UI
 		{
 			base.InitializeControl(handle);
 
-			if (_control.Font != Control.DefaultFont)
+			if (_font == null && _control.Font != Control.DefaultFont)
 				_font = new GDIFont(_control.Font);
 
 			_focused = _control.Focused;
@@ -541,10 +548,14 @@ namespace TelsaNex.UI
 		{
 			if (IsFlatStylesEnabled() && _renderer.OverrideControlColors)
 			{
-				_borderColor = _control.FlatAppearance.BorderColor;
-				_checkedBackColor = _control.FlatAppearance.CheckedBackColor;
-				_mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
-				_mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+				if (!_flatColorsSaved)
+				{
+					_borderColor = _control.FlatAppearance.BorderColor;
+					_checkedBackColor = _control.FlatAppearance.CheckedBackColor;
+					_mouseDownColor = _control.FlatAppearance.MouseDownBackColor;
+					_mouseOverColor = _control.FlatAppearance.MouseOverBackColor;
+					_flatColorsSaved = true;
+				}
 
 				if (_borderColor.IsSystemColor)
 					_control.FlatAppearance.BorderColor = ((IRendererContext)_renderer).GetSystemColor(_borderColor.ToKnownColor()).ToColor();
@@ -569,6 +580,8 @@ namespace TelsaNex.UI
 				_control.FlatAppearance.MouseDownBackColor = _mouseDownColor;
 				_control.FlatAppearance.MouseOverBackColor = _mouseOverColor;
 			}
+
+			_flatColorsSaved = false;
 		}
 	}
 }
