@@ -146,6 +146,13 @@ namespace TelsaNex.UI
 			if (this.IsHandleCreated)
 			{
 				_control.BackColor = _backColor;
+				// The colour table still holds the skin's colours here, so the window colour is restored
+				// as the system's own (wParam 1).
+				GDIColor backColor = new GDIColor(_backColor);
+				if (backColor.ColorIndex == KnownColor.Window)
+					NativeMethods.SendMessageW(this.Handle, NativeMethods.EM_SETBKGNDCOLOR, 1, 0);
+				else
+					NativeMethods.SendMessageW(this.Handle, NativeMethods.EM_SETBKGNDCOLOR, 0, backColor.Value);
 				_control.ForeColor = _foreColor;
 			}
 		}
