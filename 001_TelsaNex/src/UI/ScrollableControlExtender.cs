@@ -531,6 +531,7 @@ namespace TelsaNex.UI
         protected void RestoreScrollbars()
         {
             SCROLLINFO lpsi = new SCROLLINFO();
+            lpsi.cbSize = (uint)Marshal.SizeOf(typeof(SCROLLINFO));
 
             //Stop keeping track of scroll bar attributes.
             HookManager.UnHookScrollBars(this);
@@ -730,6 +731,29 @@ namespace TelsaNex.UI
         void WmNcCalcSize(ref Message m)
         {
             NativeMethods.NCCALCSIZE_PARAMS ncsize = new NativeMethods.NCCALCSIZE_PARAMS();
+
+            // With wParam false, lParam points to a single rectangle in parent coordinates.
+            if (m.WParam == IntPtr.Zero)
+            {
+                int left = Marshal.ReadInt32(m.LParam, 0);
+                int top = Marshal.ReadInt32(m.LParam, 4);
+                int right = Marshal.ReadInt32(m.LParam, 8);
+                int bottom = Marshal.ReadInt32(m.LParam, 12);
+
+                RectangleX single = new RectangleX(right - left, bottom - top);
+                RectangleX singleClient = single;
+
+                OnNcCalcSize(single, ref singleClient);
+                singleClient.Offset(left, top);
+
+                Marshal.WriteInt32(m.LParam, 0, singleClient.Left);
+                Marshal.WriteInt32(m.LParam, 4, singleClient.Top);
+                Marshal.WriteInt32(m.LParam, 8, singleClient.Right);
+                Marshal.WriteInt32(m.LParam, 12, singleClient.Bottom);
+
+                m.Result = IntPtr.Zero;
+                return;
+            }
             ncsize = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
 
             RectangleX rect = NativeHelper.ToRectangle(ncsize.rgrc1);
