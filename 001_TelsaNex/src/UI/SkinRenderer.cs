@@ -114,8 +114,8 @@ namespace TelsaNex.UI
 
     private ToolStripRenderer _toolStripRenderer;
     /// <summary>
-    /// Every member reads its parts, metrics and fonts through this reference. FlipTabSkin and
-    /// DrawCaptionText also write into its parts, so those changes are seen by every later call.
+    /// Every member reads its parts, metrics and fonts through this reference. FlipTabSkin also
+    /// writes into its parts, so those changes are seen by every later call.
     /// </summary>
     private VisualStyleSkin _skin;
     /// <summary>
@@ -681,7 +681,7 @@ namespace TelsaNex.UI
     {
       get
       {
-        RectangleX rect = VisualStyleRenderer.GetImageRectangle(_skin.CheckBox.Element);
+        RectangleX rect = VisualStyleRenderer.GetImageRectangle(_skin.RadioButton.Element);
         int width = Math.Max(_skin.Metrics.MenuCheckSize, rect.Width);
         int height = Math.Max(_skin.Metrics.MenuCheckSize, rect.Height);
         return new Size(width, height);
@@ -3120,7 +3120,8 @@ namespace TelsaNex.UI
       }
 
       // Clearing the content margins makes the text fill the given layout rectangle exactly. The
-      // change is written into the shared skin part and stays there for later calls.
+      // part's own margins are saved first and put back after drawing.
+      Margins savedMargins = formPart.ContentMargins;
       formPart.ContentMargins = Margins.Empty;
 
       // Shadows are drawn only for active captions, and only when the renderer-wide shadow option
@@ -3128,6 +3129,7 @@ namespace TelsaNex.UI
       bool enableTextShadow = (state == FormStates.Active) ? _enableTextShadow : false;
 
 	    VisualStyleRenderer.DrawText(surface, formPart, layout, font, text, format, enableTextShadow, color);
+      formPart.ContentMargins = savedMargins;
     }
 
     //******************************************************************
