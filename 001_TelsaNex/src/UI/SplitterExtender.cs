@@ -146,10 +146,15 @@ namespace TelsaNex.UI
       else
       {
         NativeMethods.NCCALCSIZE_PARAMS param = new NativeMethods.NCCALCSIZE_PARAMS();
-        // lParam holds NCCALCSIZE_PARAMS. rgrc1 is deflated by the single or 3D border width from
+        // lParam holds NCCALCSIZE_PARAMS when wParam is non-zero, otherwise a single rectangle that
+        // stands for rgrc1. rgrc1 is deflated by the single or 3D border width from
         // SystemInformation and written back, which leaves that band as non-client area for
         // WmNcPaint to draw.
-        param = (NativeMethods.NCCALCSIZE_PARAMS) Marshal.PtrToStructure(m.LParam, typeof (NativeMethods.NCCALCSIZE_PARAMS));
+        bool isParams = m.WParam != IntPtr.Zero;
+        if (isParams)
+          param = (NativeMethods.NCCALCSIZE_PARAMS) Marshal.PtrToStructure(m.LParam, typeof (NativeMethods.NCCALCSIZE_PARAMS));
+        else
+          param.rgrc1 = (NativeMethods.RECT) Marshal.PtrToStructure(m.LParam, typeof (NativeMethods.RECT));
         RectangleX bounds = NativeHelper.ToRectangle(param.rgrc1);
         if (_control.BorderStyle == BorderStyle.FixedSingle)
         {
@@ -161,6 +166,12 @@ namespace TelsaNex.UI
           bounds.Deflate(System.Windows.Forms.SystemInformation.Border3DSize.Width);
         }
         param.rgrc1 = NativeHelper.FromRectangle(bounds);
+        if (!isParams)
+        {
+          Marshal.StructureToPtr(param.rgrc1, m.LParam, false);
+          m.Result = IntPtr.Zero;
+          return;
+        }
         Marshal.StructureToPtr(param, m.LParam, false);
         m.Result = (IntPtr) (WVR_VALIDRECTS | WVR_VREDRAW);
       }
