@@ -85,7 +85,7 @@ namespace TelsaNex.UI
 
 				if (clip.IsValid)
 				{
-					RectangleX client = NativeHelper.GetWindowRect(m.HWnd);
+					RectangleX client = NativeHelper.GetClientRect(m.HWnd);
 					GDISurface surface = ((IRendererContext)_renderer).GetSurface(client.Size);
 					// The clip limits drawing to the update rectangle, and the finished frame is
 					// then blitted from the surface to the window DC.
@@ -298,6 +298,7 @@ namespace TelsaNex.UI
 			base.InitializeControl(handle);
 
 			// create font
+			if (_font!=null) { _font.Dispose(); _font = null; }
 			if (_control.Font != StatusBar.DefaultFont)
 			{
 				_font = new GDIFont(_control.Font);
