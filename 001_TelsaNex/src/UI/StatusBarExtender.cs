@@ -84,9 +84,9 @@ namespace TelsaNex.UI {
 				// An empty update region skips painting, but EndPaint still runs so it stays
 				// paired with BeginPaint.
 				if(dirty.IsValid) {
-					// This path sizes the surface from NativeHelper.GetWindowRect, while the
-					// wParam and WM_PRINTCLIENT paths use GetClientRect.
-					RectangleX rect = NativeHelper.GetWindowRect(m.HWnd);
+					// This path sizes the surface from NativeHelper.GetClientRect, like the
+					// wParam and WM_PRINTCLIENT paths.
+					RectangleX rect = NativeHelper.GetClientRect(m.HWnd);
 					GDISurface surface = _renderer.GetSurface(rect.Size);
 
 					// select clip rectangle
@@ -276,6 +276,11 @@ namespace TelsaNex.UI {
 		/// </summary>
 		protected override void InitializeControl(IntPtr handle) {
 			base.InitializeControl(handle);
+
+			if(_font != null) {
+				_font.Dispose();
+				_font = null;
+			}
 
 			if(_control.Font != Control.DefaultFont) {
 				_font = new GDIFont(_control.Font);
