@@ -30,6 +30,8 @@ namespace TelsaNex.UI
 
     private RectangleX _displayRect;
 
+    private RectangleX _displayBounds;
+
     /// <summary>
     /// Text cache filled lazily by GetTabText, indexed by tab position, with 16 entries, so only
     /// indexes 0 through 15 can be cached.
@@ -113,7 +115,7 @@ namespace TelsaNex.UI
             {
               state = TabItemStates.Disabled;
             }
-            else if (!_hotTrack && rect.Contains(_mousePos) && _mousePos.X >= 0 && _mousePos.Y >= 0)
+            else if (_hotTrack && rect.Contains(_mousePos) && _mousePos.X >= 0 && _mousePos.Y >= 0)
             {
               state = TabItemStates.Hot;
             }
@@ -257,12 +259,12 @@ namespace TelsaNex.UI
 
     private RectangleX GetDisplayRectangle ()
     {
-      if (!_displayRect.IsEmpty)
-        return _displayRect;
-
       // The window bounds are in screen coordinates. TCM_ADJUSTRECT with wParam 0 shrinks them in
       // place to the area where pages are shown.
       RectangleX bounds = NativeHelper.GetWindowBounds(Handle);
+      if (!_displayRect.IsEmpty && bounds.Width == _displayBounds.Width && bounds.Height == _displayBounds.Height)
+        return _displayRect;
+      _displayBounds = bounds;
       NativeMethods.RECT dr = NativeHelper.FromRectangle(bounds);
 
       NativeMethods.SendMessageW(Handle, TCM_ADJUSTRECT, 0, ref dr);
@@ -301,7 +303,7 @@ namespace TelsaNex.UI
 
     private string GetTabText (int index)
     {
-      if (_tabText[index] != null)
+      if (index < _tabText.Length && _tabText[index] != null)
         return _tabText[index];
 
       NativeMethods.TCITEM item = new NativeMethods.TCITEM();
@@ -313,9 +315,10 @@ namespace TelsaNex.UI
       item.cchTextMax = MAX_TEXTLENGTH - 1;
 
       NativeMethods.SendMessageW(Handle, TCM_GETITEMW, index, ref item);
-      _tabText[index] = item.pszText;
+      if (index < _tabText.Length)
+        _tabText[index] = item.pszText;
 
-      return _tabText[index];  
+      return item.pszText;  
     }
 
     private const int TAB_BORDER_MARGIN = 4;
