@@ -103,7 +103,7 @@ namespace TelsaNex.UI
                     IntPtr hDC = NativeMethods.BeginPaint(m.HWnd, out ps);
                     RectangleX clip = NativeHelper.ToRectangle(ps.rcPaint);
                     if (clip.IsValid) {
-                        RectangleX client = NativeHelper.GetWindowRect(m.HWnd);
+                        RectangleX client = NativeHelper.GetClientRect(m.HWnd);
                         GDISurface buf = ((IRendererContext)this._renderer!).GetSurface(client.Size);
                         buf.SelectClip(clip);
                         OnPaint(buf, client, clip);
@@ -324,7 +324,7 @@ namespace TelsaNex.UI
                 style |= TCS_HOTTRACK;
                 NativeHelper.SetWindowLong(handle, WindowLong.GWL_STYLE, style);
             }
-            if (!ReferenceEquals(_control.Font, Control.DefaultFont)) {
+            if (_font == null && !ReferenceEquals(_control.Font, Control.DefaultFont)) {
                 _font = new GDIFont(_control.Font);
             }
             _focused = _control.Focused;
