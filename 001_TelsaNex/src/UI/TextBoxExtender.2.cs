@@ -81,6 +81,7 @@ namespace TelsaNex.UI
             surface.DrawRectangle(rcClient, _renderer.GetSystemColor(SystemColorIndex.WindowFrame));
               
             surface.Detach(hDC);
+            NativeMethods.ReleaseDC(m.HWnd, hDC);
          }
       }
 
@@ -143,7 +144,7 @@ namespace TelsaNex.UI
             {
                // A system color is used
                NativeMethods.SetBkColor(hDC, _renderer.GetSystemColor(backColor.ColorIndex).Value);
-               m.Result = _renderer.DisabledBkgrdBrush.Handle;
+               m.Result = _renderer.GetSystemBrush(backColor.ColorIndex).Handle;
             }
             else
             {
