@@ -105,6 +105,7 @@ namespace TelsaNex.UI
 				surface.Attach(hDC);
 				surface.DrawRectangle(client, ((IRendererContext) _renderer).GetSystemColor(SystemColorIndex.WindowFrame));
 				surface.Detach(hDC);
+				NativeMethods.ReleaseDC(m.HWnd, hDC);
 			}
 		}
 
@@ -155,7 +156,7 @@ namespace TelsaNex.UI
 				else if (backColor.IsSystemColor)
 				{
 					NativeMethods.SetBkColor(hDC, ((IRendererContext) _renderer).GetSystemColor(backColor.ColorIndex).Value);
-					m.Result = _renderer.DisabledBkgrdBrush.Handle;
+					m.Result = ((IRendererContext) _renderer).GetSystemBrush(backColor.ColorIndex).Handle;
 				}
 				else
 				{
