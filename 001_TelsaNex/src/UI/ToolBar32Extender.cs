@@ -128,7 +128,7 @@ namespace TelsaNex.UI {
 
 							for(int i=0;i< seperators.Length;i++) {
 								if((_style & NativeConst.TBSTYLE_TRANSPARENT) != 0) {
-									surface.FillRectangle(paintRect, _renderer.BkgrdBrush);
+									surface.FillRectangle(seperators[i], _renderer.BkgrdBrush);
 								}
 								else {
 									_renderer.DrawBackground(surface, seperators[i], ToolBarStates.Normal);
@@ -278,7 +278,7 @@ namespace TelsaNex.UI {
 				NativeMethods.TBBUTTONINFO button = GetButtonInfo(i);
 				if((button.fsStyle & NativeConst.TBSTYLE_SEP) != 0) {
 					if(temp == null) {
-						temp = new RectangleX[MAX_BUTTON_SEPERATORS];
+						temp = new RectangleX[buttonCount];
 					}
 					temp[count++] = GetButtonRect(i);
 				}
@@ -461,6 +461,11 @@ namespace TelsaNex.UI {
 		}
 
 		private NativeMethods.TBBUTTONINFO GetButtonInfo(int index) {
+			if(index >= _buttons.Length) {
+				NativeMethods.TBBUTTONINFO[] grown = new NativeMethods.TBBUTTONINFO[Math.Max(index + 1, _buttons.Length * 2)];
+				Array.Copy(_buttons, grown, _buttons.Length);
+				_buttons = grown;
+			}
 			if(_buttons[index].lParam == IntPtr.Zero) {
 				NativeMethods.TBBUTTONINFO button = new NativeMethods.TBBUTTONINFO();
 				button.cbSize = Marshal.SizeOf(typeof(NativeMethods.TBBUTTONINFO));
