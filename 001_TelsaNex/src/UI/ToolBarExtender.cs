@@ -285,8 +285,9 @@ namespace TelsaNex.UI {
                 if (button.Enabled) {
                     NativeMethods.ImageList_Draw(_control.ImageList.Handle, imageIndex, surface.Handle, bounds.X + (imageBounds.Width - size.Width) / 2, bounds.Y + (imageBounds.Height - size.Height) / 2, (int)NativeMethods.ImageListDrawFlags.Normal);
                 } else {
-                    using (System.Drawing.Graphics graphics = surface.CreateGraphics(false)) {
-                        ControlPaint.DrawImageDisabled(graphics, _control.ImageList.Images[imageIndex], bounds.X + (imageBounds.Width - size.Width) / 2, bounds.Y + (imageBounds.Height - size.Height) / 2, System.Drawing.Color.Transparent);
+                    using (System.Drawing.Graphics graphics = surface.CreateGraphics(false))
+                    using (System.Drawing.Image image = _control.ImageList.Images[imageIndex]) {
+                        ControlPaint.DrawImageDisabled(graphics, image, bounds.X + (imageBounds.Width - size.Width) / 2, bounds.Y + (imageBounds.Height - size.Height) / 2, System.Drawing.Color.Transparent);
                     }
                 }
             }
