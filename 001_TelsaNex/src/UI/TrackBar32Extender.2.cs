@@ -102,7 +102,7 @@ namespace TelsaNex.UI
 						if (dra.rc.IsValid)
 						{
 							RectangleX tickRect = NativeHelper.ToRectangle (dra.rc);
-							TrackBarParts tbParts = ((_style & NativeConstants.TBS_VERT) == 0) ? TrackBarParts.Ticks : TrackBarParts.TicksVert;
+							TrackBarParts tbParts = ((_style & NativeConstants.TBS_VERT) == 0) ? TrackBarParts.Track : TrackBarParts.TrackVert;
 							_renderer.DrawTrackBar (surface, tickRect, tbParts, TrackBarStates.Normal);
 						}
 						m.Result = new IntPtr (NativeConstants.CDRF_SKIPDEFAULT);
