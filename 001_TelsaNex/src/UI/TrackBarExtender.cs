@@ -85,7 +85,7 @@ namespace TelsaNex.UI
 
 		void control_ParentChanged(object sender, EventArgs e)
 		{
-			if (_control.Parent != null && _drawTransparent)
+			if (_control.Parent != null)
 			{
 				_drawTransparent = (_control.Parent is TabPage || _control.Parent is GroupBox);
 			}
