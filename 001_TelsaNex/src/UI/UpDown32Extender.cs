@@ -99,14 +99,20 @@ namespace TelsaNex.UI
 		private void WmNcCalcSize (ref Message m)
 		{
 			NativeMethods.NCCALCSIZE_PARAMS calcSize = new NativeMethods.NCCALCSIZE_PARAMS ();
-			calcSize = (NativeMethods.NCCALCSIZE_PARAMS)System.Runtime.InteropServices.Marshal.PtrToStructure (m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
+			if (m.WParam == IntPtr.Zero)
+				calcSize.rgrc1 = (NativeMethods.RECT)System.Runtime.InteropServices.Marshal.PtrToStructure (m.LParam, typeof(NativeMethods.RECT));
+			else
+				calcSize = (NativeMethods.NCCALCSIZE_PARAMS)System.Runtime.InteropServices.Marshal.PtrToStructure (m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
             
 			if (_isDatePicker == false)
 				calcSize.rgrc1.left += 2;
 
 			_layout.PerformLayout (new RectangleX(calcSize.rgrc1.Width, calcSize.rgrc1.Height));
 
-			System.Runtime.InteropServices.Marshal.StructureToPtr (calcSize, m.LParam, false);
+			if (m.WParam == IntPtr.Zero)
+				System.Runtime.InteropServices.Marshal.StructureToPtr (calcSize.rgrc1, m.LParam, false);
+			else
+				System.Runtime.InteropServices.Marshal.StructureToPtr (calcSize, m.LParam, false);
 
 			base.WndProc (ref m);
 		}
@@ -234,7 +240,7 @@ namespace TelsaNex.UI
 			if (_mouseTrack == false)
 			{
 				NativeMethods.TRACKMOUSEEVENT tme = new NativeMethods.TRACKMOUSEEVENT();
-				tme.cbSize		= 16;
+				tme.cbSize		= (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
 				tme.hwndTrack	= m.HWnd;
 				tme.dwFlags		= NativeConstants.TME_LEAVE;
 				tme.dwHoverTime	= 0;
