@@ -204,7 +204,7 @@ namespace TelsaNex.UI
 					if (backColor.IsSystemColor)
 					{
 						NativeMethods.SetBkColor (hdc, _renderer.GetSystemColor(backColor.ColorIndex).Value);
-						m.Result = _renderer.DisabledBkgrdBrush.Handle;
+						m.Result = _renderer.GetSystemBrush(backColor.ColorIndex).Handle;
 					}
 					else
 					{
@@ -265,7 +265,10 @@ namespace TelsaNex.UI
 			}
 
 			NativeMethods.NCCALCSIZE_PARAMS calcSize = new NativeMethods.NCCALCSIZE_PARAMS ();
-			calcSize = (NativeMethods.NCCALCSIZE_PARAMS)System.Runtime.InteropServices.Marshal.PtrToStructure (m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
+			if (m.WParam == IntPtr.Zero)
+				calcSize.rgrc1 = (NativeMethods.RECT)System.Runtime.InteropServices.Marshal.PtrToStructure (m.LParam, typeof(NativeMethods.RECT));
+			else
+				calcSize = (NativeMethods.NCCALCSIZE_PARAMS)System.Runtime.InteropServices.Marshal.PtrToStructure (m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
           
 			// Inflate the clientArea by our border widths.
 			RectangleX clientRectangle = NativeHelper.ToRectangle (calcSize.rgrc1);
@@ -283,7 +286,10 @@ namespace TelsaNex.UI
 			calcSize.rgrc1 = NativeHelper.FromRectangle (clientRectangle);
 
 			//Notify the actual resize
-			System.Runtime.InteropServices.Marshal.StructureToPtr (calcSize, m.LParam, false);
+			if (m.WParam == IntPtr.Zero)
+				System.Runtime.InteropServices.Marshal.StructureToPtr (calcSize.rgrc1, m.LParam, false);
+			else
+				System.Runtime.InteropServices.Marshal.StructureToPtr (calcSize, m.LParam, false);
             
 			m.Result = new IntPtr (0x600);
 		}
