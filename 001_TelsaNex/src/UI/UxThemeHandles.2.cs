@@ -33,26 +33,26 @@ namespace TelsaNex.UI
                 _themeState = STATE_NOTTHEMED;
             }
 
-            SystemEvents.UserPreferenceChanging += new UserPreferenceChangingEventHandler(OnUserPreferenceChanging);
+            SystemEvents.UserPreferenceChanged += new UserPreferenceChangedEventHandler(OnUserPreferenceChanged);
         }
 
         private static IThemeHandle GetHandle(ThemeClass themeClass)
         {
             if (_cacheDirty)
             {
-                RefreshCache();
                 _cacheDirty = false;
+                RefreshCache();
             }
 
             if (_handles[(int)themeClass] == null)
             {
                 lock (_synchObject)
                 {
-                    if (_themeState == STATE_THEMED)
+                    if (_handles[(int)themeClass] == null && _themeState == STATE_THEMED)
                     {
                         _handles[(int)themeClass] = new ThemeHandle(themeClass);
                     }
-                    else
+                    else if (_handles[(int)themeClass] == null)
                     {
                         _handles[(int)themeClass] = new PseudoHandle(themeClass);
                     }
@@ -86,7 +86,7 @@ namespace TelsaNex.UI
             }
         }
 
-        private static void OnUserPreferenceChanging(object sender, UserPreferenceChangingEventArgs ea)
+        private static void OnUserPreferenceChanged(object sender, UserPreferenceChangedEventArgs ea)
         {
             if (ea.Category == UserPreferenceCategory.VisualStyle)
             {
