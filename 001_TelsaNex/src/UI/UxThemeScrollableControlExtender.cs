@@ -72,10 +72,15 @@ namespace TelsaNex.UI {
         private void WmNcCalcSize(ref System.Windows.Forms.Message m) {
             NativeMethods.NCCALCSIZE_PARAMS nc_params;
             nc_params = new NativeMethods.NCCALCSIZE_PARAMS();
+            // When wParam is zero, lParam points to a single rectangle, which stands for rgrc1.
+            bool singleRect = (m.WParam == IntPtr.Zero);
 
             // The parameters are read before DefWndProc runs, so the layout works from the
             // rectangle as it was passed in, not as the default handler changed it.
-            nc_params = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
+            if (singleRect)
+                nc_params.rgrc1 = (NativeMethods.RECT)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.RECT));
+            else
+                nc_params = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
             DefWndProc(ref m);
     
             // The layout runs at origin (0,0) with the window's size, and its result is shifted
@@ -89,8 +94,11 @@ namespace TelsaNex.UI {
             nc_params.rgrc1 = NativeHelper.FromRectangle(clientRect);    
             // Writing the whole structure back replaces what DefWndProc stored, so the system uses
             // the layout's client rectangle.
-            Marshal.StructureToPtr(nc_params, m.LParam, false);    
-            m.Result = new IntPtr(0x600);
+            if (singleRect)
+                Marshal.StructureToPtr(nc_params.rgrc1, m.LParam, false);
+            else
+                Marshal.StructureToPtr(nc_params, m.LParam, false);    
+            m.Result = singleRect ? IntPtr.Zero : new IntPtr(0x600);
         }
 
         protected override void Dispose(bool disposing) {
