@@ -41,6 +41,7 @@ namespace TelsaNex.UI {
 		private MouseButtons _mouseButtons;
 		private MouseState _mouseState;
 		private PointX _dragPos;
+		private bool _dragging;
 		/// <summary>
 		/// Last thumb position sent while dragging; it starts at -1 so the first drag step to a
 		/// position of 0 or more is sent.
@@ -347,7 +348,7 @@ namespace TelsaNex.UI {
 				}
 			} else {
 				// Dragging the thumb
-				if (!_dragPos.IsEmpty && _mouseButtons == MouseButtons.Left) {
+				if (_dragging && _mouseButtons == MouseButtons.Left) {
                     _VScrollLayout.ScrollThumb(mouse - (Size)_dragPos);
 					RedrawScrollBar(ScrollBarHitCode.Thumb, ScrollBarStates.Pressed);
 					int position = _VScrollLayout.ThumbPosition;
@@ -382,6 +383,7 @@ namespace TelsaNex.UI {
 				NativeMethods.SetTimer(m.HWnd, new UIntPtr(SCROLLBAR_TIMER_ID), SCROLLBAR_MOUSE_DELAY, IntPtr.Zero);
 			} else {
                 _dragPos = mouse - (Size)_VScrollLayout.Thumb.Location;
+				_dragging = true;
 				ExecScrollCommand(_hitCode, false);
 			}
 		}
@@ -397,8 +399,9 @@ namespace TelsaNex.UI {
 			NativeMethods.ReleaseCapture();
 			// The drag offset is cleared before the thumb command, so the final message is
 			// SB_THUMBPOSITION rather than SB_THUMBTRACK.
-			if (!_dragPos.IsEmpty) {
+			if (_dragging) {
 				_dragPos = PointX.Empty;
+				_dragging = false;
 				if (_hitCode == ScrollBarHitCode.Thumb) {
 					ExecScrollCommand(_hitCode, false);
 				}
@@ -576,7 +579,7 @@ namespace TelsaNex.UI {
 						NativeMethods.SendMessageW(_control.Parent.Handle, NativeConstants.WM_VSCROLL, NativeConstants.SB_PAGEDOWN, _control.Handle);
 						break;
 					case ScrollBarHitCode.Thumb:
-						if (!_dragPos.IsEmpty) {
+						if (_dragging) {
 							NativeMethods.SendMessageW(_control.Parent.Handle, NativeConstants.WM_VSCROLL, NativeConstants.SB_THUMBTRACK + (_VScrollLayout.ThumbPosition << 16), _control.Handle);
 						} else {
 							NativeMethods.SendMessageW(_control.Parent.Handle, NativeConstants.WM_VSCROLL, NativeConstants.SB_THUMBPOSITION + (_VScrollLayout.ThumbPosition << 16), _control.Handle);
