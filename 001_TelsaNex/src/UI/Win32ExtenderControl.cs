@@ -304,11 +304,11 @@ namespace TelsaNex.UI
 
 		protected virtual void Dispose(bool disposing)
 		{
-			// Finalizer path: the previous procedure is written back whenever the handle is set
-			// and still names a window.
+			// Finalizer path: the previous procedure is written back when the window was
+			// subclassed, the handle is set and it still names a window.
 			if(!disposing)
 			{
-				if(_handle != IntPtr.Zero && NativeMethods.IsWindow(_handle))
+				if(_subclassed && _handle != IntPtr.Zero && NativeMethods.IsWindow(_handle))
 					NativeHelper.SetWindowLong(_handle, Constants.GWLP_WNDPROC, _previousWndProc);
 			}
 			else if(!_disposed)
@@ -493,7 +493,7 @@ namespace TelsaNex.UI
 			get	{
 				// Checked live, so it turns false once another procedure replaces this one.
 				IntPtr wnd_proc = NativeHelper.GetWindowLongPtr(_handle, Constants.GWLP_WNDPROC);
-				return wnd_proc == _subclassedWndProc;
+				return _subclassedWndProc != IntPtr.Zero && wnd_proc == _subclassedWndProc;
 			}
 		} //IsSubClassed
 	} //Win32ExtenderControl
