@@ -146,13 +146,18 @@ namespace TelsaNex.UI
 
 		private void WmCtlColor(ref Message m)
 		{
-			// Default processing runs first so m.Result holds the control's own brush. The child
-			// named in LParam then gets the message at m.Msg + OCM_BASE (for example 0x0138
-			// becomes 0x9138), and a zero reply keeps the default brush.
+			// Default processing runs first so m.Result holds the control's own brush. If the child
+			// named in LParam answers the query with the marker, it then gets the message at
+			// m.Msg + OCM_BASE (for example 0x0138 becomes 0x9138), and a zero reply keeps the
+			// default brush.
 			DefWndProc(ref m);
-			IntPtr brush = NativeMethods.SendMessageW(m.LParam, (uint)(m.Msg + OCM_BASE), m.WParam, m.LParam);
-			if(brush != IntPtr.Zero)
-				m.Result = brush;
+			if(	(m.LParam != IntPtr.Zero) && 
+				(NativeMethods.SendMessageW(m.LParam, (uint)SM_QUERYCUSTOMPAINT, 0,0) == SM_CUSTOM_EXTENDER) )
+			{
+				IntPtr brush = NativeMethods.SendMessageW(m.LParam, (uint)(m.Msg + OCM_BASE), m.WParam, m.LParam);
+				if(brush != IntPtr.Zero)
+					m.Result = brush;
+			}
 		}
 
 		private void WmNotify(ref Message m)
