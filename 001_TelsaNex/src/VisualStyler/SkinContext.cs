@@ -951,6 +951,8 @@ namespace TelsaNex.VisualStyler
             // The new tool strip renderer replaces the one set in LoadSkin and is reached through
             // the skin renderer.
             _skinRenderer.ToolStripRenderer = new ProfessionalToolstripRenderer(_skinRenderer, profStyle);
+            if (_skin.Name.StartsWith("OSX"))
+                ((ProfessionalToolstripRenderer)_skinRenderer.ToolStripRenderer).RoundedEdges = false;
 
             IExtenderControl[] extenders = new IExtenderControl[_hookProvider.Windows.Count];
             _hookProvider.Windows.Values.CopyTo(extenders, 0);
@@ -1034,6 +1036,9 @@ namespace TelsaNex.VisualStyler
                     // Platform.IsWinVistaPlus.
                     if (Platform.IsWinVistaPlus)
                         HookManager.EnableListBoxHook(UxThemeHandles.ListBox.Handle, true);
+
+                    if (_skin == null)
+                        return;
 
                     GDIColor headerText, buttonText;
 
