@@ -93,6 +93,12 @@ namespace TelsaNex.VisualStyler
 						{
 							MessageBox.Show(String.Format("Unable to create a skin context, ({0})", ex.Message), "TelsaNex");
 						}
+
+						if (_context == null)
+						{
+							Thread.SetData(slot, null);
+							_threadID = 0;
+						}
 					}
 				}
 			}
@@ -162,6 +168,9 @@ namespace TelsaNex.VisualStyler
 			{
 				if (_context != null && Thread.CurrentThread != null && Thread.CurrentThread.ManagedThreadId == _threadID)
 				{
+					Thread.SetData(Thread.GetNamedDataSlot("TelsaNex"), null);
+					_threadID = 0;
+
 					_context.Dispose(false);
 					_context = null;
 				}
