@@ -75,6 +75,7 @@ namespace TelsaNex.VisualStyler.WinForms
               }
               catch
               {
+                designerDir = String.Empty;
               }
             }
             if (designerDir != String.Empty)
