@@ -257,6 +257,8 @@ namespace TelsaNex.VisualStyles
                     _part.BorderColor = _borderColor;
                     _part.FillColor = _fillColor;
                     _part.BackColor = _backColor;
+                    _part.DisabledBackColor = _disabledBackColor;
+                    _part.DisabledTextColor = _disabledTextColor;
 
                     // With the levels at zero, a later Colorize does nothing until new levels
                     // arrive. Clearing the flags stops ApplyChanges from writing this part.
