@@ -324,10 +324,8 @@ namespace TelsaNex.VisualStyles
 		/// </summary>
 		public static Image ToImage(string base64String)
 		{
-			using(MemoryStream stream = new MemoryStream(FromBase64String(base64String)))
-			{
-				return System.Drawing.Image.FromStream(stream, false, false);
-			}
+			MemoryStream stream = new MemoryStream(FromBase64String(base64String));
+			return System.Drawing.Image.FromStream(stream, false, false);
 		}
 
 
@@ -460,7 +458,7 @@ namespace TelsaNex.VisualStyles
 			if(value.Style== System.Drawing.FontStyle.Regular)
 				return value.Name+","+System.Convert.ToInt32(value.SizeInPoints);
 			else
-				return value.Name+","+System.Convert.ToInt32(value.SizeInPoints)+","+value.Style;
+				return value.Name+","+System.Convert.ToInt32(value.SizeInPoints)+","+(value.Style & (System.Drawing.FontStyle.Bold|System.Drawing.FontStyle.Italic)).ToString().Replace(",", "");
 		}
 		#endregion
 
