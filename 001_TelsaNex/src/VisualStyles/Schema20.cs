@@ -55,8 +55,8 @@ namespace TelsaNex.VisualStyles
 
 		// MENU State values
 		public const int MENU_STATE_NORMAL							= 0;
-		public const int MENU_STATE_SELECTED						= 0;
-		public const int MENU_STATE_DEMOTED							= 0;
+		public const int MENU_STATE_SELECTED						= 1;
+		public const int MENU_STATE_DEMOTED							= 2;
 
 		// Menu parts
 		public const int MENU_PART_MENUITEM							= 0;
