@@ -487,9 +487,10 @@ namespace TelsaNex.VisualStyles
 				if (!_sections.Contains("DATETIMEPICKER"))
 				{
 					// When no DATETIMEPICKER section exists, it and its drop-down button are built
-					// from clones of the LISTBOX and COMBOBOX.DROPDOWNBUTTON sections.
-					_sections.Add("DATETIMEPICKER", (ThemePropertyCollection)_sections["LISTBOX"].Clone());
-					_sections.Add("DATETIMEPICKER.DROPDOWNBUTTON", (ThemePropertyCollection)_sections["COMBOBOX.DROPDOWNBUTTON"].Clone());
+					// from clones of the LISTBOX and COMBOBOX.DROPDOWNBUTTON sections, or left empty
+					// when those sections are missing.
+					_sections.Add("DATETIMEPICKER", _sections.Contains("LISTBOX") ? (ThemePropertyCollection)_sections["LISTBOX"].Clone() : new ThemePropertyCollection());
+					_sections.Add("DATETIMEPICKER.DROPDOWNBUTTON", _sections.Contains("COMBOBOX.DROPDOWNBUTTON") ? (ThemePropertyCollection)_sections["COMBOBOX.DROPDOWNBUTTON"].Clone() : new ThemePropertyCollection());
 				}
 
 				if (!_sections.Contains("HEADER"))
@@ -1500,7 +1501,7 @@ namespace TelsaNex.VisualStyles
 
 			for (int i = 0; i < _images.Count; i++)
 			{
-				table[_images[i]] = null;
+				table[_images.GetName(i)] = null;
 			}
 
 			for (int i = 0; i < _sections.Count; i++)
