@@ -252,6 +252,7 @@ namespace TelsaNex.VisualStyles
 			// operating-system button face and window colours.
 			_bkgrdBrush				= new GDIBrush(_buttonFace) ;
 			_windowBrush			= new GDIBrush(_window) ;
+			_mdiClient				= new GDIColor(ControlPaint.Light(_buttonFace.ToColor(),0.2f));
 			
 			// Edge colours reuse the named 3D fields. The array is sized by EdgeColorIndex.Max, so
 			// each edge index must be below it.
@@ -1081,9 +1082,9 @@ namespace TelsaNex.VisualStyles
 				}
 
 				_bkgrdBrush = new GDIBrush(_buttonFace) ;
-				// ControlPaint.Light with 0.2 gives a lighter shade of the button face. This is
-				// the only place _mdiClient is assigned, so the fallback in MDICLient reflects the
-				// last ButtonFace set.
+				// ControlPaint.Light with 0.2 gives a lighter shade of the button face. Only the
+				// constructor and this setter assign _mdiClient, so the fallback in MDICLient
+				// reflects the current button face.
 				_mdiClient = new GDIColor(ControlPaint.Light(_buttonFace.ToColor(),0.2f));
 				UpdateSystemPen(EdgeColorIndex.Fill,_buttonFace);
 				UpdateSystemBrush(SystemColorIndex.BtnFace,_buttonFace);
