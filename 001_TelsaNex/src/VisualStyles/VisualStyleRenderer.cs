@@ -852,6 +852,9 @@ namespace TelsaNex.VisualStyles
 
                 if (img == null) img = part.ImageFile1;
 
+                if (img == null)
+                    return RectangleX.Empty;
+
                 if (part.ImageLayout == ImageLayout.Horizontal)
                 {
                     int fullWidthPerImage = img.Width / part.ImageCount;
