@@ -471,7 +471,9 @@ namespace TelsaNex.WinForms
         if (value != _showCaption)
         {
           _showCaption = value;
-          _captionHeight = (_showCaption) ? _captionHeight : 0;
+          if (!_showCaption)
+            _savedCaptionHeight = _captionHeight;
+          _captionHeight = (_showCaption) ? _savedCaptionHeight : 0;
 
           // relayout
           if (_image != null)
@@ -563,7 +565,11 @@ namespace TelsaNex.WinForms
     public bool Transparent
     {
       get { return _transparent; }
-      set { _transparent = value; }
+      set
+      {
+        _transparent = value;
+        Invalidate();
+      }
     }
 
     /// <summary>
@@ -842,6 +848,7 @@ namespace TelsaNex.WinForms
     private int _imagePadding;
     private int _borderWidth;
     private int _captionHeight;
+    private int _savedCaptionHeight = DEFAULT_CAPTION_HEIGHT;
 
     // the selected control stored in order to draw
     // a replaced focus border
