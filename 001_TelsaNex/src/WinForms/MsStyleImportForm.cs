@@ -240,6 +240,8 @@ namespace TelsaNex.WinForms
       {
         _selectedSkin.Dispose();
       }
+      _selectedStyle = null;
+      _selectedSkin = null;
       _selectedStyle = MSStylesFile.ToFile(vsi);
       // The skin is built from the new file, so it is created after ToFile and disposed along with
       // it.
@@ -296,6 +298,11 @@ namespace TelsaNex.WinForms
           }
           catch (Exception ex)
           {
+            if (string.Equals(_skinDir + @"\" + this._styleInfo[i].ToString() + ".vssf", _selectedFile,
+                              StringComparison.OrdinalIgnoreCase))
+            {
+              _selectedFile = null;
+            }
             MessageBox.Show(this, string.Format("Unable to import file {0} ({1})", _styleInfo[i].DisplayName,
 						  ex.Message), "Import", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
           }
@@ -346,7 +353,14 @@ namespace TelsaNex.WinForms
     public string Title
     {
       get { return this._title; }
-      set { this._title = value; }
+      set
+      {
+        this._title = value;
+        if (_title != null && _title != "")
+        {
+          Text = _title;
+        }
+      }
     }
 
     public string SkinsFolder
