@@ -215,14 +215,14 @@ namespace TelsaNex.Drawing
 		/// <summary>
 		/// Reads all pixels (4 bytes each, hence pixels &lt;&lt; 2), writes them into a new array
 		/// in mirrored order and puts that array back into the handle. The rearranging runs only
-		/// when the count GetBitmapBits returns differs from the pixel count.
+		/// when GetBitmapBits read some bytes.
 		/// </summary>
 		public void Flip(RotateFlipType flipType)
 		{
 			int pixels = _size.Width * _size.Height;
 			int[] bits = new int[pixels];
 
-			if (NativeMethods.GetBitmapBits(_handle, (pixels << 2), bits) != pixels)
+			if (NativeMethods.GetBitmapBits(_handle, (pixels << 2), bits) > 0)
 			{
 				int[] dest = new int[pixels];
 				
