@@ -171,6 +171,7 @@ namespace TelsaNex.UI
 			}
 
 			base.WndProc(ref m);
+			this.Redraw();
 		}
 
 		private void WmEnable(ref Message m)
@@ -190,12 +191,14 @@ namespace TelsaNex.UI
 			base.WndProc(ref m);
 
 			_focused = true;
+			this.Redraw();
 		}
 
 		private void WmKillFocus(ref Message m)
 		{
 			base.WndProc(ref m);
 			_focused = false;
+			this.Redraw();
 		}
 
 		private void WmMouseMove(ref Message m)
@@ -214,7 +217,7 @@ namespace TelsaNex.UI
 			if (_mouseTrack == false)
 			{
 				NativeMethods.TRACKMOUSEEVENT tme;
-				tme.cbSize = 16;
+				tme.cbSize = (uint)Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
 				tme.hwndTrack = m.HWnd;
 				tme.dwFlags = NativeMethods.TME_LEAVE;
 				tme.dwHoverTime = 0;
