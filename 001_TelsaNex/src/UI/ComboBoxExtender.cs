@@ -517,7 +517,7 @@ namespace TelsaNex.UI
 
 			if(_control.DropDownStyle != ComboBoxStyle.DropDownList) 
 				UpdateVisualStyles(false);
-			if(_control.Font != Control.DefaultFont)
+			if(_font == null && _control.Font != Control.DefaultFont)
 				_font = new GDIFont(_control.Font);
 
 			_layout.ButtonWidth	= SystemInformation.VerticalScrollBarWidth;
