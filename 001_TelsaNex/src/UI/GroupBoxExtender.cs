@@ -339,7 +339,7 @@ namespace TelsaNex.UI
 		{
 			base.InitializeControl(handle);
 
-			if (_control.Font != Control.DefaultFont)
+			if (_font == null && _control.Font != Control.DefaultFont)
 				_font = new GDIFont(_control.Font);
 
 			this.Invalidate();
