@@ -265,7 +265,7 @@ namespace TelsaNex.UI
         {
             base.InitializeControl(handle);
 
-            if ((_control.Font != Control.DefaultFont))
+            if (_font == null && (_control.Font != Control.DefaultFont))
                 {
                 _font = new GDIFont(_control.Font);
             }
