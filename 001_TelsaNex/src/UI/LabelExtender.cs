@@ -354,7 +354,7 @@ namespace TelsaNex.UI
     protected override void InitializeControl(IntPtr handle)
     {
       base.InitializeControl (handle);
-      if (_control.Font != System.Windows.Forms.Control.DefaultFont)  //  custom font has been assigned
+      if (_font == null && _control.Font != System.Windows.Forms.Control.DefaultFont)  //  custom font has been assigned
       {
         _font = new GDIFont(_control.Font);
       }
