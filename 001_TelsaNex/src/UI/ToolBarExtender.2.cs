@@ -230,8 +230,9 @@ namespace TelsaNex.UI
                     NativeMethods.ImageList_Draw(_control.ImageList.Handle, index,
                                                  surface.Handle, bounds.X + ((image.Width - size.Width) / 2), bounds.Y + ((image.Height - size.Height) / 2), 0);
                 } else {
-                    using (Graphics g = surface.CreateGraphics(false)) {
-                        ControlPaint.DrawImageDisabled(g, _control.ImageList.Images[index],
+                    using (Graphics g = surface.CreateGraphics(false))
+                    using (Image disabledImage = _control.ImageList.Images[index]) {
+                        ControlPaint.DrawImageDisabled(g, disabledImage,
                                                        bounds.X + ((image.Width - size.Width) / 2), bounds.Y + ((image.Height - size.Height) / 2),
                                                        Color.Transparent);
                     }
