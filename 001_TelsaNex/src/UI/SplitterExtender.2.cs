@@ -143,7 +143,10 @@ namespace TelsaNex.UI
 			// The rectangle in rgrc1 is shrunk by the border width on every side and written back
 			// to the structure at lParam. For example, a 100x20 rectangle with a 2-pixel 3D border
 			// becomes 96x16.
-			ncParams = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
+			if (m.WParam == IntPtr.Zero)
+				ncParams.rgrc1 = (NativeMethods.RECT)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.RECT));
+			else
+				ncParams = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
 
 			RectangleX	rect = NativeHelper.ToRectangle(ncParams.rgrc1);
 
@@ -158,7 +161,10 @@ namespace TelsaNex.UI
 			}
 
 			ncParams.rgrc1 = NativeHelper.FromRectangle(rect);
-			Marshal.StructureToPtr(ncParams, m.LParam, false);
+			if (m.WParam == IntPtr.Zero)
+				Marshal.StructureToPtr(ncParams.rgrc1, m.LParam, false);
+			else
+				Marshal.StructureToPtr(ncParams, m.LParam, false);
 			m.Result = new IntPtr(0x0600);
 		}
 
