@@ -192,17 +192,17 @@ namespace TelsaNex.UI
 
 			// The handler is static and never removed, so the cache follows style changes for the
 			// life of the process.
-			SystemEvents.UserPreferenceChanging += new UserPreferenceChangingEventHandler(OnUserPreferenceChanging);
+			SystemEvents.UserPreferenceChanged += new UserPreferenceChangedEventHandler(OnUserPreferenceChanged);
 		}
 
 		private static IThemeHandle GetHandle(ThemeClass themeClass)
 		{
 			// The rebuild runs here, on the requesting thread, not inside the system event. The
-			// flag is cleared only after the refresh finishes.
+			// flag is cleared before the refresh, so a change reported meanwhile is kept.
 			if (_cacheDirty)
 			{
-				RefreshCache();
 				_cacheDirty = false;
+				RefreshCache();
 			}
 
 			// Each slot is created once, and later calls return the same object until a refresh
@@ -211,11 +211,11 @@ namespace TelsaNex.UI
 			{
 				lock (_synchObject)
 				{
-					if (_themeState == 1)
+					if (_handles[(int) themeClass] == null && _themeState == 1)
 					{
 						_handles[(int) themeClass] = new ThemeHandle(themeClass);
 					}
-					else
+					else if (_handles[(int) themeClass] == null)
 					{
 						_handles[(int) themeClass] = new PseudoHandle(themeClass);
 					}
@@ -257,7 +257,7 @@ namespace TelsaNex.UI
 			}
 		}
 
-		private static void OnUserPreferenceChanging(object sender, UserPreferenceChangingEventArgs ea)
+		private static void OnUserPreferenceChanged(object sender, UserPreferenceChangedEventArgs ea)
 		{
 			// Other preference categories are ignored. The enabled state is read again here, and
 			// the handles themselves are rebuilt on the next request.
