@@ -27,6 +27,7 @@ namespace TelsaNex.UI {
 		private MouseButtons _mouseButtons;
 		private MouseState _mouseState;
 		private PointX _dragPos;
+		private bool _dragging;
 		private int _thumbPos;
 		private bool _focused;
 		private bool _mouseTrack;
@@ -212,7 +213,7 @@ namespace TelsaNex.UI {
 					_hitCode = hitCode;
 					RedrawScrollBar(_hitCode, ScrollBarStates.Hot);
 				}
-			} else if (!_dragPos.IsEmpty && _mouseButtons == MouseButtons.Left) {
+			} else if (_dragging && _mouseButtons == MouseButtons.Left) {
 				_HScrollLayout.ScrollThumb(mouse - (Size)_dragPos);
 				RedrawScrollBar(ScrollBarHitCode.Thumb, ScrollBarStates.Pressed);
 				int position = _HScrollLayout.ThumbPosition;
@@ -238,6 +239,7 @@ namespace TelsaNex.UI {
 				NativeMethods.SetTimer(m.HWnd, new UIntPtr(SCROLLBAR_TIMER_ID), SCROLLBAR_MOUSE_DELAY, IntPtr.Zero);
 			} else {
 				_dragPos = mouse - (Size)_HScrollLayout.Thumb.Location;
+				_dragging = true;
 				ExecScrollCommand(_hitCode, false);
 			}
 		}
@@ -246,8 +248,9 @@ namespace TelsaNex.UI {
 			_mouseState &= ~MouseState.Pressed;
 			_mouseButtons = MouseButtons.None;
 			NativeMethods.ReleaseCapture();
-			if (!_dragPos.IsEmpty) {
+			if (_dragging) {
 				_dragPos = PointX.Empty;
+				_dragging = false;
 				if (_hitCode == ScrollBarHitCode.Thumb) {
 					ExecScrollCommand(_hitCode, false);
 				}
@@ -353,7 +356,7 @@ namespace TelsaNex.UI {
 					case ScrollBarHitCode.UpLeftTrack: code = NativeConstants.SB_PAGEUP; break;
 					case ScrollBarHitCode.DownRightTrack: code = NativeConstants.SB_PAGEDOWN; break;
 					case ScrollBarHitCode.Thumb:
-						code = (_dragPos.IsEmpty ? NativeConstants.SB_THUMBPOSITION : NativeConstants.SB_THUMBTRACK) + (_HScrollLayout.ThumbPosition << 16);
+						code = (_dragging ? NativeConstants.SB_THUMBTRACK : NativeConstants.SB_THUMBPOSITION) + (_HScrollLayout.ThumbPosition << 16);
 						break;
 					default: return;
 				}
