@@ -56,6 +56,7 @@ namespace TelsaNex.UI
         /// position.
         /// </summary>
         private PointX _dragPos;
+        private bool _dragging;
         /// <summary>
         /// Last thumb position sent during a drag. It starts at -1 so the first real movement
         /// always differs and gets reported.
@@ -367,7 +368,7 @@ namespace TelsaNex.UI
                     RedrawScrollBar(_hitCode, ScrollBarStates.Hot);
                 }
             }
-            else if (!_dragPos.IsEmpty && _mouseButtons == MouseButtons.Left)
+            else if (_dragging && _mouseButtons == MouseButtons.Left)
             {
                 // Subtracting the grab offset keeps the thumb fixed under the pointer. If the
                 // thumb is pressed at y=50 with its top at 40, the offset is 10, so moving to y=70
@@ -420,6 +421,7 @@ namespace TelsaNex.UI
                 // The grab offset is recorded before the command so ExecScrollCommand sees a drag
                 // in progress and sends SB_THUMBTRACK.
                 _dragPos = point - (Size)_VScrollLayout.Thumb.Location;
+                _dragging = true;
                 ExecScrollCommand(_hitCode, false);
             }
 
@@ -434,9 +436,10 @@ namespace TelsaNex.UI
 
             // The offset is cleared first, so the thumb command that follows is sent as
             // SB_THUMBPOSITION with the final value, before SB_ENDSCROLL.
-            if (!_dragPos.IsEmpty)
+            if (_dragging)
             {
                 _dragPos = PointX.Empty;
+                _dragging = false;
                 if (_hitCode == ScrollBarHitCode.Thumb)
                 {
                     ExecScrollCommand(_hitCode, false);
@@ -614,7 +617,7 @@ namespace TelsaNex.UI
                         // request code in the low word. A thumb position of 37 gives 37 × 65536
                         // plus the code, and SB_THUMBTRACK is sent during a drag, SB_THUMBPOSITION
                         // otherwise.
-                        if (!_dragPos.IsEmpty)
+                        if (_dragging)
                         {
                             NativeMethods.SendMessageW(_control.Parent.Handle, WM_VSCROLL,
                                 (int)ScrollBarParam.SB_THUMBTRACK + _VScrollLayout.ThumbPosition * (1 << 16), _control.Handle);
