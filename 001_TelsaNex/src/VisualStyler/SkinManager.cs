@@ -57,10 +57,8 @@ namespace TelsaNex.VisualStyler
 					object objContext				= Thread.GetData(slotContext);
 					if(objContext == null)
 					{
-						// The slot marker is written before creation is tried and is kept if
-						// creation fails. After a failure, or after an exit handler cleared the
-						// context, later calls on this thread therefore return null without
-						// retrying.
+						// The slot marker is written before creation is tried and cleared again if
+						// creation fails, so a later call on this thread tries again.
 						Thread.SetData(slotContext, VISUALSTYLER_CONTEXT_ID);
 						_threadID					= Thread.CurrentThread.ManagedThreadId;
 
@@ -83,6 +81,12 @@ namespace TelsaNex.VisualStyler
 						{
 							string message			= String.Format("Unable to create a skin context, ({0})", ex.Message);
 							MessageBox.Show(message, "TelsaNex");
+						}
+
+						if(_context == null)
+						{
+							Thread.SetData(slotContext, null);
+							_threadID				= 0;
 						}
 					}
 				}
@@ -131,6 +135,9 @@ namespace TelsaNex.VisualStyler
 				// disposal to the thread that created its context.
 				if(_context != null && Thread.CurrentThread != null && Thread.CurrentThread.ManagedThreadId == _threadID)
 				{
+					Thread.SetData(Thread.GetNamedDataSlot("TelsaNex"), null);
+					_threadID						= 0;
+
 					_context.Dispose(false);
 					_context						= null;
 				}
@@ -150,8 +157,8 @@ namespace TelsaNex.VisualStyler
 				LocalDataStoreSlot slotContext	= Thread.GetNamedDataSlot("TelsaNex");
 				object objValue					= Thread.GetData(slotContext);
 
-				// True from the moment CreateContext marks the thread, even when building the
-				// context failed, and false again after ShutdownContext.
+				// True from the moment CreateContext marks the thread, and false again when
+				// building the context failed, after the thread's exit handler or ShutdownContext.
 				return (objValue != null && (int)objValue != 0);
 			}
 		}
