@@ -59,6 +59,15 @@ namespace TelsaNex.UI
                 case NativeMethods.WM_PAINT:
                     WmPaint(ref m);
                     break;
+                case NativeMethods.WM_PRINTCLIENT:
+                    WmPrintClient(ref m);
+                    break;
+                case NativeMethods.WM_LBUTTONDOWN:
+                    WmLButtonDown(ref m);
+                    break;
+                case NativeMethods.WM_LBUTTONUP:
+                    WmLButtonUp(ref m);
+                    break;
                 case NativeMethods.WM_USER + NativeMethods.WM_UPDATEFRAME:
                     SmUpdateFrame(ref m);
                     break;
