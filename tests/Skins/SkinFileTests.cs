@@ -211,6 +211,9 @@ namespace Tests.Skins
 				Assert.Equal("1 2 3", file.Sections["DATETIMEPICKER"]["FILLCOLOR"]);
 				Assert.True(file.GetThemePart("DATETIMEPICKER").IsValid);
 			}
+			// Without LISTBOX and COMBOBOX.DROPDOWNBUTTON the date picker's sections are added empty.
+			using (VisualStyleFile bare = new VisualStyleFile(TempFile("<Skin Name=\"x\" />")))
+				Assert.Equal(0, bare.Sections["DATETIMEPICKER.DROPDOWNBUTTON"].Count);
 		}
 
 		// A skin image drawn on a surface: corners keep their size, the sides and middle stretch,

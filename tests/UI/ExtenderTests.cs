@@ -8,6 +8,7 @@ using TelsaNex.Drawing;
 using TelsaNex.UI;
 using TelsaNex.UI.Interop;
 using TelsaNex.VisualStyler;
+using TelsaNex.VisualStyles;
 using Xunit;
 using Gdi = TelsaNex.Drawing.Interop.NativeMethods;
 
@@ -83,6 +84,14 @@ namespace Tests.UI
 					Gdi.DeleteDC(dc);
 					NativeMethods.DeleteObject(hbitmap);
 
+					// Drawing the caption leaves the caption part's margins as the skin gives them.
+					var formRenderer = (IFormRenderer)context.Renderer;
+					Margins margins = formRenderer.SmallCaptionMargins;
+					GDISurface surface = ((IRendererContext)context.Renderer).GetSurface(new Size(200, 20));
+					formRenderer.DrawCaptionText(surface, new RectangleX(0, 0, 200, 20), new RectangleX(0, 0, 200, 20), FormPart.Caption, "Form", FormStates.Active);
+					Assert.NotEqual(Margins.Empty, margins);
+					Assert.Equal(margins, formRenderer.SmallCaptionMargins);
+
 					context.RemoveApplicationSkin(false);
 					foreach (Control control in controls.Prepend(form))
 						Assert.False(Extender(context, control) != null || control.WindowTarget is WinFormsExtenderControl, control.GetType().Name);
@@ -157,6 +166,12 @@ namespace Tests.UI
 			bar.ScrollThumb(new PointX(-5, 0));
 			Assert.True(bar.IsMinimumPos);
 			Assert.Equal(0, bar.ThumbPosition);
+
+			// A range in the hundred millions: the thumb keeps its proportional width and place.
+			var wide = new HScrollBarControlLayout { ArrowSize = 17 };
+			wide.PerformLayout(new RectangleX(0, 0, 200, 17));
+			wide.SetScrollInfo(0, 100000000, 50000000, 20000000);
+			Assert.Equal(new RectangleX(100, 0, 133, 17), wide.Thumb);
 
 			var combo = new ComboBoxLayout { BorderSize = 2, ButtonWidth = 17 };
 			combo.PerformLayout(new RectangleX(0, 0, 120, 21));
