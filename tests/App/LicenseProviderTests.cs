@@ -18,12 +18,12 @@ namespace Tests.AppLicensing
 		static object Call(object license, string method, params object[] args) =>
 			license.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(license, args);
 
-		// Job 1: the library built, without the maker's key: the integrity checks turn on this empty token.
+		// The library built, without the maker's key: the integrity checks turn on this empty token.
 		[Fact]
 		public void LibraryBuildsUnsigned() =>
 			Assert.Empty(app.GetName().GetPublicKeyToken());
 
-		// Job 2: design time and run time, with no key and with a wrong key, the provider's integrity check refuses.
+		// Design time and run time, with no key and with a wrong key, the provider's integrity check refuses.
 		[Fact]
 		public void ProviderRefusesOnUnsignedBuild()
 		{
@@ -46,7 +46,7 @@ namespace Tests.AppLicensing
 		public void IntegrityChecksRefuse(string type) =>
 			Assert.Throws<TypeInitializationException>(() => RuntimeHelpers.RunClassConstructor(app.GetType(type, true).TypeHandle));
 
-		// Job 3: the example asks for a licence as a caller would and reports the refusal.
+		// The example asks for a licence as a caller would and reports the refusal.
 		[Fact]
 		public void ExampleReportsRefusal()
 		{

@@ -34,7 +34,7 @@ namespace Tests.Skins
 				.Select(n => file.Sections.GetName(i) + "." + file.Sections[i].GetName(n) + "=" + file.Sections[i][n]))
 			.Concat(file.Images.Names.Select(n => n + "=" + file.Images[n])).ToArray();
 
-		// Job 1: the sample skin reads into the file and the skin: parts, properties, metrics, colours, images.
+		// The sample skin reads into the file and the skin: parts, properties, metrics, colours, images.
 		[Fact]
 		public void TheSampleSkinReadsIntoFileAndSkin()
 		{
@@ -61,7 +61,7 @@ namespace Tests.Skins
 			}
 		}
 
-		// Job 2: a saved skin reads back the same.
+		// A saved skin reads back the same.
 		[Fact]
 		public void ASavedSkinReadsBackTheSame()
 		{
@@ -87,7 +87,7 @@ namespace Tests.Skins
 			}
 		}
 
-		// Job 3: a broken or empty file is refused, and the skin already loaded stays whole.
+		// A broken or empty file is refused, and the skin already loaded stays whole.
 		[Fact]
 		public void ABrokenOrEmptyFileIsRefusedAndTheLoadedSkinStays()
 		{
@@ -114,7 +114,7 @@ namespace Tests.Skins
 			}
 		}
 
-		// Job 4: colorizing changes the colours and the images' pixels as the colorizer computes; the
+		// Colorizing changes the colours and the images' pixels as the colorizer computes; the
 		// transparent key stays.
 		[Fact]
 		public void ColorizingChangesColoursAndPixels()

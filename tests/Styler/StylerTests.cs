@@ -27,7 +27,7 @@ namespace Tests.Styler
 			return provider.Windows[control.Handle] as IExtenderControl;
 		}
 
-		// Job 1: the example, started without a key, reports the refusal and keeps its form open.
+		// The example, started without a key, reports the refusal and keeps its form open.
 		[Fact]
 		public void ExampleWithoutAKeyOpensItsFormUnskinned()
 		{
@@ -42,7 +42,7 @@ namespace Tests.Styler
 			}
 		}
 
-		// Job 2, behind the licence check: in Automatic mode the component's own path skins the shown form and
+		// Behind the licence check: in Automatic mode the component's own path skins the shown form and
 		// its controls, the settings reach them and the tags pick which controls are skinned; in Manual mode
 		// ApplySkin and RemoveSkin do it. Disposing the component removes the skin.
 		[Theory]
@@ -105,7 +105,6 @@ namespace Tests.Styler
 			}
 		}
 
-		// Job 3.
 		[Fact]
 		public void AnEmptyOrWrongKeyIsRefused()
 		{
