@@ -56,11 +56,11 @@ namespace TelsaNex.UI
 					WmMouseLeave(ref m);
 					break;
 
-				case (Int32) 0x0007 /*WM_SETFOCUS*/:
+				case (Int32) WindowMessages.WM_SETFOCUS:
 					WmSetFocus(ref m);
 					break;
 
-				case (Int32) 0x0008 /*WM_KILLFOCUS*/:
+				case (Int32) WindowMessages.WM_KILLFOCUS:
 					WmKillFocus(ref m);
 					break;
 
