@@ -184,7 +184,7 @@ namespace TelsaNex.Drawing
 		/// <summary>
 		/// Narrows the clip without changing Clip, so SelectClip(Clip) undoes it.
 		/// </summary>
-		public void IntersecteClip(RectangleX bounds)
+		public void IntersectClip(RectangleX bounds)
 		{
 			NativeMethods.IntersectClipRect(Handle, bounds.Left, bounds.Top, bounds.Right, bounds.Bottom);
 		}

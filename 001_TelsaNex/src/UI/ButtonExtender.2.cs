@@ -418,7 +418,7 @@ namespace TelsaNex.UI
         // the rounded corners of the render button
         RectangleX paintArea = bounds;
         paintArea.Deflate(BUTTON_BACKGROUND_MARGIN + 1);
-        surface.IntersecteClip(paintArea);
+        surface.IntersectClip(paintArea);
 
         if (_control.BackgroundImageLayout == ImageLayout.Stretch)
         {

@@ -581,7 +581,7 @@ namespace TelsaNex.UI
 				// area, while other layouts are placed against the full bounds but are still
 				// clipped to the inset.
 				imageBounds.Deflate(4);
-				surface.IntersecteClip(imageBounds);
+				surface.IntersectClip(imageBounds);
 
 				if (_control.BackgroundImageLayout == ImageLayout.Stretch)
 				{

@@ -598,7 +598,7 @@ namespace TelsaNex.UI
             {
                 RectangleX r = bounds;
                 r.Deflate(4);     
-                surface.IntersecteClip(r);
+                surface.IntersectClip(r);
                 SystemPaint.DrawBackgroundImage(
                     surface, 
                     _control, 

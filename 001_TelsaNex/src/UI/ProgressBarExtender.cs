@@ -334,7 +334,7 @@ namespace TelsaNex.UI
 			// The chunk is drawn and clipped inside the border: the client rectangle shrunk by the
 			// renderer's BorderSize.
 			rect.Deflate(_renderer.BorderSize);
-			surface.IntersecteClip(rect);
+			surface.IntersectClip(rect);
 
 			if (_control.Style != ProgressBarStyle.Marquee)
 			{

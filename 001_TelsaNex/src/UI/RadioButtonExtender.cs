@@ -439,7 +439,7 @@ namespace TelsaNex.UI
 				RectangleX imageRect = bounds;
 				imageRect.Deflate(RADIOBUTTON_BORDER_MARGIN * 2);
 
-				surface.IntersecteClip(imageRect);
+				surface.IntersectClip(imageRect);
 				if (_control.BackgroundImageLayout == System.Windows.Forms.ImageLayout.Stretch)
 					SystemPaint.DrawBackgroundImage(surface, _control, imageRect, clip, PointX.Empty);
 				else

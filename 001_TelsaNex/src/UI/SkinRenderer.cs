@@ -3352,7 +3352,7 @@ namespace TelsaNex.UI
 
 		GDIColor IMDIClientRenderer.BackColor
 		{
-			get { return _skin.Metrics.MDICLient; }
+			get { return _skin.Metrics.MDIClient; }
 		}
 
 		//******************************************************************

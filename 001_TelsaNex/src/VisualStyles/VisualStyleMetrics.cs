@@ -994,7 +994,7 @@ namespace TelsaNex.VisualStyles
 		}
 
 		/// <summary>
-		/// Changing this also changes what MDICLient returns once the colour differs from the
+		/// Changing this also changes what MDIClient returns once the colour differs from the
 		/// operating-system value.
 		/// </summary>
 		public GDIColor AppWorkspace
@@ -1083,7 +1083,7 @@ namespace TelsaNex.VisualStyles
 
 				_bkgrdBrush = new GDIBrush(_buttonFace) ;
 				// ControlPaint.Light with 0.2 gives a lighter shade of the button face. Only the
-				// constructor and this setter assign _mdiClient, so the fallback in MDICLient
+				// constructor and this setter assign _mdiClient, so the fallback in MDIClient
 				// reflects the current button face.
 				_mdiClient = new GDIColor(ControlPaint.Light(_buttonFace.ToColor(),0.2f));
 				UpdateSystemPen(EdgeColorIndex.Fill,_buttonFace);
@@ -1467,7 +1467,7 @@ namespace TelsaNex.VisualStyles
 		/// _mdiClient. For example, with AppWorkspace left at its system value and ButtonFace set,
 		/// the result is the lightened button face.
 		/// </summary>
-		internal GDIColor MDICLient
+		internal GDIColor MDIClient
 		{ 
 			get 
 			{ 
