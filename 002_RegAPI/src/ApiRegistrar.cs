@@ -37,9 +37,9 @@ namespace RegAPI
 			try
 			{
 				// First of all find the .NET Framework runtime directory , which is where the Regasm.exe tool will be found
-				string netVer = RuntimeEnvironment.GetRuntimeDirectory() ;
+				string runtimeDir = RuntimeEnvironment.GetRuntimeDirectory() ;
 				// Regasm.exe is what we will be using to register the wrapper assembly
-				string exePath = Path.Combine(netVer, "Regasm.exe") ;
+				string exePath = Path.Combine(runtimeDir, "Regasm.exe") ;
 				// Use the arguments file+"/codebase /tlb", and unregister with the /u argument
 				string arguments = QuoteString(assembly) + " /codebase /tlb" ;
 				if (!install)

@@ -286,13 +286,13 @@ namespace TelsaNex.Drawing
 				int pixels = _size.Width * _size.Height;
 				int bytes = pixels << 2;
 				int[] dest = new int[pixels];
-				GCHandle indicesHandle = GCHandle.Alloc(dest, GCHandleType.Pinned);
-				IntPtr addr = indicesHandle.AddrOfPinnedObject();
+				GCHandle destHandle = GCHandle.Alloc(dest, GCHandleType.Pinned);
+				IntPtr addr = destHandle.AddrOfPinnedObject();
 				
 				if (NativeMethods.GetBitmapBits(bitmap.Handle, bytes, addr) > 0)
 					NativeMethods.SetBitmapBits(_handle, bytes, addr);
 				
-				indicesHandle.Free();
+				destHandle.Free();
 			}			
 		}
 

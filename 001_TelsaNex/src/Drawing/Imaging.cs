@@ -52,7 +52,7 @@ namespace TelsaNex.Drawing
 			// If no bits are read, the destination is left untouched.
 			if (NativeMethods.GetBitmapBits(srcBitmap.Handle, bitsCount, bitsPointer) > 0)
 			{
-				RGBColor tm = new RGBColor(transparentColor.R, transparentColor.G, transparentColor.B);
+				RGBColor transparentPixel = new RGBColor(transparentColor.R, transparentColor.G, transparentColor.B);
 
 				for (int i = 0; i < pixelCount; i++)
 				{
@@ -60,7 +60,7 @@ namespace TelsaNex.Drawing
 
 					// With level 0 no pixel changes, yet the unchanged bits are still written to
 					// the destination.
-					if ((transparentColor.IsEmpty || (pixel != tm)) && (level != 0))
+					if ((transparentColor.IsEmpty || (pixel != transparentPixel)) && (level != 0))
 					{
 						pixel.R = (byte)Math.Min((pixel.R * coeff) >> 8, 255);
 						pixel.G = (byte)Math.Min((pixel.G * coeff) >> 8, 255);
@@ -102,13 +102,13 @@ namespace TelsaNex.Drawing
 
 			if (NativeMethods.GetBitmapBits(srcBitmap.Handle, bitsCount, bitsPointer) > 0)
 			{
-				RGBColor tm = new RGBColor(transparentColor.R, transparentColor.G, transparentColor.B);
+				RGBColor transparentPixel = new RGBColor(transparentColor.R, transparentColor.G, transparentColor.B);
 
 				for (int i = 0; i < pixelCount; i++)
 				{
 					RGBColor pixel = bits[i];
 
-					if (transparentColor.IsEmpty || (pixel != tm))
+					if (transparentColor.IsEmpty || (pixel != transparentPixel))
 					{
 						HSLColor hslpixel = pixel.ToHSL();
 

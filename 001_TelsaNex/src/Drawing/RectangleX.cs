@@ -332,106 +332,106 @@ namespace TelsaNex.Drawing
 
         public void AlignL(RectangleX rcSrc)
         {
-            int len = _R - _L;
+            int width = _R - _L;
 
             _L = rcSrc._L;
-            _R = _L + len;
+            _R = _L + width;
         }
 
         public void AlignT(RectangleX rcSrc)
         {
-            int wid = _B - _T;
+            int height = _B - _T;
 
             _T = rcSrc._T;
-            _B = _T + wid;
+            _B = _T + height;
         }
 
         public void AlignR(RectangleX rcSrc)
         {
-            int len = _R - _L;
+            int width = _R - _L;
 
             _R = rcSrc._R;
-            _L = _R - len;
+            _L = _R - width;
         }
 
         public void AlignB(RectangleX rcSrc)
         {
-            int wid = _B - _T;
+            int height = _B - _T;
 
             _B = rcSrc._B;
-            _T = _B - wid;
+            _T = _B - height;
         }
 
         public void AlignTL(RectangleX rcSrc)
         {
-            int len = _R - _L;
-            int wid = _B - _T;
+            int width = _R - _L;
+            int height = _B - _T;
 
             _L = rcSrc._L;
             _T = rcSrc._T;
-            _R = _L + len;
-            _B = _T + wid;
+            _R = _L + width;
+            _B = _T + height;
         }
 
         public void AlignTR(RectangleX rcSrc)
         {
-            int len = _R - _L;
-            int wid = _B - _T;
+            int width = _R - _L;
+            int height = _B - _T;
 
             _R = rcSrc._R;
             _T = rcSrc._T;
 
-            _L = _R - len;
-            _B = _T + wid;
+            _L = _R - width;
+            _B = _T + height;
         }
 
         public void AlignBR(RectangleX rcSrc)
         {
-            int len = _R - _L;
-            int wid = _B - _T;
+            int width = _R - _L;
+            int height = _B - _T;
 
             _R = rcSrc._R;
             _B = rcSrc._B;
-            _L = _R - len;
-            _T = _B - wid;
+            _L = _R - width;
+            _T = _B - height;
         }
 
         public void AlignBL(RectangleX rcSrc)
         {
-            int len = _R - _L;
-            int wid = _B - _T;
+            int width = _R - _L;
+            int height = _B - _T;
 
             _L = rcSrc._L;
             _B = rcSrc._B;
-            _R = _L + len;
-            _T = _B - wid;
+            _R = _L + width;
+            _T = _B - height;
         }
 
         public void AlignHC(RectangleX rcSrc)
         {
-            int len = _R - _L;
+            int width = _R - _L;
 
-            _L = rcSrc._L + (rcSrc.Width - len) / 2;
-            _R = _L + len;
+            _L = rcSrc._L + (rcSrc.Width - width) / 2;
+            _R = _L + width;
         }
 
         public void AlignVC(RectangleX rcSrc)
         {
-            int wid = _B - _T;
+            int height = _B - _T;
 
-            _T = rcSrc._T + (rcSrc.Height - wid) / 2;
-            _B = _T + wid;
+            _T = rcSrc._T + (rcSrc.Height - height) / 2;
+            _B = _T + height;
         }
 
         public void AlignCC(RectangleX rcSrc)
         {
-            int len = _R - _L;
-            int wid = _B - _T;
+            int width = _R - _L;
+            int height = _B - _T;
 
-            _T = rcSrc._T + (rcSrc.Height - wid) / 2;
-            _B = _T + wid;
-            _L = rcSrc._L + (rcSrc.Width - len) / 2;
-            _R = _L + len;
+            _T = rcSrc._T + (rcSrc.Height - height) / 2;
+            _B = _T + height;
+            _L = rcSrc._L + (rcSrc.Width - width) / 2;
+            _R = _L + width;
         }
 
         public void Align(RectangleX rcSrc, ContentAlignment eAlignment)

@@ -447,10 +447,10 @@ namespace TelsaNex.VisualStyles
 							case "IMAGE":
 								// The image's name is its first attribute; when a name repeats,
 								// the first image is kept and later ones are not read.
-								string imgData = reader.GetAttribute(0);
-								if (!_images.Contains(imgData))
+								string imageName = reader.GetAttribute(0);
+								if (!_images.Contains(imageName))
 								{
-									_images.Add(imgData, ReadXmlImage(reader));
+									_images.Add(imageName, ReadXmlImage(reader));
 								}
 								break;
 						}
@@ -1419,24 +1419,24 @@ namespace TelsaNex.VisualStyles
 							else if (renameMode == ImageRenameMode.RenameImages)
 							{
 								// The suffix depends on which property refers to the image.
-								string className = "";
+								string suffix = "";
 
 								switch (propName.ToUpperInvariant())
 								{
-									case "IMAGEFILE":        className  = ""; break;
-									case "IMAGEFILE1":       className  = "1"; break;
-									case "IMAGEFILE2":       className  = "2"; break;
-									case "IMAGEFILE3":       className  = "3"; break;
-									case "IMAGEFILE4":       className  = "4"; break;
-									case "IMAGEFILE5":       className  = "5"; break;
-									case "STOCKIMAGEFILE":   className  = ".stock"; break;
-									case "GLYPHIMAGEFILE":   className  = ".glyph"; break;
+									case "IMAGEFILE":        suffix  = ""; break;
+									case "IMAGEFILE1":       suffix  = "1"; break;
+									case "IMAGEFILE2":       suffix  = "2"; break;
+									case "IMAGEFILE3":       suffix  = "3"; break;
+									case "IMAGEFILE4":       suffix  = "4"; break;
+									case "IMAGEFILE5":       suffix  = "5"; break;
+									case "STOCKIMAGEFILE":   suffix  = ".stock"; break;
+									case "GLYPHIMAGEFILE":   suffix  = ".glyph"; break;
 								}
 
 								// For example, IMAGEFILE2 in section "button.pushbutton" becomes
 								// "button.pushbutton2.png", and STOCKIMAGEFILE becomes
 								// "button.pushbutton.stock.png".
-								newFileName = string.Format("{0}{1}.png", sectionName, className);
+								newFileName = string.Format("{0}{1}.png", sectionName, suffix);
 							}
 							else
 							{

@@ -100,14 +100,14 @@ namespace TelsaNex.WinForms
         _selectedIndex = cboColorScheme.SelectedIndex;
         // Import all becomes available once a scheme has been selected.
         chkImportAllColorSchemes.Enabled = true;
-        string cmd = cboColorScheme.Items[_selectedIndex].ToString();
+        string colorScheme = cboColorScheme.Items[_selectedIndex].ToString();
         try
         {
-          DisplayVisualStyle(cmd);
+          DisplayVisualStyle(colorScheme);
         }
         catch
         {
-          MessageBox.Show(this, string.Format("Unable to display visual style {0}", cmd), 
+          MessageBox.Show(this, string.Format("Unable to display visual style {0}", colorScheme), 
 						   "Import visual style");
         }
       }
