@@ -21,7 +21,7 @@ namespace TelsaNex.Drawing
 		/// below 31. An out-of-range write in the static constructor makes the type fail to
 		/// initialize.
 		/// </summary>
-		const int SYSTEMNCOLOR_MAX = 31; 
+		const int SYSTEMCOLOR_MAX = (int)SystemColorIndex.Maximum; 
 
 		/// <summary>
 		/// Forward table, indexed by the KnownColor value masked with KNOWNCOLOR_MAX.
@@ -74,7 +74,7 @@ namespace TelsaNex.Drawing
 
 			// Some indexes are written twice below, and the last write wins, which decides what a
 			// round trip returns.
-			_system2Known = new int[SYSTEMNCOLOR_MAX];
+			_system2Known = new int[SYSTEMCOLOR_MAX];
 			_system2Known[(int)SystemColorIndex.ActiveBorder] = (int)KnownColor.ActiveBorder;
 			_system2Known[(int)SystemColorIndex.ActiveCaption] = (int)KnownColor.ActiveCaption;
 			_system2Known[(int)SystemColorIndex.CaptionText] = (int)KnownColor.ActiveCaptionText;

@@ -281,7 +281,7 @@ namespace TelsaNex.Drawing
 		{
 			int r, g, b;
 			ConvertToRGB(_hue, _saturation, _light, out r, out g, out b);
-			return (_alpha << ALPHA_SHIFT | b << BLUE_SHIFT | g << 8 | r);
+			return (_alpha << ALPHA_SHIFT | b << BLUE_SHIFT | g << GREEN_SHIFT | r);
 		}
 
 		/// <summary>
@@ -293,7 +293,7 @@ namespace TelsaNex.Drawing
 			{
 				int r, g, b;
 				ConvertToRGB(_hue, _saturation, _light, out r, out g, out b);
-				return (uint)(_alpha << ALPHA_SHIFT | b << BLUE_SHIFT | g << 8 | r);
+				return (uint)(_alpha << ALPHA_SHIFT | b << BLUE_SHIFT | g << GREEN_SHIFT | r);
 			}
 		}
 

@@ -186,7 +186,7 @@ namespace TelsaNex.Drawing
 				int lightCoeff = ((200 + light) << 8) / 200;
 
 				// Built with full alpha from the color's three channels.
-				HSLColor hslpixel = new HSLColor((byte)255, srcColor.R, srcColor.G, srcColor.B);
+				HSLColor hslpixel = new HSLColor(HSLColor.ALPHA_OPAQUE, srcColor.R, srcColor.G, srcColor.B);
 
 				if (grayScale)
 				{

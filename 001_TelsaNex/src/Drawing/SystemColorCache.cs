@@ -14,7 +14,7 @@ namespace TelsaNex.Drawing
 		/// Every SystemColorIndex used as a slot here must be below 31, or the static constructor
 		/// throws and the type cannot be used.
 		/// </summary>
-		private const int SYSTEMNCOLOR_MAX = 31;
+		private const int SYSTEMCOLOR_MAX = (int)SystemColorIndex.Maximum;
 
 		/// <summary>
 		/// Indexed by the integer value of SystemColorIndex and written only in the static
@@ -24,9 +24,9 @@ namespace TelsaNex.Drawing
 		
 		static SystemColorCache()
 		{
-			// Sized with this class's own SYSTEMNCOLOR_MAX. That value must stay equal to
+			// Sized with this class's own SYSTEMCOLOR_MAX. That value must stay equal to
 			// ColorIndexConverter's so that any index the converter returns fits in this array.
-			_colorTable = new GDIColor[SystemColorCache.SYSTEMNCOLOR_MAX];
+			_colorTable = new GDIColor[SystemColorCache.SYSTEMCOLOR_MAX];
 
 			_colorTable[(int)SystemColorIndex.Scrollbar] = GDIColor.FromSystemColor(SystemColorIndex.Scrollbar);
 			_colorTable[(int)SystemColorIndex.Background] = GDIColor.FromSystemColor(SystemColorIndex.Background);

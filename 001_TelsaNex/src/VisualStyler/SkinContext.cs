@@ -288,8 +288,8 @@ namespace TelsaNex.VisualStyler
 
                 // Both color arrays are dropped, so a later RestoreSystemColors would find no
                 // saved table and only broadcast the change.
-                _systemColors = (int[])null;
-                _knownColors = (int[])null;
+                _systemColors = null;
+                _knownColors = null;
              
                 _disposed = true;
 
@@ -1045,8 +1045,7 @@ namespace TelsaNex.VisualStyler
                     // Header text uses the header element's text color, falling back to the skin's
                     // button text color when that is empty; button text below follows the same
                     // rule.
-                    GDIColor gc = _skin.Header.Element.TextColor;
-                    if (!gc.IsEmpty)
+                    if (!_skin.Header.Element.TextColor.IsEmpty)
                         headerText = _skin.Header.Element.TextColor;
                     else
                         headerText = _skin.Metrics.BtnText;
@@ -1521,8 +1520,7 @@ namespace TelsaNex.VisualStyler
         {
             if (_skin != null)
             { 
-                GDIColor gdiColor = _skin.Metrics.GetSystemColor(color);
-                return gdiColor.ToColor();
+                return _skin.Metrics.GetSystemColor(color).ToColor();
             }
 
             // Without a skin this gives the same answer as GetSystemColor.

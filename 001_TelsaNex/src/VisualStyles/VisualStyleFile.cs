@@ -667,9 +667,7 @@ namespace TelsaNex.VisualStyles
 				additionalParts[i] = this.GetThemePart(partNames[i]);
 			}
 
-			VisualStyleElement element = new VisualStyleElement(part, additionalParts);
-
-			return element;
+			return new VisualStyleElement(part, additionalParts);
 		}
 
 		/// <summary>
@@ -699,9 +697,7 @@ namespace TelsaNex.VisualStyles
 		{
 			VisualStylePart part = this.GetThemePart(name);
 
-			VisualStyleElement element = new VisualStyleElement(part);
-
-			return element;
+			return new VisualStyleElement(part);
 		}
 
 		/// <summary>

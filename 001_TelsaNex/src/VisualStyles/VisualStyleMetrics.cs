@@ -202,8 +202,8 @@ namespace TelsaNex.VisualStyles
 
 			// Both arrays have 31 slots, so every SystemColorIndex used as an index must be below
 			// 31. The cached table copied in must not be longer, or CopyTo throws.
-			_systemColors		= new GDIColor[31] ;
-			_systemBrushes		= new GDIBrush[31] ;
+			_systemColors		= new GDIColor[(Int32)SystemColorIndex.Maximum] ;
+			_systemBrushes		= new GDIBrush[(Int32)SystemColorIndex.Maximum] ;
 
 			// Grab current System metrics
 			SystemColorCache.ColorTable.CopyTo(_systemColors,0) ;

@@ -89,8 +89,7 @@ namespace TelsaNex.VisualStyles
                             surface.StretchImage(img, bounds, srcRect, part.SizingMargins, 255, part.BorderOnly);
                         else
                         {
-                            GDIColor transKey = part.TransparentColor;
-                            if (transKey.IsEmpty == true)
+                            if (part.TransparentColor.IsEmpty == true)
                                 surface.StretchImage(img, bounds, srcRect, part.SizingMargins, part.BorderOnly);
                             else
                                 surface.StretchImage(img, bounds, srcRect, part.SizingMargins, part.TransparentColor, part.BorderOnly);
@@ -102,8 +101,7 @@ namespace TelsaNex.VisualStyles
                             surface.TileImage(img, bounds, srcRect, part.SizingMargins, 255, part.BorderOnly);
                         else
                         {
-                            GDIColor transKey = part.TransparentColor;
-                            if (transKey.IsEmpty == true)
+                            if (part.TransparentColor.IsEmpty == true)
                                 surface.TileImage(img, bounds, srcRect, part.SizingMargins, part.BorderOnly);
                             else
                                 surface.TileImage(img, bounds, srcRect, part.SizingMargins, part.TransparentColor, part.BorderOnly);
@@ -115,8 +113,7 @@ namespace TelsaNex.VisualStyles
                             surface.DrawImage(img, bounds, srcRect, System.Drawing.ContentAlignment.MiddleCenter, 255);
                         else
                         {
-                            GDIColor transKey = part.TransparentColor;
-                            if (transKey.IsEmpty == true)
+                            if (part.TransparentColor.IsEmpty == true)
                                 surface.DrawImage(img, bounds, srcRect, System.Drawing.ContentAlignment.MiddleCenter);
                             else
                                 surface.DrawImage(img, bounds, srcRect, System.Drawing.ContentAlignment.MiddleCenter, part.TransparentColor);
@@ -206,8 +203,7 @@ namespace TelsaNex.VisualStyles
                             surface.DrawImage(img, bounds, srcRect, alignment, 255);
                         else
                         {
-                            GDIColor transKey = part.TransparentColor;
-                            if (transKey.IsEmpty == true)
+                            if (part.TransparentColor.IsEmpty == true)
                                 surface.DrawImage(img, bounds, srcRect, alignment);
                             else
                                 surface.DrawImage(img, bounds, srcRect, alignment, part.TransparentColor);
@@ -374,9 +370,7 @@ namespace TelsaNex.VisualStyles
                             surface.StretchImage(image, rect, srcRect, 255);
                         else
                         {
-                            GDIColor transKey = part.GlyphTransparentColor;
-
-                            if (transKey.IsEmpty == true)
+                            if (part.GlyphTransparentColor.IsEmpty == true)
                                 surface.StretchImage(image, rect, srcRect);
                             else
                                 surface.StretchImage(image, rect, srcRect, part.GlyphTransparentColor);

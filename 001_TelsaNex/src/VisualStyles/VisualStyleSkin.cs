@@ -696,7 +696,7 @@ namespace TelsaNex.VisualStyles
 		/// </summary>
 		public int[] GetSystemColors()
 		{
-            int[] colors = new int[31];
+            int[] colors = new int[(int)SystemColorIndex.Maximum];
 			colors[0] = this._metrics.ScrollBar.Value;
             colors[1] = this._metrics.Background.Value;
             colors[2] = this._metrics.ActiveCaption.Value;
