@@ -127,25 +127,25 @@ namespace TelsaNex.UI
 			_shadow.OnParentMessage(ref m);
 			switch (m.Msg)
 			{
-				case (int)NativeMethods.WM.PAINT: WmPaint(ref m); break;
-				case (int)NativeMethods.WM.SETTEXT: WmSetText(ref m); break;
-				case (int)NativeMethods.WM.NCPAINT: WmNcPaint(ref m); break;
-				case (int)NativeMethods.WM.NCCALCSIZE: WmNcCalcSize(ref m); break;
-				case (int)NativeMethods.WM.SETICON: WmSetIcon(ref m); break;
-				case (int)NativeMethods.WM.STYLECHANGED: WmStyleChanged(ref m); break;
-				case (int)NativeMethods.WM.NCACTIVATE: WmNcActivate(ref m); break;
-				case (int)NativeMethods.WM.SIZE: WmSize(ref m); break;
-				case (int)NativeMethods.WM.DESTROY: WmDestroy(ref m); break;
-				case (int)NativeMethods.WM.NCDESTROY: WmNcDestroy(ref m); break;
-				case (int)NativeMethods.WM.WINDOWPOSCHANGED: WmWindowPosChanged(ref m); break;
-				case (int)NativeMethods.WM.SETCURSOR: WmSetCursor(ref m); break;
-				case (int)NativeMethods.WM.CTLCOLORDLG: WmCtlColorDlg(ref m); break;
-				case (int)NativeMethods.WM.DWMCOMPOSITIONCHANGED: WmDWMCompositionChanged(ref m); break;
-				case (int)NativeMethods.WM.SYSCOMMAND: WmSysCommand(ref m); break;
-				case (int)NativeMethods.WM.INITDIALOG: WmInitDialog(ref m); break;
-				case (int)NativeMethods.WM.SETTINGCHANGE: WmSettingChange(ref m); break;
-				case (int)NativeMethods.WM.UPDATEUISTATE: WmUpdateUIState(ref m); break;
-				case (int)NativeMethods.WM.NCRBUTTONDOWN: WmNcRButtonDown(ref m); break;
+				case NativeMethods.WM.PAINT: WmPaint(ref m); break;
+				case NativeMethods.WM.SETTEXT: WmSetText(ref m); break;
+				case NativeMethods.WM.NCPAINT: WmNcPaint(ref m); break;
+				case NativeMethods.WM.NCCALCSIZE: WmNcCalcSize(ref m); break;
+				case NativeMethods.WM.SETICON: WmSetIcon(ref m); break;
+				case NativeMethods.WM.STYLECHANGED: WmStyleChanged(ref m); break;
+				case NativeMethods.WM.NCACTIVATE: WmNcActivate(ref m); break;
+				case NativeMethods.WM.SIZE: WmSize(ref m); break;
+				case NativeMethods.WM.DESTROY: WmDestroy(ref m); break;
+				case NativeMethods.WM.NCDESTROY: WmNcDestroy(ref m); break;
+				case NativeMethods.WM.WINDOWPOSCHANGED: WmWindowPosChanged(ref m); break;
+				case NativeMethods.WM.SETCURSOR: WmSetCursor(ref m); break;
+				case NativeMethods.WM.CTLCOLORDLG: WmCtlColorDlg(ref m); break;
+				case NativeMethods.WM.DWMCOMPOSITIONCHANGED: WmDWMCompositionChanged(ref m); break;
+				case NativeMethods.WM.SYSCOMMAND: WmSysCommand(ref m); break;
+				case NativeMethods.WM.INITDIALOG: WmInitDialog(ref m); break;
+				case NativeMethods.WM.SETTINGCHANGE: WmSettingChange(ref m); break;
+				case NativeMethods.WM.UPDATEUISTATE: WmUpdateUIState(ref m); break;
+				case NativeMethods.WM.NCRBUTTONDOWN: WmNcRButtonDown(ref m); break;
 				case NativeMethods.SM_UPDATEFRAME: SmUpdateFrame(ref m); break;
 				case NativeMethods.SM_PAINTPARENTBKGRD: SmPaintParentBkgrd(ref m); break;
 				default:
@@ -158,7 +158,7 @@ namespace TelsaNex.UI
 			base.WndProc(ref m);
 			if (Platform.IsWin70 || Platform.IsWin80)
 			{
-				IntPtr dc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, 2/*DCX_CACHE*/ | 8/*DCX_CLIPCHILDREN*/);
+				IntPtr dc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, NativeConstants.DCX_CACHE | 8/*DCX_CLIPCHILDREN*/);
 				NativeMethods.RECT rc = new NativeMethods.RECT();
 				NativeMethods.GetClientRect(Handle, ref rc);
 				rc.top = rc.bottom - MESSAGEBOX_BANDHEIGHT;
@@ -169,7 +169,7 @@ namespace TelsaNex.UI
 
 		private void WmNcPaint(ref Win32Message m)
 		{
-			IntPtr dc = NativeMethods.GetDCEx(m.HWnd, IntPtr.Zero, 1/*DCX_WINDOW*/ | 2/*DCX_CACHE*/ | 16/*DCX_CLIPSIBLINGS*/);
+			IntPtr dc = NativeMethods.GetDCEx(m.HWnd, IntPtr.Zero, NativeConstants.DCX_WINDOW | NativeConstants.DCX_CACHE | NativeConstants.DCX_CLIPSIBLINGS);
 
 			RectangleX windowRect = NativeHelper.GetWindowBounds(m.HWnd);
 			RectangleX clientRect = NativeHelper.GetClientBounds(m.HWnd);
@@ -215,7 +215,7 @@ namespace TelsaNex.UI
 				ncp.rgrc1 = NativeHelper.FromRectangle(resultWindowRect);
 				Marshal.StructureToPtr(ncp, m.LParam, false);
 
-				m.Result = (IntPtr)(0x0400/*WVR_VALIDRECTS*/ | 0x0200/*WVR_VREDRAW*/);
+				m.Result = (IntPtr)(NativeConstants.WVR_VALIDRECTS | NativeConstants.WVR_VREDRAW);
 			}
 			else
 			{
@@ -232,10 +232,10 @@ namespace TelsaNex.UI
 			if (_winStyles.Caption)
 			{
 				_states[stateCapStyleChanging] = true;
-				int ex = NativeHelper.GetWindowLongInt(m.HWnd, (int)NativeMethods.GWL.STYLE);
-				NativeHelper.SetWindowLong(m.HWnd, (int)NativeMethods.GWL.STYLE, ex & ~(NativeMethods.WS_CAPTION));
+				int ex = NativeHelper.GetWindowLongInt(m.HWnd, NativeMethods.GWL.STYLE);
+				NativeHelper.SetWindowLong(m.HWnd, NativeMethods.GWL.STYLE, ex & ~(NativeMethods.WS_CAPTION));
 				DefWndProc(ref m);
-				NativeHelper.SetWindowLong(m.HWnd, (int)NativeMethods.GWL.STYLE, ex);
+				NativeHelper.SetWindowLong(m.HWnd, NativeMethods.GWL.STYLE, ex);
 				_states[stateCapStyleChanging] = false;
 			}
 		}
@@ -316,14 +316,14 @@ namespace TelsaNex.UI
 		private void WmUpdateUIState(ref Win32Message m)
 		{
 			DefWndProc(ref m);
-			NativeMethods.RedrawWindow(Handle, IntPtr.Zero, IntPtr.Zero, 0x0001/*RDW_INVALIDATE*/ | 0x0004/*RDW_ERASE*/ | 0x0080/*RDW_ALLCHILDREN*/ | 0x0100/*RDW_UPDATENOW*/ | 0x0200/*RDW_ERASENOW*/);
+			NativeMethods.RedrawWindow(Handle, IntPtr.Zero, IntPtr.Zero, NativeMethods.RDW_INVALIDATE | NativeMethods.RDW_ERASE | NativeMethods.RDW_ALLCHILDREN | NativeMethods.RDW_UPDATENOW | 0x0200/*RDW_ERASENOW*/);
 		}
 
 		private void WmNcRButtonDown(ref Win32Message m)
 		{
 			NativeHelper.DeviceToLogical(m.HWnd, NativeHelper.MAKEPOINTS(m.LParam));
 			int hitCode = NativeHelper.TOINT32(m.WParam);
-			if (hitCode == (int)NativeMethods.HT.CAPTION || hitCode == (int)NativeMethods.HT.SYSMENU)
+			if (hitCode == NativeMethods.HT.CAPTION || hitCode == NativeMethods.HT.SYSMENU)
 			{
 				DefWndProc(ref m);
 			}
@@ -336,7 +336,7 @@ namespace TelsaNex.UI
 		private void WmSysCommand(ref Win32Message m)
 		{
 			int command = NativeHelper.TOINT32(m.WParam);
-			if (command == (int)NativeMethods.SC.KEYMENU || command == (int)NativeMethods.SC.CONTEXTHELP)
+			if (command == NativeMethods.SC.KEYMENU || command == NativeMethods.SC.CONTEXTHELP)
 			{
 				NativeMethods.LockWindowUpdate(m.HWnd);
 				base.WndProc(ref m);
@@ -351,7 +351,7 @@ namespace TelsaNex.UI
 		private void WmSettingChange(ref Win32Message m)
 		{
 			DefWndProc(ref m);
-			if (NativeHelper.TOINT32(m.WParam) == 0x002A/*SPI_SETNONCLIENTMETRICS*/)
+			if (NativeHelper.TOINT32(m.WParam) == NativeConstants.SPI_SETNONCLIENTMETRICS)
 			{
 				UpdateBounds();
 			}
@@ -495,7 +495,7 @@ namespace TelsaNex.UI
 
 			_winStyles = new WindowStyles(handle);
 			_cachedText = NativeHelper.GetWindowText(handle);
-			IntPtr icon = NativeMethods.SendMessageW(handle, (int)NativeMethods.WM.GETICON, (int)NativeMethods.ICON.SMALL, IntPtr.Zero);
+			IntPtr icon = NativeMethods.SendMessageW(handle, NativeMethods.WM.GETICON, (int)NativeMethods.ICON.SMALL, IntPtr.Zero);
 			if (icon != IntPtr.Zero)
 			{
 				_icon = new GDIIcon(icon);
@@ -524,7 +524,7 @@ namespace TelsaNex.UI
 			{
 				NativeMethods.MARGINS m = new NativeMethods.MARGINS();
 				NativeMethods.DwmExtendFrameIntoClientArea(Handle, ref m);
-				int value = 1;
+				int value = NativeMethods.DWMNCRP_DISABLED;
 				NativeMethods.DwmSetWindowAttribute(Handle, (uint)NativeMethods.DWMWINDOWATTRIBUTE.DWMWA_NCRENDERING_POLICY, ref value, 4);
 			}
 		}
@@ -618,16 +618,16 @@ namespace TelsaNex.UI
 				}
 				else if (hitCode == NativeMethods.HT.CAPTION)
 				{
-					NativeMethods.SendMessageW(this.Handle, (int)NativeMethods.WM.SYSCOMMAND, 0xF012/*SC_MOVE | HTCAPTION*/, IntPtr.Zero);
+					NativeMethods.SendMessageW(this.Handle, NativeMethods.WM.SYSCOMMAND, NativeConstants.SC_MOVE + NativeConstants.HTCAPTION, IntPtr.Zero);
 				}
 				else if (hitCode == NativeMethods.HT.SYSMENU)
 				{
-					NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.CONTEXTMENU, Handle, NativeHelper.MAKEINTPTR(mouse));
+					NativeMethods.SendMessageW(Handle, NativeMethods.WM.CONTEXTMENU, Handle, NativeHelper.MAKEINTPTR(mouse));
 				}
 				else if (hitCode >= NativeMethods.HT.LEFT && hitCode <= NativeMethods.HT.BORDER && _winStyles.Sizable)
 				{
 					int sc = hitCode - NativeMethods.HT.LEFT + 1 + NativeMethods.SC.SIZE;
-					NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.SYSCOMMAND, sc, IntPtr.Zero);
+					NativeMethods.SendMessageW(Handle, NativeMethods.WM.SYSCOMMAND, sc, IntPtr.Zero);
 				}
 			}
 		}
@@ -638,7 +638,7 @@ namespace TelsaNex.UI
 			if (buttons == MouseButtons.Left && _captionButton != FormPart.Caption)
 			{
 				RedrawCaptionButton(_captionButton, CaptionButtonStates.Hot);
-				int dwStyle = NativeHelper.GetWindowLongInt(Handle, (int)NativeMethods.GWL.STYLE);
+				int dwStyle = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL.STYLE);
 				switch (_captionButton)
 				{
 					case FormPart.MDIMinButton:
@@ -646,7 +646,7 @@ namespace TelsaNex.UI
 					case FormPart.MinButton:
 						if ((dwStyle & NativeMethods.WS_MINIMIZEBOX) != 0)
 						{
-							NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.MINIMIZE, IntPtr.Zero);
+							NativeMethods.SendMessageW(Handle, NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.MINIMIZE, IntPtr.Zero);
 						}
 						break;
 					case FormPart.MaxButton:
@@ -654,26 +654,26 @@ namespace TelsaNex.UI
 						{
 							if ((dwStyle & NativeMethods.WS_MAXIMIZE) != 0)
 							{
-								NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.RESTORE, IntPtr.Zero);
+								NativeMethods.SendMessageW(Handle, NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.RESTORE, IntPtr.Zero);
 							}
 							else
 							{
-								NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.MAXIMIZE, IntPtr.Zero);
+								NativeMethods.SendMessageW(Handle, NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.MAXIMIZE, IntPtr.Zero);
 							}
 						}
 						break;
 					case FormPart.CloseButton:
-						NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.CLOSE, IntPtr.Zero);
+						NativeMethods.SendMessageW(Handle, NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.CLOSE, IntPtr.Zero);
 						break;
 					case FormPart.HelpButton:
-						NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.CONTEXTHELP, IntPtr.Zero);
+						NativeMethods.SendMessageW(Handle, NativeMethods.WM.SYSCOMMAND, NativeMethods.SC.CONTEXTHELP, IntPtr.Zero);
 						break;
 				}
 			}
 			else if (buttons == MouseButtons.Right && hitCode == NativeMethods.HT.CAPTION)
 			{
 				NativeMethods.LockWindowUpdate(Handle);
-				NativeMethods.SendMessageW(Handle, (int)NativeMethods.WM.CONTEXTMENU, Handle, NativeHelper.MAKEINTPTR(mouse));
+				NativeMethods.SendMessageW(Handle, NativeMethods.WM.CONTEXTMENU, Handle, NativeHelper.MAKEINTPTR(mouse));
 				NativeMethods.LockWindowUpdate(IntPtr.Zero);
 			}
 		}
@@ -914,8 +914,8 @@ namespace TelsaNex.UI
 
 		private void DrawOverlappedWindow(GDISurface surface, RectangleX bounds, IntPtr region)
 		{
-			CaptionButtonStates f = (_formState == FormStates.Normal) ? CaptionButtonStates.Normal : CaptionButtonStates.InActive;
-			CaptionButtonStates i = (_formState == FormStates.Normal) ? CaptionButtonStates.DisabledNormal : CaptionButtonStates.DisabledInActive;
+			CaptionButtonStates normalButtonState = (_formState == FormStates.Normal) ? CaptionButtonStates.Normal : CaptionButtonStates.InActive;
+			CaptionButtonStates disabledButtonState = (_formState == FormStates.Normal) ? CaptionButtonStates.DisabledNormal : CaptionButtonStates.DisabledInActive;
 
 			if (_layout.CaptionVisible)
 			{
@@ -937,26 +937,26 @@ namespace TelsaNex.UI
 
 				if (_layout.CloseButtonVisible)
 				{
-					_renderer.DrawCaptionButton(surface, _layout.CloseButton, FormPart.CloseButton, _closeEnabled ? f : CaptionButtonStates.DisabledInActive);
+					_renderer.DrawCaptionButton(surface, _layout.CloseButton, FormPart.CloseButton, _closeEnabled ? normalButtonState : CaptionButtonStates.DisabledInActive);
 				}
 				if (_layout.MinButtonVisible)
 				{
-					_renderer.DrawCaptionButton(surface, _layout.MinButton, FormPart.MinButton, isMinimizeBoxEnabled ? f : i);
+					_renderer.DrawCaptionButton(surface, _layout.MinButton, FormPart.MinButton, isMinimizeBoxEnabled ? normalButtonState : disabledButtonState);
 				}
 				if (_layout.MaxButtonVisible)
 				{
 					if (_winStyles.Maximized)
 					{
-						_renderer.DrawCaptionButton(surface, _layout.MaxButton, FormPart.RestoreButton, isMaximizeBoxEnabled ? f : i);
+						_renderer.DrawCaptionButton(surface, _layout.MaxButton, FormPart.RestoreButton, isMaximizeBoxEnabled ? normalButtonState : disabledButtonState);
 					}
 					else
 					{
-						_renderer.DrawCaptionButton(surface, _layout.MaxButton, FormPart.MaxButton, isMaximizeBoxEnabled ? f : i);
+						_renderer.DrawCaptionButton(surface, _layout.MaxButton, FormPart.MaxButton, isMaximizeBoxEnabled ? normalButtonState : disabledButtonState);
 					}
 				}
 				if (_layout.HelpButtonVisible)
 				{
-					_renderer.DrawCaptionButton(surface, _layout.HelpButton, FormPart.HelpButton, f);
+					_renderer.DrawCaptionButton(surface, _layout.HelpButton, FormPart.HelpButton, normalButtonState);
 				}
 				if (_layout.SysButtonVisible)
 				{
@@ -971,7 +971,7 @@ namespace TelsaNex.UI
 
 		private void DrawToolWindow(GDISurface surface, RectangleX bounds, IntPtr region)
 		{
-			CaptionButtonStates f = (_formState == FormStates.Normal) ? CaptionButtonStates.Normal : CaptionButtonStates.InActive;
+			CaptionButtonStates normalButtonState = (_formState == FormStates.Normal) ? CaptionButtonStates.Normal : CaptionButtonStates.InActive;
 
 			if (_winStyles.Maximized)
 			{
@@ -987,7 +987,7 @@ namespace TelsaNex.UI
 			_renderer.DrawCaptionText(surface, _layout.Caption, _layout.CaptionText, FormPart.SmallCaption, _cachedText, _formState);
 			if (_layout.CloseButtonVisible)
 			{
-				_renderer.DrawCaptionButton(surface, _layout.CloseButton, FormPart.SmallCloseButton, f);
+				_renderer.DrawCaptionButton(surface, _layout.CloseButton, FormPart.SmallCloseButton, normalButtonState);
 			}
 		}
 
@@ -1013,7 +1013,7 @@ namespace TelsaNex.UI
 
 		private void RedrawFrameInternal(RectangleX clip)
 		{
-			IntPtr dc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, 1/*DCX_WINDOW*/ | 2/*DCX_CACHE*/ | 16/*DCX_CLIPSIBLINGS*/);
+			IntPtr dc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, NativeConstants.DCX_WINDOW | NativeConstants.DCX_CACHE | NativeConstants.DCX_CLIPSIBLINGS);
 			RectangleX windowRect = _layout.Bounds;
 
 			GDISurface mem = ((IRendererContext)_renderer).GetSurface(windowRect.Size);
@@ -1045,11 +1045,11 @@ namespace TelsaNex.UI
 
 		private void RedrawCaptionText(string text)
 		{
-			IntPtr hdc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, 1/*DCX_WINDOW*/ | 2/*DCX_CACHE*/ | 16/*DCX_CLIPSIBLINGS*/);
+			IntPtr hdc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, NativeConstants.DCX_WINDOW | NativeConstants.DCX_CACHE | NativeConstants.DCX_CLIPSIBLINGS);
 			GDISurface mem = ((IRendererContext)_renderer).GetSurface(_layout.Bounds.Size);
 			mem.SelectClip(_layout.CaptionText);
 
-			int winStyle = NativeHelper.GetWindowLongInt(Handle, (int)NativeMethods.GWL.STYLE);
+			int winStyle = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL.STYLE);
 			if ((winStyle & NativeMethods.WS_MAXIMIZE) != 0)
 			{
 				_renderer.DrawForm(mem, _layout.Caption, FormPart.MaxCaption, _formState);
@@ -1065,7 +1065,7 @@ namespace TelsaNex.UI
 
 		private void RedrawCaptionButton(FormPart part, CaptionButtonStates state)
 		{
-			IntPtr dc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, 1/*DCX_WINDOW*/ | 2/*DCX_CACHE*/ | 16/*DCX_CLIPSIBLINGS*/);
+			IntPtr dc = NativeMethods.GetDCEx(Handle, IntPtr.Zero, NativeConstants.DCX_WINDOW | NativeConstants.DCX_CACHE | NativeConstants.DCX_CLIPSIBLINGS);
 
 			GDISurface mem = ((IRendererContext)_renderer).GetSurface(_layout.Bounds.Size);
 			mem.ExcludeClip(new RectangleX(_layout.CaptionText.Left, _layout.CaptionText.Top, _layout.CaptionText.Right - 8, _layout.CaptionText.Bottom));
@@ -1073,16 +1073,16 @@ namespace TelsaNex.UI
 			{
 				mem.FillRectangle(_layout.Caption, _renderer.TransparentRegionColor);
 			}
-			int winStates = NativeHelper.GetWindowLongInt(Handle, (int)NativeMethods.GWL.STYLE);
+			int winStyle = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL.STYLE);
 			CaptionButtonStates nrmlBtnState = (_formState == FormStates.Normal) ? CaptionButtonStates.Normal : CaptionButtonStates.InActive;
 			CaptionButtonStates dsblBtnState = (_formState == FormStates.Normal) ? CaptionButtonStates.DisabledNormal : CaptionButtonStates.DisabledInActive;
 			if (_formState == FormStates.InActive)
 			{
 				state += 4; // Hilite : Active/InActive
 			}
-			bool isMinimizeBoxEnabled = !((winStates & NativeMethods.WS_MINIMIZEBOX) == 0);
-			bool isMaximizeBoxEnabled = !((winStates & NativeMethods.WS_MAXIMIZEBOX) == 0);
-			if ((winStates & NativeMethods.WS_MAXIMIZE) != 0)
+			bool isMinimizeBoxEnabled = !((winStyle & NativeMethods.WS_MINIMIZEBOX) == 0);
+			bool isMaximizeBoxEnabled = !((winStyle & NativeMethods.WS_MAXIMIZEBOX) == 0);
+			if ((winStyle & NativeMethods.WS_MAXIMIZE) != 0)
 			{
 				_renderer.DrawForm(mem, _layout.Caption, FormPart.MaxCaption, _formState);
 			}
@@ -1109,7 +1109,7 @@ namespace TelsaNex.UI
 			if (_layout.MaxButtonVisible)
 			{
 				CaptionButtonStates btnState = isMaximizeBoxEnabled ? state : dsblBtnState;
-				if ((winStates & NativeMethods.WS_MAXIMIZE) != 0)
+				if ((winStyle & NativeMethods.WS_MAXIMIZE) != 0)
 				{
 					_renderer.DrawCaptionButton(mem, _layout.MaxButton, FormPart.RestoreButton, (part == FormPart.MaxButton) ? btnState : (isMaximizeBoxEnabled ? nrmlBtnState : dsblBtnState));
 				}
@@ -1130,13 +1130,13 @@ namespace TelsaNex.UI
 		{
 			if (Platform.IsWinVistaPlus)
 			{
-				int ncrpFlags = enabled ? 2 : 1;
+				int ncrpFlags = enabled ? NativeMethods.DWMNCRP_ENABLED : NativeMethods.DWMNCRP_DISABLED;
 				NativeMethods.DwmSetWindowAttribute(Handle, (uint)NativeMethods.DWMWINDOWATTRIBUTE.DWMWA_NCRENDERING_POLICY, ref ncrpFlags, 4);
 				int transitionsDisabled = 1;
 				NativeMethods.DwmSetWindowAttribute(Handle, (uint)NativeMethods.DWMWINDOWATTRIBUTE.DWMWA_TRANSITIONS_FORCEDISABLED, ref transitionsDisabled, 4);
-				NativeMethods.ANIMATIONINFO a = new NativeMethods.ANIMATIONINFO();
-				a.cbSize = Marshal.SizeOf(typeof(NativeMethods.ANIMATIONINFO));
-				NativeMethods.SystemParametersInfoW((uint)NativeMethods.SPI.GETANIMATION, (uint)a.cbSize, ref a, 0);
+				NativeMethods.ANIMATIONINFO animationInfo = new NativeMethods.ANIMATIONINFO();
+				animationInfo.cbSize = Marshal.SizeOf(typeof(NativeMethods.ANIMATIONINFO));
+				NativeMethods.SystemParametersInfoW((uint)NativeMethods.SPI.GETANIMATION, (uint)animationInfo.cbSize, ref animationInfo, 0);
 
 				if (Platform.IsWin70 || Platform.IsWin80)
 				{
@@ -1154,15 +1154,15 @@ namespace TelsaNex.UI
 				_states[stateInternalStyleChanging] = true;
 				try
 				{
-					int winStyle = NativeHelper.GetWindowLongInt(Handle, (int)NativeMethods.GWL.EXSTYLE);
+					int winStyle = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL.EXSTYLE);
 					if (enable)
 					{
-						NativeMethods.SetWindowLongW(Handle, (int)NativeMethods.GWL.EXSTYLE, winStyle | (int)NativeMethods.WS_EX.LAYERED);
+						NativeMethods.SetWindowLongW(Handle, NativeMethods.GWL.EXSTYLE, winStyle | (int)NativeMethods.WS_EX.LAYERED);
 						NativeMethods.SetLayeredWindowAttributes(Handle, color.Value, 255, (uint)NativeMethods.LWA.LWA_COLORKEY);
 					}
 					else
 					{
-						NativeMethods.SetWindowLongW(Handle, (int)NativeMethods.GWL.EXSTYLE, winStyle & ~(int)NativeMethods.WS_EX.LAYERED);
+						NativeMethods.SetWindowLongW(Handle, NativeMethods.GWL.EXSTYLE, winStyle & ~(int)NativeMethods.WS_EX.LAYERED);
 					}
 				}
 				catch { }
@@ -1271,16 +1271,16 @@ namespace TelsaNex.UI
 			IntPtr region = NativeMethods.CreateRectRgn(bounds.Left, bounds.Top, bounds.Right, bounds.Bottom);
 
 			FormPart captionPart;
-			FormPart frameLTPart;
-			FormPart frameRBPart;
-			FormPart frameBMPart;
+			FormPart leftPart;
+			FormPart rightPart;
+			FormPart bottomPart;
 
 			if (_winStyles.ToolWindow)
 			{
 				captionPart = FormPart.SmallCaption;
-				frameLTPart = FormPart.SmallFrameLeft;
-				frameRBPart = FormPart.SmallFrameRight;
-				frameBMPart = FormPart.SmallFrameBottom;
+				leftPart = FormPart.SmallFrameLeft;
+				rightPart = FormPart.SmallFrameRight;
+				bottomPart = FormPart.SmallFrameBottom;
 			}
 			else
 			{
@@ -1296,9 +1296,9 @@ namespace TelsaNex.UI
 				{
 					captionPart = FormPart.Caption;
 				}
-				frameLTPart = FormPart.FrameLeft;
-				frameRBPart = FormPart.FrameRight;
-				frameBMPart = FormPart.FrameBottom;
+				leftPart = FormPart.FrameLeft;
+				rightPart = FormPart.FrameRight;
+				bottomPart = FormPart.FrameBottom;
 			}
 
 			GDISurface mem = ((IRendererContext)_renderer).GetSurface(bounds.Size);
@@ -1312,24 +1312,24 @@ namespace TelsaNex.UI
 				CreateTransparentRegion(mem, FormPart.Caption, region, _layout.Caption, color);
 			}
 
-			if (_renderer.IsTransparent(frameLTPart))
+			if (_renderer.IsTransparent(leftPart))
 			{
 				transparentParts++;
-				_renderer.DrawFormRegion(mem, _layout.FrameLeft, frameLTPart, _formState);
+				_renderer.DrawFormRegion(mem, _layout.FrameLeft, leftPart, _formState);
 				CreateTransparentRegion(mem, FormPart.FrameLeft, region, _layout.FrameLeft, color);
 			}
 
-			if (_renderer.IsTransparent(frameBMPart))
+			if (_renderer.IsTransparent(bottomPart))
 			{
 				transparentParts++;
-				_renderer.DrawFormRegion(mem, _layout.FrameBottom, frameBMPart, _formState);
+				_renderer.DrawFormRegion(mem, _layout.FrameBottom, bottomPart, _formState);
 				CreateTransparentRegion(mem, FormPart.FrameBottom, region, _layout.FrameBottom, color);
 			}
 
-			if (_renderer.IsTransparent(frameRBPart))
+			if (_renderer.IsTransparent(rightPart))
 			{
 				transparentParts++;
-				_renderer.DrawFormRegion(mem, _layout.FrameRight, frameRBPart, _formState);
+				_renderer.DrawFormRegion(mem, _layout.FrameRight, rightPart, _formState);
 				CreateTransparentRegion(mem, FormPart.FrameRight, region, _layout.FrameRight, color);
 			}
 
@@ -1356,7 +1356,7 @@ namespace TelsaNex.UI
 				int borderTop = _layout.BorderWidth;
 				if (Platform.IsWinVistaPlus && Platform.IsAppThemed && _winStyles.Sizable)
 				{
-					int d = HookManager.GetRealSystemMetrics(32/*SM_CXFRAME*/) - FormLayout.DefaultSizingFrameWidth;
+					int d = HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CXSIZEFRAME) - FormLayout.DefaultSizingFrameWidth;
 					borderLeft += d;
 					borderTop += d;
 				}
@@ -1390,16 +1390,16 @@ namespace TelsaNex.UI
 		private void UpdateShadowExtender(RectangleX bounds, IntPtr region)
 		{
 			FormPart captionPart;
-			FormPart frameLTPart;
-			FormPart frameRBPart;
-			FormPart frameBMPart;
+			FormPart leftPart;
+			FormPart rightPart;
+			FormPart bottomPart;
 
 			if (_winStyles.ToolWindow)
 			{
 				captionPart = FormPart.SmallCaption;
-				frameLTPart = FormPart.SmallFrameLeft;
-				frameRBPart = FormPart.SmallFrameRight;
-				frameBMPart = FormPart.SmallFrameBottom;
+				leftPart = FormPart.SmallFrameLeft;
+				rightPart = FormPart.SmallFrameRight;
+				bottomPart = FormPart.SmallFrameBottom;
 			}
 			else
 			{
@@ -1415,29 +1415,29 @@ namespace TelsaNex.UI
 				{
 					captionPart = FormPart.Caption;
 				}
-				frameLTPart = FormPart.FrameLeft;
-				frameRBPart = FormPart.FrameRight;
-				frameBMPart = FormPart.FrameBottom;
+				leftPart = FormPart.FrameLeft;
+				rightPart = FormPart.FrameRight;
+				bottomPart = FormPart.FrameBottom;
 			}
 
-			ShadowEdges e = ShadowEdges.None;
+			ShadowEdges edges = ShadowEdges.None;
 			if (_renderer.IsTransparent(captionPart))
 			{
-				e |= ShadowEdges.Top;
+				edges |= ShadowEdges.Top;
 			}
-			if (_renderer.IsTransparent(frameLTPart))
+			if (_renderer.IsTransparent(leftPart))
 			{
-				e |= ShadowEdges.Left;
+				edges |= ShadowEdges.Left;
 			}
-			if (_renderer.IsTransparent(frameBMPart))
+			if (_renderer.IsTransparent(bottomPart))
 			{
-				e |= ShadowEdges.Bottom;
+				edges |= ShadowEdges.Bottom;
 			}
-			if (_renderer.IsTransparent(frameRBPart))
+			if (_renderer.IsTransparent(rightPart))
 			{
-				e |= ShadowEdges.Right;
+				edges |= ShadowEdges.Right;
 			}
-			_shadow.UpdateShadowMargins(bounds, region, e);
+			_shadow.UpdateShadowMargins(bounds, region, edges);
 		}
 
 		private bool CreateTransparentRegion(GDISurface surface, FormPart part, IntPtr region, RectangleX bounds, GDIColor color)
@@ -1456,7 +1456,7 @@ namespace TelsaNex.UI
 				case FormPart.Caption:
 					{
 						int[] pixels = new int[bufferWidth + 1];
-						long ptr = ((IntPtr)surface.Buffer).ToInt64() + yTop * bufferWidth * 4;
+						long ptr = surface.Buffer.ToInt64() + yTop * bufferWidth * 4;
 						for (int y = yTop; y < yBottom; ++y)
 						{
 							found = false;
@@ -1485,7 +1485,7 @@ namespace TelsaNex.UI
 				case FormPart.FrameBottom:
 					{
 						int[] pixels = new int[bufferWidth + 1];
-						long ptr = ((IntPtr)surface.Buffer).ToInt64() + (yBottom - 1) * bufferWidth * 4;
+						long ptr = surface.Buffer.ToInt64() + (yBottom - 1) * bufferWidth * 4;
 						for (int y = yBottom - 1; y >= yTop; --y)
 						{
 							found = false;
@@ -1514,12 +1514,12 @@ namespace TelsaNex.UI
 				case FormPart.FrameLeft:
 					for (int x = xLeft; x < xRight; ++x)
 					{
-						long ptr = ((IntPtr)surface.Buffer).ToInt64() + yTop * bufferWidth * 4;
+						long ptr = surface.Buffer.ToInt64() + yTop * bufferWidth * 4;
 						found = false;
 						for (int y = yTop; y < yBottom; ++y)
 						{
 							int j = y;
-							ptr = ((IntPtr)surface.Buffer).ToInt64() + y * bufferWidth * 4;
+							ptr = surface.Buffer.ToInt64() + y * bufferWidth * 4;
 							while (j < yBottom && (Marshal.ReadInt32(new IntPtr(ptr + x * 4)) & 0x00FFFFFF) == keyColorRGB)
 							{
 								j++;
@@ -1542,12 +1542,12 @@ namespace TelsaNex.UI
 				case FormPart.FrameRight:
 					for (int x = xRight - 1; x >= xLeft; --x)
 					{
-						long ptr = ((IntPtr)surface.Buffer).ToInt64() + yTop * bufferWidth * 4;
+						long ptr = surface.Buffer.ToInt64() + yTop * bufferWidth * 4;
 						found = false;
 						for (int y = yTop; y < yBottom; ++y)
 						{
 							int j = y;
-							ptr = ((IntPtr)surface.Buffer).ToInt64() + y * bufferWidth * 4;
+							ptr = surface.Buffer.ToInt64() + y * bufferWidth * 4;
 							while (j < yBottom && (Marshal.ReadInt32(new IntPtr(ptr + x * 4)) & 0x00FFFFFF) == keyColorRGB)
 							{
 								j++;
@@ -1581,7 +1581,7 @@ namespace TelsaNex.UI
 			{
 				int dwDiff = (_winStates.WinStates) ^ oldStates.WinStates;
 
-				if ((dwDiff & 0x00300000) != 0)
+				if ((dwDiff & (NativeMethods.WS_VSCROLL | NativeMethods.WS_HSCROLL)) != 0)
 				{
 					InvalidateCaption(true);
 				}

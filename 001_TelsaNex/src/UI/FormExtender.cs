@@ -242,7 +242,7 @@ namespace TelsaNex.UI {
 					case WindowMessage.WM_CLOSE:			WmClose(ref m);				break;
 					case WindowMessage.WM_SETTINGCHANGE:	WmSettingChange(ref m);		break;
 					case WindowMessage.WM_STYLECHANGED:		WmStyleChanged(ref m);		break;
-					case WindowMessage.WM_SYNCPAINT: 		WmSynchPaint(ref m);		break;
+					case WindowMessage.WM_SYNCPAINT: 		WmSyncPaint(ref m);		break;
 					case WindowMessage.WM_ACTIVATEAPP: 		WmActivateApp(ref m);		break;
 					case WindowMessage.WM_UPDATEUISTATE: 	WmUpdateUIState(ref m);		break;
 					case WindowMessage.WM_INITMENUPOPUP: 	WmInitMenuPopup(ref m);		break;
@@ -302,7 +302,7 @@ namespace TelsaNex.UI {
 
 		private void WmEraseBkgrd(ref Message m) {
 			if(_renderer.EraseControlBackground && EraseBackground && m.WParam!=IntPtr.Zero) {
-				IntPtr hDC = (IntPtr) m.WParam;
+				IntPtr hDC = m.WParam;
 				NativeMethods.RECT clip;
 				NativeMethods.GetClipBox(hDC, out clip);
 				RectangleX clipRect = NativeHelper.ToRectangle(clip);
@@ -318,7 +318,7 @@ namespace TelsaNex.UI {
 			else base.WndProc(ref m);
 		}
 
-		private void WmSynchPaint(ref Message m) {
+		private void WmSyncPaint(ref Message m) {
 			DefWndProc(ref m);
 			UpdateControls();
 		}
@@ -356,7 +356,7 @@ namespace TelsaNex.UI {
 				new RectangleX(bounds.Size), _layout.ClientMargins,
 				_renderer.TransparentRegionColor);
 			
-			if(NativeHelper.TOINT32(m.WParam) == 1 || _states[stateRgnUpdating]) {
+			if(NativeHelper.TOINT32(m.WParam) == (int)SpecialRegion.Whole || _states[stateRgnUpdating]) {
 				bounds.Offset(-bounds.X, -bounds.Y);
 				if(IsDoubleBufferedEnabled() && _states[stateDblBuffer]) {
                     _states[stateDblBuffer] = false;
@@ -517,7 +517,7 @@ namespace TelsaNex.UI {
 		}
 
 		private void WmWindowPosChanging(ref Message m) {
-			if(_states[2]) {
+			if(_states[stateMdiChild]) {
 				NativeMethods.WINDOWPOS swp = new NativeMethods.WINDOWPOS();
 				swp = (NativeMethods.WINDOWPOS) Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.WINDOWPOS));
 				if(swp.y < 0 && swp.x < 0 && NativeMethods.IsZoomed(m.HWnd)) {
@@ -535,7 +535,7 @@ namespace TelsaNex.UI {
 		}
 
 		private void WmWindowPosChangingOld(ref Message m) {
-			if(_states[2]) {
+			if(_states[stateMdiChild]) {
 				NativeMethods.WINDOWPOS swp = new NativeMethods.WINDOWPOS();
 				swp = (NativeMethods.WINDOWPOS) Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.WINDOWPOS));
 				if(swp.y < 0 && swp.x < 0 && NativeMethods.IsZoomed(m.HWnd)) {
@@ -729,7 +729,7 @@ namespace TelsaNex.UI {
 			base.WndProc(ref m);
 			if(!IsDisposed) {
 				_states[stateShowWindow] = true;
-				if(_states[2] && showWindow != 0) {
+				if(_states[stateMdiChild] && showWindow != 0) {
 					_states[stateFormShown] = true;
 					NativeMethods.PostMessageW(m.HWnd, smRedrawMdiFrame, IntPtr.Zero, IntPtr.Zero);
 				}
@@ -882,11 +882,11 @@ namespace TelsaNex.UI {
 
 		private void WmCreate(ref Message m) {
 			DefWndProc(ref m);
-			_states[1<<0x16] = true;
+			_states[stateCreated] = true;
 		}
 
 		private void WmClose(ref Message m) {
-			_states[1<<0x8] = true;
+			_states[stateFormClosing] = true;
 			DefWndProc(ref m);
 		}
 
@@ -950,17 +950,17 @@ namespace TelsaNex.UI {
 		}
 
 		private void SmUpdateNCMetrics(ref Message m) {
-			Size clientRect = (Size)NativeHelper.MAKEPOINTS(m.LParam);
-			_form.SetBounds(0,0, clientRect.Width+_ncMargins.Width, 
-				clientRect.Height+_ncMargins.Height, BoundsSpecified.Size);
+			Size clientSize = (Size)NativeHelper.MAKEPOINTS(m.LParam);
+			_form.SetBounds(0,0, clientSize.Width+_ncMargins.Width, 
+				clientSize.Height+_ncMargins.Height, BoundsSpecified.Size);
 		}
 
 		private void SmUpdateBorderStyle(ref Message m) {
 			_borderStyle = (FormBorderStyle) NativeHelper.TOINT32(m.WParam);
-			Size clientRect = (Size) NativeHelper.MAKEPOINTS(m.LParam);
+			Size clientSize = (Size) NativeHelper.MAKEPOINTS(m.LParam);
 			_form.FormBorderStyle = _borderStyle;
-			_form.SetBounds(0,0, clientRect.Width+_ncMargins.Width, 
-				clientRect.Height+_ncMargins.Height, BoundsSpecified.Size);
+			_form.SetBounds(0,0, clientSize.Width+_ncMargins.Width, 
+				clientSize.Height+_ncMargins.Height, BoundsSpecified.Size);
 			if(_winStyles.Caption) RedrawCaption();
 			_states[stateBorderStyleChanging] = false;
 		}
@@ -987,7 +987,7 @@ namespace TelsaNex.UI {
 				_form.MdiChildActivate -= new EventHandler(form_MdiChildActivate);
 				_shadow.Dispose();
 				if(_menuCache != null) ClearMenuCache(_form.RecreatingHandle);
-				if(!_states[0x800] && !_form.Disposing) {
+				if(!_states[stateFormClosed] && !_form.Disposing) {
 					if(_states[stateLayered]) UpdateLayeredStyles(false);
 					if(_formRegion != IntPtr.Zero) 
 						NativeMethods.SetWindowRgn(Handle, IntPtr.Zero, true);
@@ -1021,9 +1021,9 @@ namespace TelsaNex.UI {
 		private void MenuItem_MeasureItem(object sender, MeasureItemEventArgs e) {
 			MenuItem mi = (MenuItem) sender;
 			GDISurface surface = ((IRendererContext) _renderer).GetSurface(new Size(_layout.Bounds.Width, 64));
-			uint logicalDpi = HookManager.DT_VCENTER|HookManager.DT_SINGLELINE|HookManager.DT_NOCLIP;
-			Size mis = surface.MeasureText(mi.Text, _renderer.MenuFont, logicalDpi);
-			e.ItemHeight = HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_MENUHEIGHT); //max
+			uint format = HookManager.DT_VCENTER|HookManager.DT_SINGLELINE|HookManager.DT_NOCLIP;
+			Size mis = surface.MeasureText(mi.Text, _renderer.MenuFont, format);
+			e.ItemHeight = HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYMENU); //max
 			e.ItemWidth = mis.Width; //max
 		}
 
@@ -1038,33 +1038,33 @@ namespace TelsaNex.UI {
                 NativeMethods.SetRectRgn(_clipRgn, rcMenu.Left, rcMenu.Top, rcMenu.Right, rcMenu.Bottom);
 				NativeMethods.SelectClipRgn(hDC, _clipRgn);
 
-				MenuStates mSate;
+				MenuStates menuState;
 				if(_formState == FormStates.InActive || 
 					(e.State & (DrawItemState.Disabled|DrawItemState.Grayed)) != 0) {
-					mSate = MenuStates.Disabled;
+					menuState = MenuStates.Disabled;
 				}
 				else if((e.State&DrawItemState.Selected) != 0) {
-					mSate = MenuStates.Selected;
+					menuState = MenuStates.Selected;
 				}
 				else if((e.State&DrawItemState.HotLight) != 0) { 
-					mSate = MenuStates.Selected;
+					menuState = MenuStates.Selected;
 				}
 				else {
-					mSate = MenuStates.Normal;
+					menuState = MenuStates.Normal;
 				}
 
 				GDISurface surface = ((IRendererContext) _renderer).GetSurface(rcMenu.Size);
 				RectangleX rct = new RectangleX(e.Bounds.X, e.Bounds.Y-_menuOffset.Y+rcMenu.Y, 
 					e.Bounds.Size);
 
-				_renderer.DrawMenuItem(surface, MenuParts.MenuBarItem, rct, mSate);
+				_renderer.DrawMenuItem(surface, MenuParts.MenuBarItem, rct, menuState);
 
-				uint logicalDpi = HookManager.DT_CENTER|HookManager.DT_VCENTER|HookManager.DT_SINGLELINE|HookManager.DT_NOCLIP;
+				uint format = HookManager.DT_CENTER|HookManager.DT_VCENTER|HookManager.DT_SINGLELINE|HookManager.DT_NOCLIP;
 				if(!_states[stateMenuActive] || _states[stateMouseMenu])
-					logicalDpi |= HookManager.DT_HIDEPREFIX;
+					format |= HookManager.DT_HIDEPREFIX;
 
 				_renderer.DrawMenuText(surface, MenuParts.MenuBarItem, rct, mi.Text, 
-					logicalDpi, mSate);
+					format, menuState);
 				
 				surface.BitBlt(hDC, rct);
 			}
@@ -1090,10 +1090,10 @@ namespace TelsaNex.UI {
 			IntPtr hIcon = NativeMethods.SendMessageW(handle, HookManager.WM_GETICON, HookManager.ICON_SMALL, IntPtr.Zero);
 			if(hIcon != IntPtr.Zero) _icon = new GDIIcon(hIcon);
 			_cachedText = _form.Text;
-			if(_form.WindowState == FormWindowState.Maximized) _sizeState = 2;
-			else if(_form.WindowState == FormWindowState.Minimized) _sizeState = 1;
-			else _sizeState = 0;
-			_states[2] = _form.IsMdiChild;
+			if(_form.WindowState == FormWindowState.Maximized) _sizeState = sizeMaximized;
+			else if(_form.WindowState == FormWindowState.Minimized) _sizeState = sizeMinimized;
+			else _sizeState = sizeRestored;
+			_states[stateMdiChild] = _form.IsMdiChild;
 			_states[stateMenuVisible] = IsMainMenuVisible();
 			_borderStyle = _form.FormBorderStyle;
 			//check NOCLOSEBUTTON in class-style
@@ -1107,7 +1107,7 @@ namespace TelsaNex.UI {
 				_winStyles = GetWindowStyles(_form);
 				_winStates = new WindowStates(handle);
 			}
-			_menuHeight = HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_MENUHEIGHT)-1;
+			_menuHeight = HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYMENU)-1;
 			if(_states[stateMenuVisible]) UpdateMenuLayout();
 			_ncMargins = GetNcMargins(_winStyles, true);
 			_states[stateInitializing] = true;
@@ -1139,12 +1139,12 @@ namespace TelsaNex.UI {
             if(_form.WindowState == FormWindowState.Normal && clientSize.Width > 0 && clientSize.Height > 0) {
 				_form.SetBounds(0,0, clientSize.Width + _ncMargins.Width, 
 					clientSize.Height + _ncMargins.Height, BoundsSpecified.Size);
-				if(_states[2]) {
+				if(_states[stateMdiChild]) {
 					UpdateNCMetrics();
 					if(!_ncMargins.IsEmpty()) InvalidateFrame();
 				}
 			}
-			else if(_form.WindowState == FormWindowState.Maximized && _states[2] && _form.Created) {
+			else if(_form.WindowState == FormWindowState.Maximized && _states[stateMdiChild] && _form.Created) {
 				RectangleX rcMdi = GetMaximizedMDIBounds();
 				UpdateNCMetrics(rcMdi);
 			}
@@ -1190,7 +1190,7 @@ namespace TelsaNex.UI {
 					_form.ClientSize = clientSize;
 				}
 			}
-			else if(_sizeState == sizeMaximized && _states[2]) {
+			else if(_sizeState == sizeMaximized && _states[stateMdiChild]) {
 				RectangleX rcMdi = GetSystemMaximizedMDIBounds();
 				UpdateNCMetrics(rcMdi);
 			}
@@ -1238,7 +1238,7 @@ namespace TelsaNex.UI {
 				DrawToolWindow(surface, bounds, region);
 			}
 			else {
-				if(_states[2]  && _winStates.Minimized) {
+				if(_states[stateMdiChild]  && _winStates.Minimized) {
 					DrawMinimizedMDIWindow(surface, bounds, region);
 					return;
 				}
@@ -1339,11 +1339,11 @@ namespace TelsaNex.UI {
 							if(_winStyles.MinimizeBox) {
 								if(_form.WindowState != FormWindowState.Minimized) {
 									NativeMethods.SendMessageW (Handle, WindowMessage.WM_SYSCOMMAND,
-										(int) HookManager.SC_MINIMIZE, IntPtr.Zero);
+										HookManager.SC_MINIMIZE, IntPtr.Zero);
 								}
 								else {
 									NativeMethods.SendMessageW (Handle, WindowMessage.WM_SYSCOMMAND,
-										(int) HookManager.SC_RESTORE, IntPtr.Zero);
+										HookManager.SC_RESTORE, IntPtr.Zero);
 								}
 							}
 							break;
@@ -1351,23 +1351,23 @@ namespace TelsaNex.UI {
 							if(_winStyles.MaximizeBox) {
 								if(_form.WindowState == FormWindowState.Maximized) {
 									NativeMethods.SendMessageW (Handle, WindowMessage.WM_SYSCOMMAND,
-										(int) HookManager.SC_RESTORE, IntPtr.Zero);
+										HookManager.SC_RESTORE, IntPtr.Zero);
 								}
 								else {
 									NativeMethods.SendMessageW(Handle, WindowMessage.WM_SYSCOMMAND,
-										(int) HookManager.SC_MAXIMIZE, IntPtr.Zero);
+										HookManager.SC_MAXIMIZE, IntPtr.Zero);
 								}
 							}
 							break;
 						case FormPart.CloseButton:
 							if(!_states[stateNoCloseBtn]) {
 								NativeMethods.SendMessageW (Handle, WindowMessage.WM_SYSCOMMAND,
-									(int) HookManager.SC_CLOSE, IntPtr.Zero);
+									HookManager.SC_CLOSE, IntPtr.Zero);
 							}
 							break;
 						case FormPart.HelpButton:
 							NativeMethods.SendMessageW (Handle, WindowMessage.WM_SYSCOMMAND,
-								(int) HookManager.SC_CONTEXTHELP, IntPtr.Zero);
+								HookManager.SC_CONTEXTHELP, IntPtr.Zero);
 							break;
 					}
 				}
@@ -1388,7 +1388,7 @@ namespace TelsaNex.UI {
 			}
 			else if(buttons == MouseButtons.Right && hitCode == HookManager.HTCAPTION) {
 				NativeMethods.LockWindowUpdate(Handle);
-				NativeMethods.SendMessageW (Handle, 0x7B, Handle, 
+				NativeMethods.SendMessageW (Handle, NativeMethods.WM.CONTEXTMENU, Handle, 
 					NativeHelper.MAKEINTPTR(NativeHelper.LogicalToDevice(Handle, mouse)));
 				NativeMethods.LockWindowUpdate(IntPtr.Zero);
 			}
@@ -1407,7 +1407,7 @@ namespace TelsaNex.UI {
 			_states[stateRedrawCap] = true;
 			if(_winStates.Restored) {
 				if(_winStates.HScrollBar || _winStates.VScrollBar || 
-					(_menuHeight > (HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_MENUHEIGHT)-1))) {
+					(_menuHeight > (HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYMENU)-1))) {
 					NativeMethods.PostMessageW(Handle, smUpdateNCMetrics, IntPtr.Zero,
 						NativeHelper.MAKEINTPTR((PointX) _restoredSize));
 				}
@@ -1427,7 +1427,7 @@ namespace TelsaNex.UI {
 			else if(_winStyles.ToolWindow) {
 				LayoutToolWindow();
 			}
-			else if(_states[2] && _winStates.Minimized) {
+			else if(_states[stateMdiChild] && _winStates.Minimized) {
 				LayoutMinimizedForm();
 			}
 			else {
@@ -1671,13 +1671,13 @@ namespace TelsaNex.UI {
 				margins.Offset(FormLayout.DefaultBorder3DWidth); 
 			}
 			if(_winStyles.Caption) { 
-				margins.Top += (_winStyles.ToolWindow ? HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_SMCAPTIONHEIGHT) : HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_CAPTIONHEIGHT)); 
+				margins.Top += (_winStyles.ToolWindow ? HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYSMCAPTION) : HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYCAPTION)); 
 			}
 			if(_winStyles.Sizable) { 
-				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_FRAMESIZE)); 
+				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CXSIZEFRAME)); 
 			}
 			else if(_winStyles.FixedFrame) { 
-				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_FIXEDFRAME)); 
+				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CXFIXEDFRAME)); 
 			}
 			else if(_winStyles.Border) { 
 				margins.Offset(1); 
@@ -1735,25 +1735,25 @@ namespace TelsaNex.UI {
 				margins.Offset(FormLayout.DefaultBorder3DWidth); 
 			}
 			if(styles.Caption) { 
-				margins.Top = margins.Top + (styles.ToolWindow ? HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_SMCAPTIONHEIGHT) : HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_CAPTIONHEIGHT)); 
+				margins.Top = margins.Top + (styles.ToolWindow ? HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYSMCAPTION) : HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYCAPTION)); 
 			}
 			if(styles.Sizable) { 
-				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_FRAMESIZE)); 
+				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CXSIZEFRAME)); 
 			}
 			else if(styles.FixedFrame) { 
-				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_FIXEDFRAME)); 
+				margins.Offset(HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CXFIXEDFRAME)); 
 			}
 			else if(styles.Border) { 
 				margins.Offset(1); 
 			}
 			if(IsMainMenuVisible() || IsMdiMenuVisible()) {
-				margins.Top = margins.Top + HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_MENUHEIGHT); 
+				margins.Top = margins.Top + HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYMENU); 
 			}
 			if(styles.VScrollBar) {
-				if(scrollbars) margins.Left = margins.Left + HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_SCROLLWIDTH); 
+				if(scrollbars) margins.Left = margins.Left + HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CXVSCROLL); 
 			}
 			if(styles.HScrollBar) {
-				if(scrollbars) margins.Bottom = margins.Bottom + HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_SCROLLHEIGHT); 
+				if(scrollbars) margins.Bottom = margins.Bottom + HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CYHSCROLL); 
 			}
 			return margins;
 		}
@@ -1999,7 +1999,7 @@ namespace TelsaNex.UI {
 			uint textFormat = HookManager.DT_CENTER|HookManager.DT_VCENTER|HookManager.DT_SINGLELINE|HookManager.DT_NOCLIP;
 			if(!_states[stateMenuActive] || _states[stateMouseMenu])
 				textFormat |= HookManager.DT_HIDEPREFIX;
-			if(!_states[2]) {
+			if(!_states[stateMdiChild]) {
 				Menu menu = GetActiveMenu();
 				if(menu != null) {
 					RectangleX windowBounds = NativeHelper.GetWindowBounds(Handle);
@@ -2150,7 +2150,7 @@ namespace TelsaNex.UI {
 				DrawToolWindow(buffer, _layout.Bounds, IntPtr.Zero);
 			}
 			else {
-				if(_states[2] && _winStates.Minimized) {
+				if(_states[stateMdiChild] && _winStates.Minimized) {
 					DrawMinimizedMDIWindow(buffer, _layout.Bounds, IntPtr.Zero);
 				}
 				else {
@@ -2384,12 +2384,12 @@ namespace TelsaNex.UI {
 			IntPtr hPaintRgn = NativeMethods.CreateRectRgn(bounds.Left, bounds.Top, 
 				bounds.Right, bounds.Bottom);
 			if(DesignMode && bounds != _layout.Bounds) _layout.PerformLayout(bounds);
-            FormPart captionPart, leftPart, rightPart, framelessPart;
+            FormPart captionPart, leftPart, rightPart, bottomPart;
             if(_winStyles.ToolWindow) {
 				captionPart = FormPart.SmallCaption;
 				leftPart = FormPart.SmallFrameLeft;
 				rightPart = FormPart.SmallFrameRight;
-				framelessPart = FormPart.SmallFrameBottom;
+				bottomPart = FormPart.SmallFrameBottom;
 			}
 			else { 
 				if(_winStates.Maximized) {
@@ -2403,7 +2403,7 @@ namespace TelsaNex.UI {
 				}
 				leftPart = FormPart.FrameLeft;
 				rightPart = FormPart.FrameRight;
-				framelessPart = FormPart.FrameBottom;
+				bottomPart = FormPart.FrameBottom;
 			}
 			GDISurface surface = ((IRendererContext) _renderer).GetSurface(bounds.Size);
 			int transparentNumber = 0;
@@ -2422,10 +2422,10 @@ namespace TelsaNex.UI {
 				CreateTransparentRegion(surface, FormPart.FrameLeft, hPaintRgn, 
 					_layout.FrameLeft, transparentColor);
 			}
-			if(_renderer.IsTransparent(framelessPart)) {
+			if(_renderer.IsTransparent(bottomPart)) {
 				transparentNumber++;
 				_renderer.DrawFormRegion(surface, _layout.FrameBottom, 
-					framelessPart, _formState);
+					bottomPart, _formState);
 				CreateTransparentRegion(surface, FormPart.FrameBottom, hPaintRgn, 
 					_layout.FrameBottom, transparentColor);
 			}
@@ -2453,14 +2453,14 @@ namespace TelsaNex.UI {
 
 		private IntPtr CreateMaximizedRegion() {
 			RectangleX bounds = NativeHelper.GetWindowBounds(Handle);
-			if(_states[2]) {
+			if(_states[stateMdiChild]) {
 				return IntPtr.Zero;
 			}
 			if(_monitors > 1) { //fix region bounds for previous monitors
                 int left = _layout.BorderWidth;
                 int top = _layout.BorderWidth;
                 if(Platform.IsWinVistaPlus && Platform.IsAppThemed && _winStyles.Sizable) {
-                    int diff = HookManager.GetRealSystemMetrics((int) SystemMetrics.SPI_FRAMESIZE) - FormLayout.DefaultSizingFrameWidth;
+                    int diff = HookManager.GetRealSystemMetrics((int) SystemMetrics.SM_CXSIZEFRAME) - FormLayout.DefaultSizingFrameWidth;
                     left += diff;
                     top += diff;
                 }
@@ -2503,7 +2503,7 @@ namespace TelsaNex.UI {
 						clientSize.Height + _ncMargins.Height, BoundsSpecified.Size);
 					UpdateFormRegion(NativeHelper.GetWindowRect(Handle));
                     if(!_winStyles.Caption && !_ncMargins.IsEmpty()) InvalidateFrame();
-                    if(_states[2] && _form.Parent is MdiClient) {
+                    if(_states[stateMdiChild] && _form.Parent is MdiClient) {
                         _form.Parent.Refresh();
                     }
                     else if(_form.IsMdiContainer && !Platform.IsAppThemed) {
@@ -2511,7 +2511,7 @@ namespace TelsaNex.UI {
 					}
                     break;
 				case FormWindowState.Maximized:
-					if(_states[2]) {
+					if(_states[stateMdiChild]) {
 						RectangleX rcMdi = GetMaximizedMDIBounds();
 						UpdateNCMetrics(rcMdi);
 					}
@@ -2527,13 +2527,13 @@ namespace TelsaNex.UI {
 
         private void EnableDWMRendering(bool enabled) {
             if(Platform.IsWinVistaPlus) {
-                int ncrpEnabled = enabled ? 2 : 1;
-                NativeMethods.DwmSetWindowAttribute(_form.Handle, 2, ref ncrpEnabled, 4); 
+                int ncrpEnabled = enabled ? NativeMethods.DWMNCRP_ENABLED : NativeMethods.DWMNCRP_DISABLED;
+                NativeMethods.DwmSetWindowAttribute(_form.Handle, HookManager.DWMWA_NCRENDERING_POLICY, ref ncrpEnabled, 4); 
                 int disableTransitions = (enabled || _renderer.EnableAeroTransitions ? 0 : 1);
                 if(_form.IsMdiContainer && _form.WindowState == FormWindowState.Maximized) { 
                     disableTransitions = 1;
                 } 
-                NativeMethods.DwmSetWindowAttribute(_form.Handle, 3, ref disableTransitions, 4);
+                NativeMethods.DwmSetWindowAttribute(_form.Handle, (uint)NativeMethods.DWMWINDOWATTRIBUTE.DWMWA_TRANSITIONS_FORCEDISABLED, ref disableTransitions, 4);
                 NativeMethods.ANIMATIONINFO anim = new NativeMethods.ANIMATIONINFO();
                 anim.cbSize = Marshal.SizeOf(typeof(NativeMethods.ANIMATIONINFO));
                 NativeMethods.SystemParametersInfoW(
@@ -2541,7 +2541,7 @@ namespace TelsaNex.UI {
                 if(Platform.IsWin70 || Platform.IsWin80) {
                     //Disable the Aero Peek preview...
                     int disallowPeek = 1;
-                    NativeMethods.DwmSetWindowAttribute(_form.Handle, 11, ref disallowPeek, 4); 
+                    NativeMethods.DwmSetWindowAttribute(_form.Handle, HookManager.DWMWA_DISALLOW_PEEK, ref disallowPeek, 4); 
                 }
                 if(disableTransitions == 1 || !_dwmEnabled || anim.iMinAnimate == 0) { 
                     _shadow.AnimateShadow = false;
@@ -2704,7 +2704,7 @@ namespace TelsaNex.UI {
 
 		private bool IsMainMenuVisible() {
 			if(DesignMode) return false;
-			if(_states[2]) return false;
+			if(_states[stateMdiChild]) return false;
 			if(_form.Menu != null) return true;
 			return _form.IsMdiContainer && _form.ActiveMdiChild != null && _form.ActiveMdiChild.MergedMenu != null;
 		}
@@ -2738,18 +2738,18 @@ namespace TelsaNex.UI {
 			int start, end;
 			start = bounds.Left;
 			end = bounds.Right;
-			int size, btm, rgbColor;
-			btm = bounds.Top;
-			size = bounds.Bottom;
+			int bottom, top, rgbColor;
+			top = bounds.Top;
+			bottom = bounds.Bottom;
 			rgbColor = color.Value & 0xFFFFFF;
 			bool foundPixel = false;
             int virtualWidth = surface.VirtualSize.Width;
 			switch(part) {
 				case FormPart.Caption:
-					//-start from (start,btm) to (end-1,size-1)
+					//-start from (start,top) to (end-1,bottom-1)
 					int[] pixels = new int[virtualWidth + 1];
-					long ptr = ((IntPtr) surface.Buffer).ToInt64() + btm*virtualWidth*4;
-					for(int l = btm; l < size; l++) {
+					long ptr = surface.Buffer.ToInt64() + top*virtualWidth*4;
+					for(int l = top; l < bottom; l++) {
 						foundPixel = false;
 						IntPtr nativePtr = new IntPtr(ptr);
 						Marshal.Copy(nativePtr, pixels, 0, virtualWidth);
@@ -2769,8 +2769,8 @@ namespace TelsaNex.UI {
 					break;
 				case FormPart.FrameBottom:
 					pixels = new int[virtualWidth + 1];
-					ptr = ((IntPtr) surface.Buffer).ToInt64() + (size-1)*virtualWidth*4;
-					for(int l = size-1; l >= btm; l--) {
+					ptr = surface.Buffer.ToInt64() + (bottom-1)*virtualWidth*4;
+					for(int l = bottom-1; l >= top; l--) {
 						foundPixel = false;
 						IntPtr nativePtr = new IntPtr(ptr);
 						Marshal.Copy(nativePtr, pixels, 0, virtualWidth);
@@ -2789,14 +2789,14 @@ namespace TelsaNex.UI {
 					}
 					break;
 				case FormPart.FrameLeft:
-					//-start from (start,btm) to (end-1, size-1)
+					//-start from (start,top) to (end-1, bottom-1)
 					for(int i = start; i < end; i++) {
-						ptr = ((IntPtr) surface.Buffer).ToInt64() + btm * (virtualWidth*4);
+						ptr = surface.Buffer.ToInt64() + top * (virtualWidth*4);
 						foundPixel = false;
-						for(int j = btm; j < size; j++) {
+						for(int j = top; j < bottom; j++) {
 							int nextPos = j;
-							ptr = ((IntPtr) surface.Buffer).ToInt64() + j * (virtualWidth*4);
-							while(nextPos < size
+							ptr = surface.Buffer.ToInt64() + j * (virtualWidth*4);
+							while(nextPos < bottom
 								&& (Marshal.ReadInt32(new IntPtr(ptr + (i*4)))& 0xFFFFFF) == rgbColor) {
 								nextPos++;
 								ptr += (virtualWidth*4);
@@ -2812,14 +2812,14 @@ namespace TelsaNex.UI {
 					}
 					break;
 				case FormPart.FrameRight:
-					//-start from (start,btm) to (end-1, size-1)
+					//-start from (start,top) to (end-1, bottom-1)
 					for(int i = end-1; i >= start; i--) {
-						ptr = ((IntPtr) surface.Buffer).ToInt64() + btm * (virtualWidth*4);
+						ptr = surface.Buffer.ToInt64() + top * (virtualWidth*4);
 						foundPixel = false;
-						for(int j = btm; j < size; j++) {
+						for(int j = top; j < bottom; j++) {
 							int nextPos = j;
-							ptr = ((IntPtr) surface.Buffer).ToInt64() + j * (virtualWidth*4);
-							while(nextPos < size
+							ptr = surface.Buffer.ToInt64() + j * (virtualWidth*4);
+							while(nextPos < bottom
 								&& (Marshal.ReadInt32(new IntPtr(ptr + (i*4))) & 0xFFFFFF) == rgbColor) {
 								nextPos++;
 								ptr += (virtualWidth*4);
@@ -2858,7 +2858,7 @@ namespace TelsaNex.UI {
 				if(_form.ActiveMdiChild != null) return _form.ActiveMdiChild.MergedMenu;
 				return _form.Menu;
 			}
-			else if(!_states[2]) {
+			else if(!_states[stateMdiChild]) {
 				return _form.Menu;
 			}
 			return null;

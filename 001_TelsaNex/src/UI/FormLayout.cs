@@ -141,7 +141,7 @@ namespace TelsaNex.UI
 			
 			if (Platform.IsWinVistaPlus)
 			{
-				_sysBorderPadding = HookManager.GetRealSystemMetrics(32) - _sysSizingFrameWidth;					
+				_sysBorderPadding = HookManager.GetRealSystemMetrics((int) Interop.SystemMetrics.SM_CXSIZEFRAME) - _sysSizingFrameWidth;					
 			}
 		}
 		
@@ -157,21 +157,21 @@ namespace TelsaNex.UI
 		
 		public RectangleX ClientRectangle
 		{
-			get{ return _parts[24]; }
+			get{ return _parts[PART_CLIENT]; }
 		}
 		
 		public Margins ClientMargins
 		{
 			get
 			{
-				RectangleX clientRect = _parts[24];
+				RectangleX clientRect = _parts[PART_CLIENT];
 				return new Margins(clientRect.Left, clientRect.Top, _bounds.Right - clientRect.Right, _bounds.Bottom - clientRect.Bottom);
 			}
 		}
 		
 		public RectangleX SizeBox
 		{
-			get{ return _parts[25]; }
+			get{ return _parts[PART_SIZEBOX]; }
 		}
 		
 		public int VerticalScrollBarWidth 
@@ -718,7 +718,7 @@ namespace TelsaNex.UI
 		/// </summary>
 		public RectangleX FrameBottom { get { return _parts[PART_FRAME_BOTTOM]; } }
 		
-		public PointX CaptionTextlOffset
+		public PointX CaptionTextOffset
 		{
 			get { return _captionTextOffset; }
 			set { _captionTextOffset = value; }

@@ -222,7 +222,7 @@ namespace TelsaNex.UI
 			{
 				// For DWMWA_NCRENDERING_POLICY, 2 turns non-client rendering on and 1 turns it
 				// off; size is the byte count of the int being passed.
-				int value = (enabled) ? 2 : 1;
+				int value = (enabled) ? NativeMethods.DWMNCRP_ENABLED : NativeMethods.DWMNCRP_DISABLED;
 				int size = 4;
 				NativeMethods.DwmSetWindowAttribute(Handle,
 					(uint)DwmWindowAttributes.DWMWA_NCRENDERING_POLICY, ref value, (uint)size);

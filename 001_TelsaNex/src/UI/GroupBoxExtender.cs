@@ -283,10 +283,10 @@ namespace TelsaNex.UI
 			if (_control.BackgroundImage != null)
 				SystemPaint.DrawBackgroundImage(surface, _control, client, clip, PointX.Empty);
 
-			UInt32 drawFormat = (int) (TextFormat.INTERNAL_GlyphRun | TextFormat.SingleLine);
+			UInt32 drawFormat = NativeMethods.DT_SINGLELINE;
 
 			if (!this.DesignMode && !this.IsKeyboardCuesVisible())
-				drawFormat |= (int) TextFormat.INTERNAL_HidePrefix;
+				drawFormat |= NativeMethods.DT_HIDEPREFIX;
 
 			GDIColor foreColor = new GDIColor(_control.ForeColor);
 			_renderer.DrawGroupBox(surface, _control.Text, client, _font, drawFormat, foreColor, gbState, null);

@@ -23,8 +23,8 @@ namespace TelsaNex.UI
 		private const int DEFAULT_BORDER_SIZE = 2;
 
 		// DCX_WINDOW | DCX_CACHE | DCX_CLIPSIBLINGS
-		private const uint DCX_NCFLAGS = 0x13;
-		private const uint SYSMENU_NOTIFY_MESSAGE = 14595;
+		private const uint DCX_NCFLAGS = NativeConstants.DCX_WINDOW | NativeConstants.DCX_CACHE | NativeConstants.DCX_CLIPSIBLINGS;
+		private const uint SYSMENU_NOTIFY_MESSAGE = NativeMethods.SM_UPDATECAPTION;
 		private const uint SIF_ALL = (uint)ScrollInfoMask.SIF_RANGE | (uint)ScrollInfoMask.SIF_PAGE | (uint)ScrollInfoMask.SIF_POS | (uint)ScrollInfoMask.SIF_TRACKPOS;
 
 		// GWL_STYLE and GWL_EXSTYLE
@@ -369,7 +369,7 @@ namespace TelsaNex.UI
 			client.Offset(rect.X, rect.Y);
 			Marshal.StructureToPtr(NativeHelper.FromRectangle(client), m.LParam, false);
 
-			m.Result = new IntPtr((int)NSFlags.NSF_CADJUST | (int)NSFlags.NSF_NEEDCALCREGION);
+			m.Result = new IntPtr(NativeConstants.WVR_VALIDRECTS | NativeConstants.WVR_REDRAW);
 		}
 
 		private void WmTimer(ref Message m)
@@ -410,7 +410,7 @@ namespace TelsaNex.UI
 		{
 			PointX pt = NativeHelper.DeviceToLogical(m.HWnd, m.LParam);
 			int hitTest = NativeHelper.TOINT32(m.WParam);
-			if (hitTest == 0)
+			if (hitTest == NativeConstants.HTNOWHERE)
 				hitTest = _layout.HitTest(pt);
 
 			// Leave tracking is requested once per entry; WM_NCMOUSELEAVE clears _mouseTrack.
@@ -435,7 +435,7 @@ namespace TelsaNex.UI
 		{
 			PointX pt = NativeHelper.DeviceToLogical(m.HWnd, m.LParam);
 			int hitTest = NativeHelper.TOINT32(m.WParam);
-			if (down && hitTest == 0)
+			if (down && hitTest == NativeConstants.HTNOWHERE)
 				hitTest = _layout.HitTest(pt);
 
 			if (down)

@@ -34,8 +34,8 @@ namespace TelsaNex.UI
         private const int DEFAULT_BORDER_SIZE = 2;
 
         // DCX_WINDOW | DCX_CACHE | DCX_CLIPSIBLINGS
-        private const uint DCX_NCFLAGS = 0x13;
-        private const uint SYSMENU_NOTIFY_MESSAGE = 14595;
+        private const uint DCX_NCFLAGS = NativeConstants.DCX_WINDOW | NativeConstants.DCX_CACHE | NativeConstants.DCX_CLIPSIBLINGS;
+        private const uint SYSMENU_NOTIFY_MESSAGE = NativeMethods.SM_UPDATECAPTION;
 
         [Flags]
         internal enum ExtenderFlags
@@ -769,7 +769,7 @@ namespace TelsaNex.UI
 
             // The result flags are returned instead of default processing, so the system keeps the
             // client rectangle written above.
-            m.Result = new IntPtr((int)NSFlags.NSF_CADJUST | (int)NSFlags.NSF_NEEDCALCREGION);
+            m.Result = new IntPtr(NativeConstants.WVR_VALIDRECTS | NativeConstants.WVR_REDRAW);
         }
 
         void WmTimer(ref Message m)
@@ -828,7 +828,7 @@ namespace TelsaNex.UI
 
             // A zero code (HTNOWHERE) is hit-tested again against the layout, so a move reported
             // without a useful code still finds a bar.
-            if (hitTest == 0)
+            if (hitTest == NativeConstants.HTNOWHERE)
             {
                 hitTest = _layout.HitTest(pt);
             }
@@ -850,7 +850,7 @@ namespace TelsaNex.UI
             PointX pt = NativeHelper.DeviceToLogical(m.HWnd, m.LParam);
             int hitTest = NativeHelper.TOINT32(m.WParam);
 
-            if (hitTest == 0)
+            if (hitTest == NativeConstants.HTNOWHERE)
             {
                 hitTest = _layout.HitTest(pt);
             }
@@ -886,7 +886,7 @@ namespace TelsaNex.UI
             PointX pt = NativeHelper.DeviceToLogical(m.HWnd, m.LParam);
             int hitTest = NativeHelper.TOINT32(m.WParam);
 
-            if (hitTest == 0)
+            if (hitTest == NativeConstants.HTNOWHERE)
             {
                 hitTest = _layout.HitTest(pt);
             }

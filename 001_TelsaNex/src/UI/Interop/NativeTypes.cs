@@ -74,21 +74,13 @@ namespace TelsaNex.UI.Interop
 	/// <summary>GetSystemMetrics indexes that FormExtender reads.</summary>
 	internal enum SystemMetrics
 	{
-		SPI_SCROLLWIDTH = 2,
-		SPI_SCROLLHEIGHT = 3,
-		SPI_CAPTIONHEIGHT = 4,
-		SPI_FIXEDFRAME = 7,
-		SPI_MENUHEIGHT = 0xF,
-		SPI_FRAMESIZE = 0x20,
-		SPI_SMCAPTIONHEIGHT = 0x33
-	}
-
-	/// <summary>WM_NCCALCSIZE results (WVR_VALIDRECTS, WVR_REDRAW).</summary>
-	[Flags]
-	internal enum NSFlags
-	{
-		NSF_NEEDCALCREGION = 0x300,
-		NSF_CADJUST = 0x400
+		SM_CXVSCROLL = 2,
+		SM_CYHSCROLL = 3,
+		SM_CYCAPTION = 4,
+		SM_CXFIXEDFRAME = 7,
+		SM_CYMENU = 0xF,
+		SM_CXSIZEFRAME = 0x20,
+		SM_CYSMCAPTION = 0x33
 	}
 
 	/// <summary>The wParam of WM_NCPAINT that stands for the whole frame.</summary>
@@ -131,17 +123,6 @@ namespace TelsaNex.UI.Interop
 	internal enum SKWM
 	{
 		SYSCOLORCHANGE = 0x15
-	}
-
-	/// <summary>
-	/// DrawText formats of the group box caption; INTERNAL_GlyphRun adds no DrawText flag of its own.
-	/// </summary>
-	[Flags]
-	internal enum TextFormat
-	{
-		INTERNAL_GlyphRun = 0,
-		SingleLine = 0x20,
-		INTERNAL_HidePrefix = 0x100000
 	}
 
 	/// <summary>Key state bits of mouse messages.</summary>
