@@ -153,11 +153,11 @@ namespace TelsaNex.UI
         {
           scrollBar.Visible = vis;
 
-          int fl = scrollBar.Type == ScrollBarType.Vertical ? WS_VSCROLL : WS_HSCROLL;
+          int styleBit = scrollBar.Type == ScrollBarType.Vertical ? WS_VSCROLL : WS_HSCROLL;
           int style = this.Handle.GetWindowLongInt(GWL_STYLE);
           // The style bit is kept in line with the new visibility because OnNcCalcLayout reads it
           // when the frame is recalculated.
-          if (vis) style |= fl; else style &= ~fl;
+          if (vis) style |= styleBit; else style &= ~styleBit;
           NativeMethods.SetWindowLongW(this.Handle, GWL_STYLE, style);
           UpdateNCMetricsInternal();
         }

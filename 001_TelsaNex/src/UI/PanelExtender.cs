@@ -67,8 +67,7 @@ namespace TelsaNex.UI
 		void SmPaintParentBkgrd(ref Message m)
 		{
 			GCHandle handle = (GCHandle)m.LParam;
-			Object t = handle.Target;
-			PaintParentBkgrdEventArgs e = t as PaintParentBkgrdEventArgs;
+			PaintParentBkgrdEventArgs e = handle.Target as PaintParentBkgrdEventArgs;
 			if (e != null)
 				OnPaintParentBackground(e);
 			// The result is 1 even when the handle's target is not the expected event args, so the
@@ -211,7 +210,7 @@ namespace TelsaNex.UI
 				OnPaintBackground(e.Surface, client, e.Clip);
 			}
 			else
-				NativeMethods.SendMessageW(Handle, WM.PRINTCLIENT, e.Surface.Handle, (IntPtr)4/*PRF_CLIENT*/);
+				NativeMethods.SendMessageW(Handle, WM.PRINTCLIENT, e.Surface.Handle, (IntPtr)NativeMethods.PRF_CLIENT);
 		}
 
 		void UpdateControlColors()

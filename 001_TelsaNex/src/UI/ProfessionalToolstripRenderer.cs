@@ -40,7 +40,7 @@ namespace TelsaNex.UI
 			_style = style;
 			
 			// Do we use office theme?
-			if ( (int)_style > 2 )
+			if ( _style > ProfessionalToolStripStyle.Mixed )
 			{
 				_officeTheme = true;
 			}
@@ -693,7 +693,7 @@ namespace TelsaNex.UI
 			internal void InitSystemColorTable ()
 			{
 				Color menuBar, menuText, menuBack, menuBorder, menuSelectedText,
-				btnFocus, btnShadow, btnHighlight, btnFace, grayText, highLightText, windowText;
+				buttonShadow, highlight, window, buttonHighlight, grayText, highLightText, windowText;
 
 				GDIColor color = _renderer.GetSystemColor (SystemColorIndex.MenuBar);
 
@@ -728,22 +728,22 @@ namespace TelsaNex.UI
 				color = _renderer.GetSystemColor (SystemColorIndex.BtnShadow);
 				
 				// 6. Button shadow color
-				btnFocus = color.ToColor();
+				buttonShadow = color.ToColor();
 				
 				color = _renderer.GetSystemColor (SystemColorIndex.HighLight);
 				
 				// 7. Highlight color
-				btnShadow = color.ToColor();
+				highlight = color.ToColor();
 				
 				color = _renderer.GetSystemColor (SystemColorIndex.Window);
 				
 				// 8. Window background color
-				btnHighlight = color.ToColor();
+				window = color.ToColor();
 
 				color = _renderer.GetSystemColor (SystemColorIndex.BtnHighLight);
 				
 				// 9. Button highlight color
-				btnFace = color.ToColor();
+				buttonHighlight = color.ToColor();
 
 				color = _renderer.GetSystemColor (SystemColorIndex.GrayText);
 				
@@ -761,51 +761,51 @@ namespace TelsaNex.UI
 				#region Initialize the RGBTable
 				
 				// Compute the alpha blended colors
-				Color alphaMenu1 = GetAlphaBlendedColorHighRes(menuBar, btnHighlight, 23);
-				Color alphaMenu2 = GetAlphaBlendedColorHighRes(menuBar, btnHighlight, 50);
-				Color alphaBtn1 = GetAlphaBlendedColorHighRes(btnShadow, btnHighlight, 30);
-				Color alphaBtn2 = GetAlphaBlendedColorHighRes(btnShadow, btnHighlight, 50);
+				Color alphaMenu1 = GetAlphaBlendedColorHighRes(menuBar, window, 23);
+				Color alphaMenu2 = GetAlphaBlendedColorHighRes(menuBar, window, 50);
+				Color alphaBtn1 = GetAlphaBlendedColorHighRes(highlight, window, 30);
+				Color alphaBtn2 = GetAlphaBlendedColorHighRes(highlight, window, 50);
 
 				_rgbTable[2] = GetAlphaBlendedColor (
 					null,
-                    btnHighlight,
-                    GetAlphaBlendedColor(null, btnShadow, btnHighlight, 160),
+                    window,
+                    GetAlphaBlendedColor(null, highlight, window, 160),
                     50 );
 				
 				_rgbTable[1] = GetAlphaBlendedColor (
 					null,
-                    btnHighlight,
-                    GetAlphaBlendedColor(null, btnShadow, btnHighlight, 80),
+                    window,
+                    GetAlphaBlendedColor(null, highlight, window, 80),
                     20
                     );
 				
 				
 				_rgbTable[3] = _rgbTable[1];
 				
-				_rgbTable[4] = GetAlphaBlendedColorHighRes (btnHighlight, menuBar, 165);
+				_rgbTable[4] = GetAlphaBlendedColorHighRes (window, menuBar, 165);
 				
-				_rgbTable[13] = GetAlphaBlendedColorHighRes (btnShadow, btnHighlight, 50);
+				_rgbTable[13] = GetAlphaBlendedColorHighRes (highlight, window, 50);
 				
-				_rgbTable[34] = GetAlphaBlendedColorHighRes (menuBar, btnHighlight, 70);
-				_rgbTable[36] = GetAlphaBlendedColorHighRes (menuBar, btnHighlight, 90);
-				_rgbTable[23] = GetAlphaBlendedColorHighRes (menuBar, btnHighlight, 40);
-				_rgbTable[25] = GetAlphaBlendedColorHighRes (menuBar, btnHighlight, 70);
-				_rgbTable[24] = GetAlphaBlendedColorHighRes (menuBar, btnHighlight, 90);
-				_rgbTable[48] = GetAlphaBlendedColorHighRes (menuText, btnFocus, 20);
-				_rgbTable[49] = GetAlphaBlendedColorHighRes (menuBar, btnHighlight, 143);
+				_rgbTable[34] = GetAlphaBlendedColorHighRes (menuBar, window, 70);
+				_rgbTable[36] = GetAlphaBlendedColorHighRes (menuBar, window, 90);
+				_rgbTable[23] = GetAlphaBlendedColorHighRes (menuBar, window, 40);
+				_rgbTable[25] = GetAlphaBlendedColorHighRes (menuBar, window, 70);
+				_rgbTable[24] = GetAlphaBlendedColorHighRes (menuBar, window, 90);
+				_rgbTable[48] = GetAlphaBlendedColorHighRes (menuText, buttonShadow, 20);
+				_rgbTable[49] = GetAlphaBlendedColorHighRes (menuBar, window, 143);
 				
-				_rgbTable[5] = btnShadow;
-				_rgbTable[6] = btnShadow;
-				_rgbTable[7] = btnShadow;
-				_rgbTable[8] = btnShadow;
-				_rgbTable[12] = btnShadow;
-				_rgbTable[9] = btnHighlight;
-				_rgbTable[10] = btnShadow;
+				_rgbTable[5] = highlight;
+				_rgbTable[6] = highlight;
+				_rgbTable[7] = highlight;
+				_rgbTable[8] = highlight;
+				_rgbTable[12] = highlight;
+				_rgbTable[9] = window;
+				_rgbTable[10] = highlight;
 				
-				_rgbTable[11] = GetAlphaBlendedColorHighRes (btnShadow, btnHighlight, 40);
+				_rgbTable[11] = GetAlphaBlendedColorHighRes (highlight, window, 40);
 				
 				_rgbTable[14] = menuText;
-				_rgbTable[15] = btnFocus;
+				_rgbTable[15] = buttonShadow;
 				_rgbTable[16] = grayText;
 				_rgbTable[17] = highLightText;
 				_rgbTable[18] = windowText;
@@ -814,12 +814,12 @@ namespace TelsaNex.UI
 				_rgbTable[20] = alphaMenu1;
 				_rgbTable[21] = menuBar;
 
-				_rgbTable[22] = GetAlphaBlendedColorHighRes (menuBar, btnHighlight, 205);
+				_rgbTable[22] = GetAlphaBlendedColorHighRes (menuBar, window, 205);
 				
 				_rgbTable[31] = alphaBtn1;
 				_rgbTable[32] = alphaBtn1;
 				_rgbTable[33] = alphaBtn1;
-				_rgbTable[35] = btnFocus;
+				_rgbTable[35] = buttonShadow;
 
 				_rgbTable[37] = Color.Empty;
 				_rgbTable[38] = Color.Empty;
@@ -838,14 +838,14 @@ namespace TelsaNex.UI
 				_rgbTable[26] = alphaMenu1;
 				_rgbTable[27] = alphaMenu2;
 				
-				_rgbTable[44] = btnFocus;
+				_rgbTable[44] = buttonShadow;
 				_rgbTable[45] = menuBar;
-				_rgbTable[46] = btnFocus;
+				_rgbTable[46] = buttonShadow;
 				_rgbTable[47] = menuBar;
 				_rgbTable[50] = windowText;
 				_rgbTable[51] = grayText;
-				_rgbTable[52] = btnFocus;
-				_rgbTable[53] = btnFocus;
+				_rgbTable[52] = buttonShadow;
+				_rgbTable[53] = buttonShadow;
 				_rgbTable[54] = _rgbTable[4]; //ToolstripBorder
 				_rgbTable[55] = menuBack;
 				_rgbTable[56] = alphaMenu1;
@@ -1222,23 +1222,23 @@ namespace TelsaNex.UI
 			// Method to alpha blend the 2 colors
 			private static Color GetAlphaBlendedColorHighRes (Color src, Color dest, int alpha)
 			{
-				int num = 100;
-				int num2 = alpha;
+				int scale = 100;
+				int destWeight = alpha;
 				
-				if (num2 < num)
+				if (destWeight < scale)
 				{
-					num = 100;
-					num2 = (num - num2);
+					scale = 100;
+					destWeight = (scale - destWeight);
 				}
 				else
 				{
-					num = 1000;
-					num2 = (num - num2);
+					scale = 1000;
+					destWeight = (scale - destWeight);
 				}
 
-				int red = ((alpha * src.R) + (num2 * dest.R) + (num >> 1)) / num;
-				int green = ((alpha * src.G) + (num2 * dest.G) + (num >> 1)) / num;
-				int blue = ((alpha * src.B) + (num2 * dest.B) + (num >> 1)) / num;
+				int red = ((alpha * src.R) + (destWeight * dest.R) + (scale >> 1)) / scale;
+				int green = ((alpha * src.G) + (destWeight * dest.G) + (scale >> 1)) / scale;
+				int blue = ((alpha * src.B) + (destWeight * dest.B) + (scale >> 1)) / scale;
 				return Color.FromArgb(red, green, blue);
 			}
 			

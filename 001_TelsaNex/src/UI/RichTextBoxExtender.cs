@@ -165,13 +165,13 @@ namespace TelsaNex.UI
 			{
 				scrollBar.Visible = visible;
 
-				int style = (scrollBar.Type == ScrollBarType.Vertical) ? WindowStyles.WS_VSCROLL : WindowStyles.WS_HSCROLL;
+				int styleBit = (scrollBar.Type == ScrollBarType.Vertical) ? WindowStyles.WS_VSCROLL : WindowStyles.WS_HSCROLL;
 
 				int styles = NativeHelper.GetWindowLongInt(Handle, GWL.STYLE);
 				if (visible)
-					styles |= style;
+					styles |= styleBit;
 				else
-					styles &= ~style;
+					styles &= ~styleBit;
 				NativeHelper.SetWindowLong(Handle, GWL.STYLE, styles);
 
 				UpdateNCMetrics();

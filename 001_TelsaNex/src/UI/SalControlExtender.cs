@@ -169,8 +169,8 @@ namespace TelsaNex.UI
 		/// </summary>
 		internal void OnPaintBackground(GDISurface surface, RectangleX client, RectangleX clip)
 		{
-			GDIColor transColor = new GDIColor(_control.BackColor);
-			if(transColor.IsTransparent)
+			GDIColor backColor = new GDIColor(_control.BackColor);
+			if(backColor.IsTransparent)
 			{
 				Control parent = _control.Parent;
 				if( _bkgrdControl != null && 
@@ -180,16 +180,16 @@ namespace TelsaNex.UI
 				
 				DrawParentBackground(surface, parent, client, clip);
 			}
-			else if(transColor.ColorIndex == KnownColor.Control)
+			else if(backColor.ColorIndex == KnownColor.Control)
 				surface.FillRectangle(clip, _renderer.DefaultBkgrdBrush);
-			else if(transColor.IsSystemColor)
-				surface.FillRectangle(clip, _renderer.GetSystemBrush(transColor.ColorIndex));
+			else if(backColor.IsSystemColor)
+				surface.FillRectangle(clip, _renderer.GetSystemBrush(backColor.ColorIndex));
 			else
-				surface.FillRectangle(clip, transColor);
+				surface.FillRectangle(clip, backColor);
 
 			if(_control.BackgroundImage != null)
 			{
-				RectangleX	tempRect	= (RectangleX)_control.DisplayRectangle;
+				RectangleX	tempRect	= _control.DisplayRectangle;
 				SystemPaint.DrawBackgroundImage(surface, _control, tempRect, clip, tempRect.Location);
 			}
 		}

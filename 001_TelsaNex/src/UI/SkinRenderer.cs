@@ -741,7 +741,7 @@ namespace TelsaNex.UI
 
 				// MeasureText returns the rectangle the caption actually occupies. That rectangle
 				// is both cut out of the frame and used for the height of the background strip.
-				RectangleX ptextRect = surface.MeasureText(text, textRect, font, format);
+				RectangleX measuredTextRect = surface.MeasureText(text, textRect, font, format);
 
         // When a background brush is given, a strip as wide as the box and as tall as the caption
         // plus 4 pixels is filled first. This clears whatever lay under the caption area before
@@ -749,14 +749,14 @@ namespace TelsaNex.UI
         if (bkgrdBrush != null)
         {
           surface.FillRectangle(
-            new RectangleX(bounds.Width, ptextRect.Height + DEFAULT_BORDER_SIZE * 2), 
+            new RectangleX(bounds.Width, measuredTextRect.Height + DEFAULT_BORDER_SIZE * 2), 
             bkgrdBrush
             );
         }
 
 				// The region is the whole box minus the measured caption, so the frame line is not
 				// drawn behind the caption text.
-				IntPtr hClipRgn = CreateClipRegion(bounds, ptextRect);
+				IntPtr hClipRgn = CreateClipRegion(bounds, measuredTextRect);
 
         surface.SelectClip(hClipRgn);
         VisualStyleRenderer.DrawBackground(surface, part, borderRect, (int)state);
@@ -839,8 +839,7 @@ namespace TelsaNex.UI
 			// other colour is used as given.
 			if (state == LabelStates.Disabled)
       {
-        GDIColor dtc = part.DisabledTextColor;
-        if (dtc.IsEmpty)
+        if (part.DisabledTextColor.IsEmpty)
           textColor = _skin.Metrics.GrayText;
         else
           textColor = part.DisabledTextColor;
@@ -1528,15 +1527,15 @@ namespace TelsaNex.UI
       // the thumb.
       if (part == ScrollBarPart.Thumb)
       {
-      	VisualStylePart thumb = _skin.VScrollBar.Parts[3];
-        RectangleX gtrect = VisualStyleRenderer.GetBackgroundRectangle(thumb);
+      	VisualStylePart gripper = _skin.VScrollBar.Parts[(int)ScrollBarPart.Gripper];
+        RectangleX gripperRect = VisualStyleRenderer.GetBackgroundRectangle(gripper);
 
         // The decoration must fit with room to spare. A vertical thumb 17 wide and 40 tall shows
         // an 8 by 8 decoration (8 < 13 and 8 < 32). At 12 tall it is skipped, because 8 < 4 fails.
-        if (gtrect.Width < bounds.Width - VSCROLLBAR_GRIPPER_XMARGIN &&
-          gtrect.Height < bounds.Height - VSCROLLBAR_GRIPPER_YMARGIN )
+        if (gripperRect.Width < bounds.Width - VSCROLLBAR_GRIPPER_XMARGIN &&
+          gripperRect.Height < bounds.Height - VSCROLLBAR_GRIPPER_YMARGIN )
         {
-          VisualStyleRenderer.DrawBackground(surface, thumb, bounds,
+          VisualStyleRenderer.DrawBackground(surface, gripper, bounds,
             ContentAlignment.MiddleCenter, metricState);
         }
       }
@@ -1588,13 +1587,13 @@ namespace TelsaNex.UI
 
       if (part == ScrollBarPart.Thumb)
       {
-      	VisualStylePart thumb = _skin.HScrollBar.Parts[3];
-        RectangleX gtrect = VisualStyleRenderer.GetBackgroundRectangle(thumb);
+      	VisualStylePart gripper = _skin.HScrollBar.Parts[(int)ScrollBarPart.Gripper];
+        RectangleX gripperRect = VisualStyleRenderer.GetBackgroundRectangle(gripper);
 
-        if (gtrect.Width < bounds.Width - HSCROLLBAR_GRIPPER_XMARGIN &&
-          gtrect.Height < bounds.Height - HSCROLLBAR_GRIPPER_YMARGIN )
+        if (gripperRect.Width < bounds.Width - HSCROLLBAR_GRIPPER_XMARGIN &&
+          gripperRect.Height < bounds.Height - HSCROLLBAR_GRIPPER_YMARGIN )
         {
-          VisualStyleRenderer.DrawBackground(surface, thumb, bounds,
+          VisualStyleRenderer.DrawBackground(surface, gripper, bounds,
             ContentAlignment.MiddleCenter, metricState);
         }
       }
@@ -1806,7 +1805,7 @@ namespace TelsaNex.UI
       // The page body always uses state index 0. The state and clip parameters do not affect what
       // is drawn.
       VisualStyleRenderer.DrawBackground(surface, _skin.Tab.Parts[(int)part],
-      	bounds, (int)0);
+      	bounds, 0);
     }
 
     //******************************************************************
@@ -1831,7 +1830,7 @@ namespace TelsaNex.UI
     void IUpDownRenderer.DrawBorder(GDISurface surface, RectangleX bounds, UpDownStates state)
     {
       // Up-down controls borrow the Edit element for their border and always paint it at state 0.
-      VisualStyleRenderer.DrawBackground(surface, _skin.Edit.Element, bounds, (int)0);
+      VisualStyleRenderer.DrawBackground(surface, _skin.Edit.Element, bounds, 0);
     }
 
     //******************************************************************
@@ -1975,7 +1974,7 @@ namespace TelsaNex.UI
       {
         // Progress bars read part 0, not the element, and a BorderFill part reports its border
         // size without the plus one the other controls add.
-        VisualStylePart bar = _skin.ProgressBar.Parts[0];
+        VisualStylePart bar = _skin.ProgressBar.Parts[(int)ProgressBarPart.Bar];
 
         if (bar.BgType == BkgrdType.BorderFill)
           return bar.BorderSize;
@@ -2015,12 +2014,12 @@ namespace TelsaNex.UI
       // bottom-left otherwise. The style value is also used as the state index.
       if (style == StatusBarGripperStyle.Right)
       {
-        VisualStyleRenderer.DrawBackground(surface, _skin.StatusBar.Parts[2],
+        VisualStyleRenderer.DrawBackground(surface, _skin.StatusBar.Parts[(int)StatusBarParts.Gripper],
           bounds, ContentAlignment.BottomRight, (int)style);
       }
       else
       {
-        VisualStyleRenderer.DrawBackground(surface, _skin.StatusBar.Parts[2],
+        VisualStyleRenderer.DrawBackground(surface, _skin.StatusBar.Parts[(int)StatusBarParts.Gripper],
           bounds, ContentAlignment.BottomLeft, (int)style);
       }
     }
@@ -2248,7 +2247,7 @@ namespace TelsaNex.UI
 			int metricState = (int)state;
 			metricState += 12;
 
-			VisualStylePart skinPart = _skin.HScrollBar.Parts[1];
+			VisualStylePart skinPart = _skin.HScrollBar.Parts[(int)ScrollBarPart.DownRightArrow];
 
 			VisualStyleRenderer.DrawBackground(surface, skinPart,
 				bounds, metricState);
@@ -2265,7 +2264,7 @@ namespace TelsaNex.UI
 			int metricState = (int)state;
 			metricState += 8;
 
-			VisualStylePart skinPart = _skin.HScrollBar.Parts[0];
+			VisualStylePart skinPart = _skin.HScrollBar.Parts[(int)ScrollBarPart.UpLeftArrow];
 
 			VisualStyleRenderer.DrawBackground(surface, skinPart,
 				bounds, metricState);
@@ -2321,13 +2320,13 @@ namespace TelsaNex.UI
 
       if (part == ScrollBarPart.Thumb)
       {
-      	VisualStylePart thumb = _skin.VScrollBar.Parts[3];
-        RectangleX gtrect = VisualStyleRenderer.GetBackgroundRectangle(thumb);
+      	VisualStylePart gripper = _skin.VScrollBar.Parts[(int)ScrollBarPart.Gripper];
+        RectangleX gripperRect = VisualStyleRenderer.GetBackgroundRectangle(gripper);
 
-        if (gtrect.Width < bounds.Width - VSCROLLBAR_GRIPPER_XMARGIN && 
-          gtrect.Height < bounds.Height - VSCROLLBAR_GRIPPER_YMARGIN )
+        if (gripperRect.Width < bounds.Width - VSCROLLBAR_GRIPPER_XMARGIN && 
+          gripperRect.Height < bounds.Height - VSCROLLBAR_GRIPPER_YMARGIN )
         {
-          VisualStyleRenderer.DrawBackground(surface, thumb, bounds, 
+          VisualStyleRenderer.DrawBackground(surface, gripper, bounds, 
             ContentAlignment.MiddleCenter, metricState);
         }
       }
@@ -2361,13 +2360,13 @@ namespace TelsaNex.UI
 
       if (part == ScrollBarPart.Thumb)
       {
-        VisualStylePart thumb = _skin.HScrollBar.Parts[3];
-        RectangleX gtrect = VisualStyleRenderer.GetBackgroundRectangle(thumb);
+        VisualStylePart gripper = _skin.HScrollBar.Parts[(int)ScrollBarPart.Gripper];
+        RectangleX gripperRect = VisualStyleRenderer.GetBackgroundRectangle(gripper);
 
-        if (gtrect.Width < bounds.Width - HSCROLLBAR_GRIPPER_XMARGIN &&
-          gtrect.Height < bounds.Height - HSCROLLBAR_GRIPPER_YMARGIN )
+        if (gripperRect.Width < bounds.Width - HSCROLLBAR_GRIPPER_XMARGIN &&
+          gripperRect.Height < bounds.Height - HSCROLLBAR_GRIPPER_YMARGIN )
         {
-          VisualStyleRenderer.DrawBackground(surface, thumb, bounds, 
+          VisualStyleRenderer.DrawBackground(surface, gripper, bounds, 
             ContentAlignment.MiddleCenter, metricState);
         }
       }
@@ -2381,7 +2380,7 @@ namespace TelsaNex.UI
 			// The corner is filled with the background brush first, so transparent pixels of
 			// window part 25 show the skin's background rather than stale content.
 			surface.FillRectangle(bounds, _skin.Metrics.BkgrdBrush);
-      VisualStyleRenderer.DrawBackground(surface, _skin.Window.Parts[25], bounds,
+      VisualStyleRenderer.DrawBackground(surface, _skin.Window.Parts[(int)FormPart.SizeBox], bounds,
         (int)style);
     }
 
@@ -3027,14 +3026,14 @@ namespace TelsaNex.UI
         // With custom caption buttons, the part's content margins are temporarily replaced by
         // those of MaxRestoreFrame, so the glyph is placed as on a maximized window. Its own
         // margins are saved first and put back after drawing.
-        Margins oldMargins = _skin.Window.Parts[(int)FormPart.MaxRestoreFrame].ContentMargins;
-        Margins newMargins = _skin.Window.Parts[(int)FormPart.MinRestoreFrame].ContentMargins;
+        Margins maxRestoreMargins = _skin.Window.Parts[(int)FormPart.MaxRestoreFrame].ContentMargins;
+        Margins savedMargins = _skin.Window.Parts[(int)FormPart.MinRestoreFrame].ContentMargins;
 
-        formPart.ContentMargins = oldMargins;
+        formPart.ContentMargins = maxRestoreMargins;
         VisualStyleRenderer.DrawBackground(surface, formPart, bounds, (int)state);
         VisualStyleRenderer.DrawGlyph(surface, formPart, bounds, (int)state);
 
-        formPart.ContentMargins = newMargins;
+        formPart.ContentMargins = savedMargins;
       }
     }
 
@@ -4323,8 +4322,7 @@ namespace TelsaNex.UI
       // the skin's gray text when the part has none.
       if (disabled)
       {
-        GDIColor dtc = part.DisabledTextColor;
-        if (dtc.IsEmpty)
+        if (part.DisabledTextColor.IsEmpty)
           sColor = _skin.Metrics.GrayText;
         else
           sColor = part.DisabledTextColor;
@@ -4394,8 +4392,7 @@ namespace TelsaNex.UI
       // take the part's back colour or the skin's window colour.
       if (disabled)
       {
-        GDIColor dbc = part.DisabledBackColor;
-        if (dbc.IsEmpty)
+        if (part.DisabledBackColor.IsEmpty)
           color = _skin.Metrics.ButtonFace;
         else
           color = part.DisabledBackColor;
@@ -4481,8 +4478,7 @@ namespace TelsaNex.UI
     	// means the default. Other system colours are remapped and any other colour is kept.
     	if (disabled)
       {
-        GDIColor dbc = part.DisabledBackColor;
-        if (dbc.IsEmpty)
+        if (part.DisabledBackColor.IsEmpty)
           sColor = _skin.Metrics.ButtonFace;
         else
           sColor = part.DisabledBackColor;
@@ -4512,21 +4508,21 @@ namespace TelsaNex.UI
 
     //******************************************************************
 
-    IntPtr CreateClipRegion(RectangleX bounds1, RectangleX bounds2)
+    IntPtr CreateClipRegion(RectangleX bounds, RectangleX excluded)
     {
-      // Builds a region covering bounds1 with bounds2 cut out of it. In DrawGroupBox these are the
+      // Builds a region covering bounds with excluded cut out of it. In DrawGroupBox these are the
       // box and the measured caption.
-      IntPtr hClipRgn1 = NativeMethods.CreateRectRgn(
-        bounds1.Left, bounds1.Top, bounds1.Right, bounds1.Bottom);
-      IntPtr hClipRgn2 = NativeMethods.CreateRectRgn(
-        bounds2.Left, bounds2.Top, bounds2.Right, bounds2.Bottom);
+      IntPtr hClipRgn = NativeMethods.CreateRectRgn(
+        bounds.Left, bounds.Top, bounds.Right, bounds.Bottom);
+      IntPtr hExcludeRgn = NativeMethods.CreateRectRgn(
+        excluded.Left, excluded.Top, excluded.Right, excluded.Bottom);
       // RGN_DIFF writes the difference into the first region, so the second one is no longer
       // needed and is deleted straight away.
-      NativeMethods.CombineRgn(hClipRgn1, hClipRgn1, hClipRgn2, NativeMethods.RGN_DIFF);
-      NativeMethods.DeleteObject(hClipRgn2);
+      NativeMethods.CombineRgn(hClipRgn, hClipRgn, hExcludeRgn, NativeMethods.RGN_DIFF);
+      NativeMethods.DeleteObject(hExcludeRgn);
       // The caller owns the returned region and must delete it once the surface no longer uses it
       // as a clip.
-      return hClipRgn1;
+      return hClipRgn;
     }
 
     //******************************************************************

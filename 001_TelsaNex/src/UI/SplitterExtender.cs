@@ -93,12 +93,12 @@ namespace TelsaNex.UI
           if (clip.IsValid)
           {
             RectangleX client        = NativeHelper.GetClientRect(m.HWnd);
-            GDISurface saveSurface   = _renderer.GetSurface(client.Size);
+            GDISurface surface   = _renderer.GetSurface(client.Size);
             // Drawing is limited to the invalid rectangle, and only that rectangle is copied to
             // the screen.
-            saveSurface.SelectClip(clip);
-            OnPaint(saveSurface, client, clip);
-            saveSurface.BitBlt(hDC, clip);
+            surface.SelectClip(clip);
+            OnPaint(surface, client, clip);
+            surface.BitBlt(hDC, clip);
           }
           NativeMethods.EndPaint(m.HWnd, ref ps);
           m.Result = System.IntPtr.Zero;
@@ -122,16 +122,16 @@ namespace TelsaNex.UI
       }
       IntPtr hDC           = NativeMethods.GetDCEx(m.HWnd, IntPtr.Zero, DCX_WINDOW | DCX_CACHE); 
       RectangleX windowRect       = NativeHelper.GetWindowRect(m.HWnd);
-      GDISurface saveSurface  = _renderer.GetSurface(windowRect.Size);
-      _renderer.DrawBorder(saveSurface, windowRect, _control.BorderStyle);
+      GDISurface surface  = _renderer.GetSurface(windowRect.Size);
+      _renderer.DrawBorder(surface, windowRect, _control.BorderStyle);
       // A margin of 1 pixel is passed for FixedSingle and 2 for the other border style, Fixed3D.
       if (borderStyle == BorderStyle.FixedSingle)
       {
-        saveSurface.BitBlt(hDC, new Margins (1));
+        surface.BitBlt(hDC, new Margins (1));
       }
       else
       {
-        saveSurface.BitBlt(hDC, new Margins (2));
+        surface.BitBlt(hDC, new Margins (2));
       }
       NativeMethods.ReleaseDC(m.HWnd, hDC);
       m.Result = System.IntPtr.Zero;
@@ -158,8 +158,7 @@ namespace TelsaNex.UI
         RectangleX bounds = NativeHelper.ToRectangle(param.rgrc1);
         if (_control.BorderStyle == BorderStyle.FixedSingle)
         {
-          System.Drawing.Size borderSize = System.Windows.Forms.SystemInformation.BorderSize;
-          bounds.Deflate(borderSize.Width);
+          bounds.Deflate(System.Windows.Forms.SystemInformation.BorderSize.Width);
         }
         else
         {
@@ -197,9 +196,9 @@ namespace TelsaNex.UI
     private void WmPaint(IntPtr hDC)
 		{
       RectangleX client        = NativeHelper.GetClientRect(this.Handle);
-      GDISurface saveSurface   = _renderer.GetSurface(client.Size);
-      OnPaint(saveSurface, client, client);
-      saveSurface.BitBlt(hDC, client);
+      GDISurface surface   = _renderer.GetSurface(client.Size);
+      OnPaint(surface, client, client);
+      surface.BitBlt(hDC, client);
 		}
 
     #endregion

@@ -185,12 +185,12 @@ namespace TelsaNex.UI
             // Padding.All is the common side value when all four sides match and -1 when they
             // differ, so a positive value deflates evenly, a negative one deflates per side, and
             // zero leaves bounds as given.
-            int num1 = padding.All;
-            if (num1 != 0)
+            int paddingAll = padding.All;
+            if (paddingAll != 0)
             {
-                if (num1 > 0)
+                if (paddingAll > 0)
                 {
-                    bounds.Deflate(num1);
+                    bounds.Deflate(paddingAll);
                 }
                 else
                 {
@@ -239,11 +239,11 @@ namespace TelsaNex.UI
             TextImageRelation relation, 
             bool enabled)
         {
-            uint num1 = GetFormatAlignment((ContentAlignment)textAlign);
-            RectangleX bounds2 = (RectangleX)bounds;
+            uint format = GetFormatAlignment(textAlign);
+            RectangleX imageBounds = (RectangleX)bounds;
             // Holds the measured text rectangle in the cases that call MeasureText; it stays empty
             // in the cases that place text without measuring.
-            RectangleX empty = RectangleX.Empty;
+            RectangleX measured = RectangleX.Empty;
 
             if (text != "")
             {
@@ -254,8 +254,8 @@ namespace TelsaNex.UI
                         // bounds 0..100 and a 16-wide image give a text area ending at 84, and
                         // text measured to end at 40 puts the image region at 43..100.
                         textRect = new RectangleX(bounds.Left, bounds.Top, (bounds.Right - image.Width), bounds.Bottom);
-                        empty = surface.MeasureText(text, textRect, font, num1);
-                        bounds2 = new RectangleX(empty.Right + 3, bounds.Top, bounds.Right, bounds.Bottom);
+                        measured = surface.MeasureText(text, textRect, font, format);
+                        imageBounds = new RectangleX(measured.Right + 3, bounds.Top, bounds.Right, bounds.Bottom);
                         break;
 
                     case TextImageRelation.ImageBeforeText:
@@ -264,9 +264,9 @@ namespace TelsaNex.UI
                         // format bits are cleared.
                         if (IsLeftAlignment(imageAlign))
                         {
-                            num1 &= 0xfffffffc;
+                            format &= ~(NativeMethods.DT_CENTER | NativeMethods.DT_RIGHT);
                             textRect = new RectangleX((bounds.Left + image.Width) + 3, bounds.Top, bounds.Right, bounds.Bottom);
-                            bounds2 = new RectangleX(bounds.Left, bounds.Top, bounds.Left + image.Width, bounds.Bottom);
+                            imageBounds = new RectangleX(bounds.Left, bounds.Top, bounds.Left + image.Width, bounds.Bottom);
                         }
                         else if (IsRightAlignment(imageAlign) && IsRightAlignment(textAlign))
                         {
@@ -274,30 +274,30 @@ namespace TelsaNex.UI
                             // bit value 1 cleared before measuring, and the image region ends 6
                             // pixels left of the measured text; example: text measured from 70
                             // with a 16-wide image gives 48..64.
-                            num1 |= 2;
-                            num1 &= 0xfffffffe;
+                            format |= NativeMethods.DT_RIGHT;
+                            format &= ~NativeMethods.DT_CENTER;
                             textRect = new RectangleX(bounds.Left + image.Width, bounds.Top, bounds.Right, bounds.Bottom);
-                            empty = surface.MeasureText(text, textRect, font, num1);
-                            bounds2 = new RectangleX((empty.Left - image.Width) - 6, bounds.Top, empty.Left - 6, bounds.Bottom);
+                            measured = surface.MeasureText(text, textRect, font, format);
+                            imageBounds = new RectangleX((measured.Left - image.Width) - 6, bounds.Top, measured.Left - 6, bounds.Bottom);
                         }
                         else
                         {
                             // In the remaining alignments bit value 1 is set before measuring, and
                             // the image region sits 3 pixels left of the measured text's left
                             // edge.
-                            num1 |= 1;
+                            format |= NativeMethods.DT_CENTER;
                             textRect = new RectangleX(bounds.Left + image.Width, bounds.Top, bounds.Right, bounds.Bottom);
-                            empty = surface.MeasureText(text, textRect, font, num1);
-                            bounds2 = new RectangleX((empty.Left - image.Width) - 3, bounds.Top, empty.Left - 3, bounds.Bottom);
+                            measured = surface.MeasureText(text, textRect, font, format);
+                            imageBounds = new RectangleX((measured.Left - image.Width) - 3, bounds.Top, measured.Left - 3, bounds.Bottom);
                         }
                         break;
 
                     case TextImageRelation.TextAboveImage:
                         textRect = new RectangleX(bounds.Left, bounds.Top, bounds.Right, bounds.Bottom - image.Height);
-                        empty = surface.MeasureText(text, textRect, font, num1);
+                        measured = surface.MeasureText(text, textRect, font, format);
                         // The image region starts 2 pixels below the measured text: text ending at
                         // 20 puts the image top at 22.
-                        bounds2 = new RectangleX(bounds.Left, (empty.Bottom + 3) - 1, bounds.Right, bounds.Bottom);
+                        imageBounds = new RectangleX(bounds.Left, (measured.Bottom + 3) - 1, bounds.Right, bounds.Bottom);
                         break;
 
                     case TextImageRelation.ImageAboveText:
@@ -306,30 +306,30 @@ namespace TelsaNex.UI
                             // A top-aligned image takes a fixed band of its own height at the top;
                             // the text goes below it and bit values 4 and 16 are cleared from the
                             // format.
-                            num1 &= 0xffffffeb;
+                            format &= 0xffffffeb;
                             textRect = new RectangleX(bounds.Left, bounds.Top + image.Height, bounds.Right, bounds.Bottom);
-                            bounds2 = new RectangleX(bounds.Left, bounds.Top, bounds.Right, bounds.Top + image.Height);
+                            imageBounds = new RectangleX(bounds.Left, bounds.Top, bounds.Right, bounds.Top + image.Height);
                         }
                         else if (IsBottomAlignment(imageAlign) && IsBottomAlignment(textAlign))
                         {
                             // With both image and text bottom-aligned, bit value 8 is set and bit
                             // value 4 cleared, and the image band ends 6 pixels above the measured
                             // text.
-                            num1 |= 8;
-                            num1 &= 0xfffffffb;
+                            format |= NativeMethods.DT_BOTTOM;
+                            format &= ~NativeMethods.DT_VCENTER;
                             textRect = new RectangleX(bounds.Left, bounds.Top + image.Height, bounds.Right, bounds.Bottom);
-                            empty = surface.MeasureText(text, textRect, font, num1);
-                            bounds2 = new RectangleX(bounds.Left, (empty.Top - image.Height) - 6, bounds.Right, empty.Top - 6);
+                            measured = surface.MeasureText(text, textRect, font, format);
+                            imageBounds = new RectangleX(bounds.Left, (measured.Top - image.Height) - 6, bounds.Right, measured.Top - 6);
                         }
                         else
                         {
                             // Otherwise bit values 4 and 16 are set before measuring, and the
                             // image band ends 3 pixels above the measured text's top.
-                            num1 |= 4;
-                            num1 |= 0x10;
+                            format |= 4;
+                            format |= 0x10;
                             textRect = new RectangleX(bounds.Left, bounds.Top + image.Height, bounds.Right, bounds.Bottom);
-                            empty = surface.MeasureText(text, textRect, font, num1);
-                            bounds2 = new RectangleX(bounds.Left, (empty.Top - image.Height) - 3, bounds.Right, empty.Top - 3);
+                            measured = surface.MeasureText(text, textRect, font, format);
+                            imageBounds = new RectangleX(bounds.Left, (measured.Top - image.Height) - 3, bounds.Right, measured.Top - 3);
                         }
                         break;
 
@@ -342,24 +342,24 @@ namespace TelsaNex.UI
             // edge.
             RectangleX rect = (RectangleX)bounds;
             rect.Deflate(4);
-            if (bounds2.Left < rect.Left)
+            if (imageBounds.Left < rect.Left)
             {
-                bounds2.Left = rect.Left;
+                imageBounds.Left = rect.Left;
             }
-            if (bounds2.Top < rect.Top)
+            if (imageBounds.Top < rect.Top)
             {
-                bounds2.Top = rect.Top;
+                imageBounds.Top = rect.Top;
             }
-            if (bounds2.Right > rect.Right)
+            if (imageBounds.Right > rect.Right)
             {
-                bounds2.Right = rect.Right;
+                imageBounds.Right = rect.Right;
             }
-            if (bounds2.Bottom > rect.Bottom)
+            if (imageBounds.Bottom > rect.Bottom)
             {
-                bounds2.Bottom = rect.Bottom;
+                imageBounds.Bottom = rect.Bottom;
             }
-            DrawImage(surface, image, bounds2, imageAlign, enabled);
-            return num1;
+            DrawImage(surface, image, imageBounds, imageAlign, enabled);
+            return format;
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace TelsaNex.UI
         /// </summary>
         public static void DrawEdge(IntPtr hDC, GDIBrush backBrush, GDIPen[] pens, ref RectangleX bounds, Int32 edges, Int32 flags)
         {
-            IntPtr handle = NativeMethods.GetCurrentObject(hDC, Win32Object.OBJ_PEN);
+            IntPtr previousPen = NativeMethods.GetCurrentObject(hDC, Win32Object.OBJ_PEN);
             NativeMethods.RECT lprcBounds;
             // Flag value 16384 selects the Flat border set, drawn only when bit 1 or 2 of edges is
             // set, as a single ring with no shrink between rings.
@@ -443,7 +443,7 @@ namespace TelsaNex.UI
                         break;
                 }
             }
-            NativeMethods.SelectObject(hDC, handle);
+            NativeMethods.SelectObject(hDC, previousPen);
             // This last move in leaves bounds just inside the border: for a 20x20 rectangle with
             // edges 5, the outer ring uses the full rectangle, the inner ring is one pixel in, and
             // the caller gets the area two pixels in.

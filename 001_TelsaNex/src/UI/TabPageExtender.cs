@@ -27,10 +27,10 @@ namespace TelsaNex.UI
       {
          switch (m.Msg)
          {
-            case (int)WindowMessages.WM_ERASEBKGND:
+            case WindowMessages.WM_ERASEBKGND:
                WmEraseBkgrd(ref m);
                break;
-            case (int)WindowMessages.WM_PRINTCLIENT:
+            case WindowMessages.WM_PRINTCLIENT:
                WmPrintClient(ref m);
                break;
             case (int)UserMessages.SM_PAINTPARENTBKGRD:
@@ -216,7 +216,7 @@ namespace TelsaNex.UI
                base.Handle,
                (uint)WindowMessages.WM_PRINTCLIENT,
                e.Surface.Handle,
-               new System.IntPtr(4)); // PRF_CLIENT
+               new IntPtr(NativeMethods.PRF_CLIENT)); // PRF_CLIENT
          }
       }
 
@@ -280,8 +280,8 @@ namespace TelsaNex.UI
          base.OnNcCalcLayout(layout);
 
          int style = NativeHelper.GetWindowLongInt(this.Handle, WindowLongIndex.GWL_STYLE);
-         layout.VScrollBar.Visible = ((int)style & (int)WindowStyles.WS_VSCROLL) != 0;
-         layout.HScrollBar.Visible = ((int)style & (int)WindowStyles.WS_HSCROLL) != 0;
+         layout.VScrollBar.Visible = (style & WindowStyles.WS_VSCROLL) != 0;
+         layout.HScrollBar.Visible = (style & WindowStyles.WS_HSCROLL) != 0;
 
          // Tab pages don't really have borders but we can simulate one if we want
          if (_control.BorderStyle == BorderStyle.FixedSingle)

@@ -71,7 +71,7 @@ namespace TelsaNex.UI
 				// For this private message, LParam carries a GCHandle to a
 				// PaintParentBkgrdEventArgs. The handler only reads that handle and does not free
 				// it.
-				case 0x3900:                        SmPaintParentBkgrd(ref m); break;
+				case NativeMethods.SM_PAINTPARENTBKGRD: SmPaintParentBkgrd(ref m); break;
 				default:
 				base.WndProc(ref m);
 				break;
@@ -421,8 +421,8 @@ namespace TelsaNex.UI
 			base.InitializeControl (handle);
 
 			// WS_EX_TRANSPARENT is read only here, so a later change to that style is not seen.
-			int style   = NativeHelper.GetWindowLongInt(handle, NativeMethods.GWL_EXSTYLE);
-			_isExTransparent = ((style & NativeMethods.WS_EX_TRANSPARENT) != 0);
+			int exStyle   = NativeHelper.GetWindowLongInt(handle, NativeMethods.GWL_EXSTYLE);
+			_isExTransparent = ((exStyle & NativeMethods.WS_EX_TRANSPARENT) != 0);
 
 			UpdateControlColors();
 			UpdateNCMetrics();

@@ -135,7 +135,7 @@ namespace TelsaNex.UI
 			// Reflects the message to the control in lParam as 0x9000 plus the original number,
 			// e.g. 0x0133 becomes 0x9133; a zero reply means the control did not answer, so the
 			// previous procedure does.
-			m.Result = NativeMethods.SendMessageW(m.LParam, (uint)(0x00009000 + m.Msg), m.WParam, m.LParam);
+			m.Result = NativeMethods.SendMessageW(m.LParam, (uint)(NativeMethods.WM_REFLECT + m.Msg), m.WParam, m.LParam);
 			if(m.Result == IntPtr.Zero)
 				DefWndProc(ref m);
 		} //WmCtlColor
@@ -154,8 +154,8 @@ namespace TelsaNex.UI
 
 			int code = NativeHelper.HIWORD(m.WParam);
 
-			if(code == 0x07 || code == 0x08)
-				NativeMethods.SendMessageW(m.LParam, 0x00009111, code, (nint)0);
+			if(code == NativeMethods.CBN_DROPDOWN || code == NativeMethods.CBN_CLOSEUP)
+				NativeMethods.SendMessageW(m.LParam, (int)SubclassMessages.SM_REFLECTCOMMAND, code, (nint)0);
 		} //WmCommand
 
 		private void WmNotify(ref Message m)
@@ -164,11 +164,11 @@ namespace TelsaNex.UI
 			// Only notifications with code -12 from a known sender qualify, and the sender must
 			// answer the query with the marker before it receives the notification as message
 			// 0x9400.
-			if(pnmh.code == -12 && pnmh.hwndFrom != IntPtr.Zero)
+			if(pnmh.code == NativeMethods.NM_CUSTOMDRAW && pnmh.hwndFrom != IntPtr.Zero)
 			{
 				if(NativeMethods.SendMessageW(pnmh.hwndFrom, 0x3904, 0, 0) == 0x328B9119)
 				{
-					m.Result = NativeMethods.SendMessageW(pnmh.hwndFrom, 0x9400, m.WParam, m.LParam);
+					m.Result = NativeMethods.SendMessageW(pnmh.hwndFrom, (int)UserMessages.SM_REFLECTNMCUSTOMDRAW, m.WParam, m.LParam);
 					// Any reply other than 0x01000000 is final; that value, or a sender without
 					// the marker, lets the previous procedure handle the notification.
 					if (NativeHelper.TOINT32(m.Result) != 0x01000000)
@@ -186,27 +186,27 @@ namespace TelsaNex.UI
 		{
 			add
 			{
-				EventHandler handler;
-				EventHandler handler2 = _handleDestroyed;
+				EventHandler expected;
+				EventHandler current = _handleDestroyed;
 				do
 				{
-					handler = handler2;
-					EventHandler handler3 = (EventHandler)Delegate.Combine(handler, value);
-					handler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _handleDestroyed, handler3, handler);
+					expected = current;
+					EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _handleDestroyed, updated, expected);
 				}
-				while(handler2 != handler);
+				while(current != expected);
 			}
 			remove
 			{
-				EventHandler handler;
-				EventHandler handler2 = _handleDestroyed;
+				EventHandler expected;
+				EventHandler current = _handleDestroyed;
 				do
 				{
-					handler = handler2;
-					EventHandler handler3 = (EventHandler)Delegate.Remove(handler, value);
-					handler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _handleDestroyed, handler3, handler);
+					expected = current;
+					EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _handleDestroyed, updated, expected);
 				}
-				while(handler2 != handler);
+				while(current != expected);
 			}
 		} //HandleDestroyed
 
@@ -350,10 +350,10 @@ namespace TelsaNex.UI
 			{
 				// Reading the current procedure first skips the swap when the window already runs
 				// this callback.
-				nint wnd_proc = NativeHelper.GetWindowLongPtr(handle, Constants.GWLP_WNDPROC);
-				if(wnd_proc != _subclassedWndProc)
+				nint wndProc = NativeHelper.GetWindowLongPtr(handle, Constants.GWLP_WNDPROC);
+				if(wndProc != _subclassedWndProc)
 				{
-					_previousWndProc = wnd_proc;
+					_previousWndProc = wndProc;
 
 					NativeHelper.SetWindowLong(handle, Constants.GWLP_WNDPROC, _WndProc);
 					_subclassedWndProc = NativeHelper.GetWindowLongPtr(handle, Constants.GWLP_WNDPROC);
@@ -461,19 +461,19 @@ namespace TelsaNex.UI
 		protected void DrawParentBackground(GDISurface surface, RectangleX bounds, RectangleX clip)
 		{
 			// Recursively invoke parent backround + draw
-			nint parent_hwnd = NativeMethods.GetParent(_handle);
+			nint parentHandle = NativeMethods.GetParent(_handle);
 
 			/* Note: Messaging architecture discriminates between client/non-client windows
 			It is therefore required to pass second handle, which would actually be the
 			window which is expecting to receive the paint background callback, while the
 			first handle contains the bounds, and the surface (DC) for drawing it.
 			*/
-			PaintParentBkgrdEventArgs paint_background = new PaintParentBkgrdEventArgs(surface, _handle, clip);
+			PaintParentBkgrdEventArgs args = new PaintParentBkgrdEventArgs(surface, _handle, clip);
 
 			// The GCHandle lets the parent recover the event-args object from lParam; SendMessageW
 			// returns only after the parent handled it, so it is freed right after.
-			GCHandle gch = GCHandle.Alloc(paint_background);
-			nint ret = NativeMethods.SendMessageW(parent_hwnd, 0x3900, IntPtr.Zero, (nint)gch);
+			GCHandle gch = GCHandle.Alloc(args);
+			nint ret = NativeMethods.SendMessageW(parentHandle, NativeMethods.SM_PAINTPARENTBKGRD, IntPtr.Zero, (nint)gch);
 			gch.Free();
 
 			// A zero reply means the parent painted nothing, so the clip area is filled with the
@@ -492,8 +492,8 @@ namespace TelsaNex.UI
 		{
 			get	{
 				// Checked live, so it turns false once another procedure replaces this one.
-				IntPtr wnd_proc = NativeHelper.GetWindowLongPtr(_handle, Constants.GWLP_WNDPROC);
-				return _subclassedWndProc != IntPtr.Zero && wnd_proc == _subclassedWndProc;
+				IntPtr wndProc = NativeHelper.GetWindowLongPtr(_handle, Constants.GWLP_WNDPROC);
+				return _subclassedWndProc != IntPtr.Zero && wndProc == _subclassedWndProc;
 			}
 		} //IsSubClassed
 	} //Win32ExtenderControl

@@ -537,10 +537,10 @@ namespace TelsaNex.UI
 			PaintParentBkgrdEventArgs pe = new PaintParentBkgrdEventArgs(surface, _control, clip);
 			// The handle lets the managed event args travel through LParam as an IntPtr. It must
 			// be freed in finally on every path.
-			GCHandle pinned = GCHandle.Alloc(pe, GCHandleType.Normal);
+			GCHandle handle = GCHandle.Alloc(pe, GCHandleType.Normal);
 			try
 			{
-				IntPtr result = NativeMethods.SendMessageW(parent.Handle, (uint)WM_PAINTPARENTBKGRD, IntPtr.Zero, (IntPtr)pinned);
+				IntPtr result = NativeMethods.SendMessageW(parent.Handle, (uint)WM_PAINTPARENTBKGRD, IntPtr.Zero, (IntPtr)handle);
 				if (result == IntPtr.Zero)
 				{
 					const uint WM_PRINTCLIENT = 0x0318;
@@ -552,7 +552,7 @@ namespace TelsaNex.UI
 			{
 			}
 			finally
-			{	pinned.Free();
+			{	handle.Free();
 				// Undoes the translation so the caller gets back the surface unchanged.
 				surface.TranslateTransform(offset.X, offset.Y);
 			}
