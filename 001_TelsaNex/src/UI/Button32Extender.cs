@@ -154,19 +154,19 @@ namespace TelsaNex.UI
 		private void WmUpdateUIState(ref Message m)
 		{
 			int action = NativeHelper.LOWORD(m.WParam);
-			int @object = NativeHelper.HIWORD(m.WParam);
+			int flags = NativeHelper.HIWORD(m.WParam);
 			if (action == NativeMethods.UIS_INITIALIZE)
 			{
-				if ((@object & NativeMethods.UISF_HIDEACCEL) != 0)
+				if ((flags & NativeMethods.UISF_HIDEACCEL) != 0)
 					_hideAccel = true;
-				if ((@object & NativeMethods.UISF_HIDEFOCUS) != 0)
+				if ((flags & NativeMethods.UISF_HIDEFOCUS) != 0)
 					_hideFocus = true;
 			}
 			else if (action == NativeMethods.UIS_CLEAR)
 			{
-				if ((@object & NativeMethods.UISF_HIDEACCEL) != 0)
+				if ((flags & NativeMethods.UISF_HIDEACCEL) != 0)
 					_hideAccel = false;
-				if ((@object & NativeMethods.UISF_HIDEFOCUS) != 0)
+				if ((flags & NativeMethods.UISF_HIDEFOCUS) != 0)
 					_hideFocus = false;
 			}
 
@@ -208,7 +208,7 @@ namespace TelsaNex.UI
 			if (_mouseState == MouseState.None)
 			{
 				_mouseState = MouseState.Hot;
-				if ((NativeHelper.TOINT32(m.WParam) & 1) != 0)
+				if ((NativeHelper.TOINT32(m.WParam) & NativeMethods.MK_LBUTTON) != 0)
 					_mouseState |= MouseState.Pressed;
 				this.Invalidate();
 			}
@@ -260,7 +260,7 @@ namespace TelsaNex.UI
 			PaintParentBkgrdEventArgs e = new PaintParentBkgrdEventArgs(surface, this.Handle, clip);
 			GCHandle gch = GCHandle.Alloc(e);
 			IntPtr result = NativeMethods.SendMessageW(
-				hParentWnd, 0x3900, IntPtr.Zero, (IntPtr)gch);
+				hParentWnd, NativeMethods.SM_PAINTPARENTBKGRD, IntPtr.Zero, (IntPtr)gch);
 			gch.Free();
 
 			if (result == IntPtr.Zero && _renderer != null)

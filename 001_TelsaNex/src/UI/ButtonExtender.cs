@@ -400,7 +400,7 @@ namespace TelsaNex.UI
 		{
 			base.WndProc(ref m);
 
-			if (NativeHelper.TOINT32(m.WParam) == 1)
+			if (NativeHelper.TOINT32(m.WParam) == NativeMethods.TRUE)
 			{
 				_mouseState |= MouseState.Pressed;
 			}

@@ -157,13 +157,13 @@ namespace TelsaNex.UI
           DrawParentBackground(surface, clientRect, updateRect);
 
           RectangleX r      = clientRect;
-          uint textFormat   = (uint)(
+          uint textFormat   = (
             NativeMethods.DT_WORDBREAK|
             NativeMethods.DT_NOCLIP);
         
           if(_hideAccel)
           {
-            textFormat    |= (uint)NativeMethods.DT_HIDEPREFIX;
+            textFormat    |= NativeMethods.DT_HIDEPREFIX;
           }
 
           // Default content-alignment
@@ -183,12 +183,12 @@ namespace TelsaNex.UI
             }
             else if((_style & (NativeMethods.BS_TOP|NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
             {
-              textFormat  |= (uint)NativeMethods.DT_BOTTOM;
+              textFormat  |= NativeMethods.DT_BOTTOM;
               ca = System.Drawing.ContentAlignment.BottomLeft;
             }
             else
             {
-              textFormat  |= (uint)NativeMethods.DT_VCENTER;
+              textFormat  |= NativeMethods.DT_VCENTER;
               ca = System.Drawing.ContentAlignment.MiddleLeft;
             }
           }
@@ -205,18 +205,18 @@ namespace TelsaNex.UI
             }
             else if((_style & (NativeMethods.BS_TOP|NativeMethods.BS_BOTTOM)) == NativeMethods.BS_BOTTOM)
             {
-              textFormat  |= (uint)NativeMethods.DT_BOTTOM;
+              textFormat  |= NativeMethods.DT_BOTTOM;
               ca = System.Drawing.ContentAlignment.BottomRight;
             }
             else
             {
-              textFormat  |= (uint)NativeMethods.DT_VCENTER;
+              textFormat  |= NativeMethods.DT_VCENTER;
               ca = System.Drawing.ContentAlignment.MiddleRight;
             }
 
             if((_style & NativeMethods.BS_RIGHT) != 0)
             {
-              textFormat |= (uint)NativeMethods.DT_RIGHT;
+              textFormat |= NativeMethods.DT_RIGHT;
             }
           }
 
@@ -312,7 +312,7 @@ namespace TelsaNex.UI
 
         // Only a WParam of exactly 1 marks the button as pressed; any other value clears the
         // pressed bit.
-        if(NativeHelper.TOINT32(m.WParam) == 1)
+        if(NativeHelper.TOINT32(m.WParam) == NativeMethods.TRUE)
         {
           _mouseState |= MouseState.Pressed;
         }
@@ -450,7 +450,7 @@ namespace TelsaNex.UI
         _style      = NativeHelper.GetWindowLongInt(handle, NativeMethods.GWL_STYLE);
         // Focus is taken from the current focus window so that a control attached while focused
         // draws its focus rectangle.
-        _focused    = (IntPtr)NativeMethods.GetFocus() == Handle;
+        _focused    = NativeMethods.GetFocus() == Handle;
         // The check state is read from the control so the first paint matches the state the
         // control already has.
         _checkState = NativeMethods.SendMessageW(handle, NativeMethods.BM_GETCHECK, 0, 0);

@@ -213,7 +213,7 @@ namespace TelsaNex.UI
         {
             base.WndProc(ref m);
 
-            if(NativeHelper.TOINT32(m.WParam) == 1)
+            if(NativeHelper.TOINT32(m.WParam) == NativeMethods.TRUE)
                 _mouseState |= MouseState.Pressed;
             else
                 _mouseState &= ~MouseState.Pressed;
@@ -253,7 +253,7 @@ namespace TelsaNex.UI
             // is repainted when the mouse crosses over the control.
             //
 
-            if((int)_mouseState == 0)
+            if(_mouseState == MouseState.None)
             {
                 _mouseState = MouseState.Hot;
                 if((NativeHelper.TOINT32(m.WParam) & NativeMethods.MK_LBUTTON) != 0)
@@ -392,7 +392,7 @@ namespace TelsaNex.UI
                 state = (CheckBoxStates)((int)state + 8);
             }
 
-            if ((int)_control.Appearance == 0)
+            if (_control.Appearance == Appearance.Normal)
             {
                 DrawCheckBox(surface, bounds, clip, state, enabled); 
             }
@@ -720,7 +720,7 @@ namespace TelsaNex.UI
 
                 IntPtr wParam = NativeHelper.MAKEINTPTR(
                     NativeMethods.UIS_SET, 
-                    (int)(NativeMethods.UISF_HIDEFOCUS | NativeMethods.UISF_HIDEACCEL));
+                    (NativeMethods.UISF_HIDEFOCUS | NativeMethods.UISF_HIDEACCEL));
 
                 _uiState = true;
                 NativeMethods.SendMessageW(

@@ -36,43 +36,43 @@ namespace TelsaNex.UI
 		{
 			switch (m.Msg)
 			{
-				case (Int32) WindowMessages.WM_PAINT:
+				case WindowMessages.WM_PAINT:
 					WmPaint(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_ERASEBKGND:
+				case WindowMessages.WM_ERASEBKGND:
 					WmEraseBkgrd(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_SIZE:
+				case WindowMessages.WM_SIZE:
 					WmSize(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_MOUSEMOVE:
+				case WindowMessages.WM_MOUSEMOVE:
 					WmMouseMove(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_MOUSELEAVE:
+				case WindowMessages.WM_MOUSELEAVE:
 					WmMouseLeave(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_SETFOCUS:
+				case WindowMessages.WM_SETFOCUS:
 					WmSetFocus(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_KILLFOCUS:
+				case WindowMessages.WM_KILLFOCUS:
 					WmKillFocus(ref m);
 					break;
 
-				case (Int32)WindowMessages.WM_LBUTTONUP:
+				case WindowMessages.WM_LBUTTONUP:
 					WmLButtonUp(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_LBUTTONDOWN:
+				case WindowMessages.WM_LBUTTONDOWN:
 					WmLButtonDown(ref m);
 					break;
 
-				case (Int32) WindowMessages.WM_LBUTTONDBLCLK:
+				case WindowMessages.WM_LBUTTONDBLCLK:
 					WmLButtonDown(ref m);
 					break;
 
@@ -158,7 +158,7 @@ namespace TelsaNex.UI
 
 		private void WmEraseBkgrd(ref Message m)
 		{
-			IntPtr hDC = (IntPtr)m.WParam;
+			IntPtr hDC = m.WParam;
 			if (hDC != IntPtr.Zero)
 			{
 				NativeMethods.RECT rect = NativeHelper.FromRectangle(
@@ -207,7 +207,7 @@ namespace TelsaNex.UI
 		private void SmReflectCommand(ref Message m)
 		{
 			Int32 cmd = NativeHelper.TOINT32(m.WParam);
-			if (cmd == 7 /* CBN_DROPDOWN */ || cmd == 8 /* CBN_CLOSEUP */ || cmd == 4 /* CBN_KILLFOCUS */)
+			if (cmd == NativeMethods.CBN_DROPDOWN || cmd == NativeMethods.CBN_CLOSEUP || cmd == 4 /* CBN_KILLFOCUS */)
 			{
 				// always redraw owner drawn combo boxes
 				if (_ownerDrawn)
@@ -254,7 +254,7 @@ namespace TelsaNex.UI
 					NativeMethods.TRACKMOUSEEVENT trackmouse = new NativeMethods.TRACKMOUSEEVENT();
 					trackmouse.cbSize = (UInt32) Marshal.SizeOf(typeof(NativeMethods.TRACKMOUSEEVENT));
 					trackmouse.hwndTrack = m.HWnd;
-					trackmouse.dwFlags = 0x00000002 /*TME_LEAVE*/;
+					trackmouse.dwFlags = NativeMethods.TME_LEAVE;
 					trackmouse.dwHoverTime = 0;
 					NativeMethods.TrackMouseEvent(ref trackmouse);
 
@@ -330,7 +330,7 @@ namespace TelsaNex.UI
 					_dropDownStyle = ComboBoxStyles.CBS_DROPDOWN;
 			}
 
-			IntPtr hFont = NativeMethods.SendMessageW(Handle, (UInt32) 0x0031 /*WM_GETFONT*/, 0, IntPtr.Zero);
+			IntPtr hFont = NativeMethods.SendMessageW(Handle, NativeMethods.WM_GETFONT, 0, IntPtr.Zero);
 			if (hFont != IntPtr.Zero)
 			{
 				_font = new GDIFont(hFont);
@@ -348,7 +348,7 @@ namespace TelsaNex.UI
 				_dropDownStyle = ComboBoxStyles.CBS_DROPDOWN;
 
 			// check ownerdrawn style
-			_ownerDrawn = ((_style & (0x00000020 | 0x00000010)) != 0);
+			_ownerDrawn = ((_style & (NativeMethods.CBS_OWNERDRAWVARIABLE | NativeMethods.CBS_OWNERDRAWFIXED)) != 0);
 
 			// update the component
 			Invalidate();
@@ -413,7 +413,7 @@ namespace TelsaNex.UI
 			_dropDownStyle = _style & 0x000F;
 
 			// check ownerdrawn style
-			_ownerDrawn = ((_style & (0x00000020 | 0x00000010)) != 0);
+			_ownerDrawn = ((_style & (NativeMethods.CBS_OWNERDRAWVARIABLE | NativeMethods.CBS_OWNERDRAWFIXED)) != 0);
 
 			NativeMethods.PostMessageW(handle, (UInt32) SubclassMessages.SM_INITEXTENDER, 0, 0);
 		}	// InitializeControl()
@@ -518,7 +518,7 @@ namespace TelsaNex.UI
 			item.Deflate(1);
 
 			_renderer.DrawText(surface, NativeHelper.GetWindowText(Handle),
-				item, _font, textColor, 0x00000004 /*DT_VCENTER*/, state);
+				item, _font, textColor, NativeMethods.DT_VCENTER, state);
 		}	// DrawDropDownList()
 
 		private void DrawSimple(GDISurface surface)

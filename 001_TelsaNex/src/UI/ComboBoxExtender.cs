@@ -12,8 +12,6 @@ namespace TelsaNex.UI
 	internal sealed class ComboBoxExtender : WinFormsExtenderControl, IChildHandle
 	{
 		#region Constants
-		private const int			BV_INIT			= 0x3908;	// Message that initializes the extender information.
-		private const int			BV_SETCHILD		= 0x3909;	// Message that sets the child list handle.
 		#endregion
 
 		#region Fields
@@ -130,11 +128,11 @@ namespace TelsaNex.UI
 				WmPrintClient(ref m);
 				return;
 
-			case BV_INIT:
+			case (int)SubclassMessages.SM_INITEXTENDER:
 				SmInitExtender(ref m);
 				break;
 
-			case BV_SETCHILD:
+			case NativeMethods.WM_USER_COMBOCHILD:
 				SmSetChildHandle(ref m);
 				break;
 
@@ -525,7 +523,7 @@ namespace TelsaNex.UI
 			_layout.PerformLayout((RectangleX)_control.ClientRectangle);
 
 			// Simulate the reception of a short message to initialize the extender information.
-			NativeMethods.PostMessageW(handle, BV_INIT, 0, 0);
+			NativeMethods.PostMessageW(handle, (int)SubclassMessages.SM_INITEXTENDER, 0, 0);
 
 			if(_control.DropDownStyle == ComboBoxStyle.Simple) 
 				UpdateNCMetrics();
@@ -636,33 +634,33 @@ namespace TelsaNex.UI
 					}
 				}
 
-				GDIColor _foreColor = new GDIColor(_control.ForeColor);
+				GDIColor foreColor = new GDIColor(_control.ForeColor);
 
 				// Verifies that the combobox's text isn't owner-drawing
 				if(state == ComboBoxStates.Disabled)
 				{
-					_foreColor = _renderer.GetSystemColor(SystemColorIndex.GrayText);
+					foreColor = _renderer.GetSystemColor(SystemColorIndex.GrayText);
 				}
 				else
 				{
 					// If the component is focused the text color must be a particular one.
 					if(focused == true)
-						_foreColor = _renderer.GetSystemColor(SystemColorIndex.HighLightText);
+						foreColor = _renderer.GetSystemColor(SystemColorIndex.HighLightText);
 					else
 					{
 						// Calls are based in the fact that the color wasn't a system color
 						// if the color is a system color it will be looked in the color table.
-						if(_foreColor.ColorIndex == KnownColor.WindowText)
-							_foreColor = _renderer.TextColor;
-						else if(_foreColor.IsSystemColor == true)
-							_foreColor = _renderer.GetSystemColor(_foreColor.ColorIndex);
+						if(foreColor.ColorIndex == KnownColor.WindowText)
+							foreColor = _renderer.TextColor;
+						else if(foreColor.IsSystemColor == true)
+							foreColor = _renderer.GetSystemColor(foreColor.ColorIndex);
 					}
 				}
 
 				RectangleX cl = content;
 				cl.Deflate(1);
 
-				_renderer.DrawText(surface, _control.Text, cl, _font, _foreColor, 
+				_renderer.DrawText(surface, _control.Text, cl, _font, foreColor, 
 					NativeConstants.DT_LEFT | NativeConstants.DT_VCENTER, 
 					state);
 			}

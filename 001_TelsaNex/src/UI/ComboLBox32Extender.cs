@@ -80,7 +80,7 @@ namespace TelsaNex.UI
             WmPrint(ref m);
             break;
           case NativeMethods.WM_USER_CHECKBOUNDS:
-            SmUpdateFrame(ref m);
+            SmCheckBounds(ref m);
             break;
           // The parent's colour request arrives reflected here, which lets this window answer with
           // the renderer's brush instead of the system one.
@@ -106,7 +106,7 @@ namespace TelsaNex.UI
         }
       }
 
-      private void SmUpdateFrame(ref Message m)
+      private void SmCheckBounds(ref Message m)
       {
         // Bounds are recomputed only while the layout is still empty, so a layout that is already
         // valid is left alone.
@@ -299,7 +299,7 @@ namespace TelsaNex.UI
       protected override void OnScroll(IScrollBarLayout scrollBar)
       {
 	//Ignore messages while we're scrolling, because
-	//we are probably changing WS_VSCROLL or HS_HSCROLL
+	//we are probably changing WS_VSCROLL or WS_HSCROLL
 	if(!IsScrolling)
 	{
 	  // A bar is shown only when the page position lies in (0, Maximum] and the range is not

@@ -48,7 +48,7 @@ namespace TelsaNex.UI
         /// </summary>
         private DataGridViewCellPaintingEventHandler _cellPaintingHandler;
         private DataGridViewCellEventHandler _cellMouseEnterHandler;
-        private DataGridViewCellEventHandler _cellMouseLeavehandler;
+        private DataGridViewCellEventHandler _cellMouseLeaveHandler;
         private DataGridViewCellMouseEventHandler _cellMouseDownHandler;
         private DataGridViewCellMouseEventHandler _cellMouseUpHandler;
         #endregion
@@ -79,7 +79,7 @@ namespace TelsaNex.UI
             _palette[13] = _control.ColumnHeadersDefaultCellStyle.SelectionForeColor;
             _cellPaintingHandler = new DataGridViewCellPaintingEventHandler(Control_CellPainting);
             _cellMouseEnterHandler = new DataGridViewCellEventHandler(Control_CellMouseEnter);
-            _cellMouseLeavehandler = new DataGridViewCellEventHandler(Control_CellMouseLeave);
+            _cellMouseLeaveHandler = new DataGridViewCellEventHandler(Control_CellMouseLeave);
             _cellMouseDownHandler = new DataGridViewCellMouseEventHandler(Control_CellMouseDown);
             _cellMouseUpHandler = new DataGridViewCellMouseEventHandler(Control_CellMouseUp);
         }
@@ -219,13 +219,13 @@ namespace TelsaNex.UI
                 {
                     _control.CellPainting -= _cellPaintingHandler;
                     _control.CellMouseEnter -= _cellMouseEnterHandler;
-                    _control.CellMouseLeave -= _cellMouseLeavehandler;
+                    _control.CellMouseLeave -= _cellMouseLeaveHandler;
                     _control.CellMouseDown -= _cellMouseDownHandler;
                     _control.CellMouseUp -= _cellMouseUpHandler;
                     _customPaint = false;
                     _cellPaintingHandler = null;
                     _cellMouseEnterHandler = null;
-                    _cellMouseLeavehandler = null;
+                    _cellMouseLeaveHandler = null;
                     _cellMouseDownHandler = null;
                     _cellMouseUpHandler = null;
                 }
@@ -247,7 +247,7 @@ namespace TelsaNex.UI
                 _customPaint = true;
                 _control.CellPainting += _cellPaintingHandler;
                 _control.CellMouseEnter += _cellMouseEnterHandler;
-                _control.CellMouseLeave += _cellMouseLeavehandler;
+                _control.CellMouseLeave += _cellMouseLeaveHandler;
                 _control.CellMouseDown += _cellMouseDownHandler;
                 _control.CellMouseUp += _cellMouseUpHandler;
             }
@@ -262,7 +262,7 @@ namespace TelsaNex.UI
             {
                 _control.CellPainting -= _cellPaintingHandler;
                 _control.CellMouseEnter -= _cellMouseEnterHandler;
-                _control.CellMouseLeave -= _cellMouseLeavehandler;
+                _control.CellMouseLeave -= _cellMouseLeaveHandler;
                 _control.CellMouseDown -= _cellMouseDownHandler;
                 _control.CellMouseUp -= _cellMouseUpHandler;
                 _customPaint = false;
@@ -290,7 +290,7 @@ namespace TelsaNex.UI
                 if (e.RowIndex < 0 || e.ColumnIndex < 0)
                 {
                     hdc = e.Graphics.GetHdc();
-                    surface = (GDISurface)_renderer.GetSurface(new Size(32, 32));
+                    surface = _renderer.GetSurface(new Size(32, 32));
                     if (surface != null)
                     {
                         surface.Attach(hdc);

@@ -392,7 +392,7 @@ namespace TelsaNex.UI {
 			NativeMethods.RECT clientRect = new NativeMethods.RECT();
 			if (_isNCpaint) {
 				RectangleX r = _layout.Button;
-				r.Left -= 6;
+				r.Left -= BUTTON_LEFT_MARGIN;
 				clientRect = NativeHelper.FromRectangle(r);
 			} else {
 				NativeMethods.ValidateRect(Handle, IntPtr.Zero);
@@ -417,7 +417,7 @@ namespace TelsaNex.UI {
 				RectangleX r = _layout.Button;
 				r.Deflate(DEFAULT_BORDER_SIZE);
 				gdi.FillRectangle(r, brush);
-				r.X -= 6;
+				r.X -= BUTTON_LEFT_MARGIN;
 				gdi.FillRectangle(r, brush);
 				_renderer.DrawDropDownButton(gdi, _layout.Button, buttonState);
 			}
@@ -438,7 +438,7 @@ namespace TelsaNex.UI {
 				GDIBrush brush = (buttonState == DateTimeButtonStates.Disabled ? 
 					_renderer.DefaultBkgrdBrush : _renderer.DefaultWindowBrush);
 				RectangleX r = _layout.Button;
-				r.Left -= 6;
+				r.Left -= BUTTON_LEFT_MARGIN;
 				gdi.FillRectangle(r, brush);
 				r = _layout.Button;
 				_renderer.DrawDropDownButton(gdi, r, buttonState);
@@ -457,13 +457,13 @@ namespace TelsaNex.UI {
 				RectangleX fr = _layout.Button;
 				fr.Deflate(DEFAULT_BORDER_SIZE);
 				gdi.FillRectangle(fr, brush);
-				fr.X -= 6;
+				fr.X -= BUTTON_LEFT_MARGIN;
 				gdi.FillRectangle(fr, brush);
 			} else {
 				RectangleX fr = _layout.Button;
-				fr.Left -= 6;
+				fr.Left -= BUTTON_LEFT_MARGIN;
 				gdi.FillRectangle(fr, brush);
-				fr.Left += 6;
+				fr.Left += BUTTON_LEFT_MARGIN;
 			}
 			_renderer.DrawDropDownButton(gdi, _layout.Button, state);
 			gdi.Detach(hDC);

@@ -22,8 +22,8 @@ namespace TelsaNex.UI
 		/// and in that case each call retries the lookup.
 		/// </summary>
 		static Type _overlayServiceType;
-		static MethodInfo _invalidateOverlaysMethod1;
-		static MethodInfo _invalidateOverlaysMethod2;
+		static MethodInfo _invalidateOverlaysRectMethod;
+		static MethodInfo _invalidateOverlaysRegionMethod;
 
 		Control _control;
 		bool _disposed;
@@ -64,7 +64,7 @@ namespace TelsaNex.UI
 		//==========================================================================
 		public void InvalidateOverlays()
 		{
-			MethodInfo method = GetInvalidateOverlaysMethod1();
+			MethodInfo method = GetInvalidateOverlaysRectMethod();
 			if (method != null)
 			{
 				// Expects a sited control, as on a design surface.
@@ -84,7 +84,7 @@ namespace TelsaNex.UI
 		//==========================================================================
 		public void InvalidateOverlays(RectangleX clip)
 		{
-			MethodInfo method = GetInvalidateOverlaysMethod1();
+			MethodInfo method = GetInvalidateOverlaysRectMethod();
 			if (method != null)
 			{
 				object overlayService = _control.Site.GetService(_overlayServiceType);
@@ -101,7 +101,7 @@ namespace TelsaNex.UI
 		//==========================================================================
 		public void InvalidateOverlays(RectangleX bounds, RectangleX client)
 		{
-			MethodInfo method = GetInvalidateOverlaysMethod2();
+			MethodInfo method = GetInvalidateOverlaysRegionMethod();
 			if (method != null)
 			{
 				object overlayService = _control.Site.GetService(_overlayServiceType);
@@ -121,7 +121,7 @@ namespace TelsaNex.UI
 		//==========================================================================
 		public void InvalidateOverlays(IntPtr clipRegion)
 		{
-			MethodInfo method = GetInvalidateOverlaysMethod2();
+			MethodInfo method = GetInvalidateOverlaysRegionMethod();
 			if (method != null)
 			{
 				object overlayService = _control.Site.GetService(_overlayServiceType);
@@ -147,11 +147,11 @@ namespace TelsaNex.UI
 
 		#region Private Methods
 		//==========================================================================
-		private static MethodInfo GetInvalidateOverlaysMethod1()
+		private static MethodInfo GetInvalidateOverlaysRectMethod()
 		{
-			if (_invalidateOverlaysMethod1 == null)
+			if (_invalidateOverlaysRectMethod == null)
 			{
-				// The type lookup is shared with GetInvalidateOverlaysMethod2, so whichever getter
+				// The type lookup is shared with GetInvalidateOverlaysRegionMethod, so whichever getter
 				// runs first resolves it for both.
 				if (_overlayServiceType == null)
 					_overlayServiceType =
@@ -162,20 +162,20 @@ namespace TelsaNex.UI
 					// Passing the parameter list selects the Rectangle overload. If the service
 					// has no such overload, the result is null and InvalidateOverlays does
 					// nothing.
-					_invalidateOverlaysMethod1 =
+					_invalidateOverlaysRectMethod =
 						_overlayServiceType.GetMethod(
 							"InvalidateOverlays",
 							new Type[] { typeof(Rectangle) });
 				}
 			}
 
-			return _invalidateOverlaysMethod1;
+			return _invalidateOverlaysRectMethod;
 		}
 
 		//==========================================================================
-		private static MethodInfo GetInvalidateOverlaysMethod2()
+		private static MethodInfo GetInvalidateOverlaysRegionMethod()
 		{
-			if (_invalidateOverlaysMethod2 == null)
+			if (_invalidateOverlaysRegionMethod == null)
 			{
 				if (_overlayServiceType == null)
 					_overlayServiceType =
@@ -184,14 +184,14 @@ namespace TelsaNex.UI
 				if (_overlayServiceType != null)
 				{
 					// The same lookup as above, here selecting the overload that takes a Region.
-					_invalidateOverlaysMethod2 =
+					_invalidateOverlaysRegionMethod =
 						_overlayServiceType.GetMethod(
 							"InvalidateOverlays",
 							new Type[] { typeof(Region) });
 				}
 			}
 
-			return _invalidateOverlaysMethod2;
+			return _invalidateOverlaysRegionMethod;
 		}
 		#endregion
 	}

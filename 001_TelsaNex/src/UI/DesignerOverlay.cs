@@ -28,11 +28,11 @@ namespace TelsaNex.UI
 		/// <summary>
 		/// Cached service overload taking a Rectangle, used by the two single-area overloads.
 		/// </summary>
-		private static MethodInfo _invalidateOverlaysMethod1;
+		private static MethodInfo _invalidateOverlaysRectMethod;
 		/// <summary>
 		/// Cached service overload taking a Region, used by the region-based overloads.
 		/// </summary>
-		private static MethodInfo _invalidateOverlaysMethod2;
+		private static MethodInfo _invalidateOverlaysRegionMethod;
 
 		private Control _control;
 		private bool _disposed;
@@ -70,7 +70,7 @@ namespace TelsaNex.UI
 
 		public void InvalidateOverlays()
 		{
-			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysMethod1();
+			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysRectMethod();
 
 			if (invalidateOverlaysMethod != null)
 			{
@@ -90,7 +90,7 @@ namespace TelsaNex.UI
 
 		public void InvalidateOverlays(RectangleX clip)
 		{
-			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysMethod1();
+			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysRectMethod();
 
 			if (invalidateOverlaysMethod != null)
 			{
@@ -108,7 +108,7 @@ namespace TelsaNex.UI
 
 		public void InvalidateOverlays(RectangleX bounds, RectangleX client)
 		{
-			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysMethod2();
+			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysRegionMethod();
 
 			if (invalidateOverlaysMethod != null)
 			{
@@ -130,7 +130,7 @@ namespace TelsaNex.UI
 	
 		public void InvalidateOverlays(nint clipRegion)
 		{
-			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysMethod2();
+			MethodInfo invalidateOverlaysMethod = GetInvalidateOverlaysRegionMethod();
 
 			if (invalidateOverlaysMethod != null)
 			{
@@ -142,7 +142,7 @@ namespace TelsaNex.UI
 					// OffsetRgn shifts the caller's native region in place, so the handle stays
 					// offset by the control's screen origin after this returns.
 					lib.NativeMethods.OffsetRgn(clipRegion, pt.X, pt.Y);
-					using (Region rgn = Region.FromHrgn((IntPtr)clipRegion))
+					using (Region rgn = Region.FromHrgn(clipRegion))
 					{
 						invalidateOverlaysMethod.Invoke(overlayService, new object[]{rgn});
 					}
@@ -154,9 +154,9 @@ namespace TelsaNex.UI
 		/// Fills the cache lazily; while the type cannot be found, each call tries to load it
 		/// again.
 		/// </summary>
-		private static MethodInfo GetInvalidateOverlaysMethod1()
+		private static MethodInfo GetInvalidateOverlaysRectMethod()
 		{
-			if (_invalidateOverlaysMethod1 == null) 
+			if (_invalidateOverlaysRectMethod == null) 
 			{   
 				if (_overlayServiceType == null)
 				{
@@ -164,16 +164,16 @@ namespace TelsaNex.UI
 				}
 				if (_overlayServiceType != null)
 				{
-					_invalidateOverlaysMethod1 = _overlayServiceType.GetMethod("InvalidateOverlays", new Type[] { typeof( Rectangle ) } );
+					_invalidateOverlaysRectMethod = _overlayServiceType.GetMethod("InvalidateOverlays", new Type[] { typeof( Rectangle ) } );
 				}
 			}
-			return _invalidateOverlaysMethod1;
+			return _invalidateOverlaysRectMethod;
 		}
 
 
-		private static MethodInfo GetInvalidateOverlaysMethod2()
+		private static MethodInfo GetInvalidateOverlaysRegionMethod()
 		{
-			if (_invalidateOverlaysMethod2 == null) 
+			if (_invalidateOverlaysRegionMethod == null) 
 			{   
 				if (_overlayServiceType == null)
 				{
@@ -181,10 +181,10 @@ namespace TelsaNex.UI
 				}
 				if (_overlayServiceType != null)
 				{
-					_invalidateOverlaysMethod2 = _overlayServiceType.GetMethod("InvalidateOverlays", new Type[] { typeof( Region ) } );
+					_invalidateOverlaysRegionMethod = _overlayServiceType.GetMethod("InvalidateOverlays", new Type[] { typeof( Region ) } );
 				}
 			}
-			return _invalidateOverlaysMethod2;
+			return _invalidateOverlaysRegionMethod;
 		}
 	}
 

@@ -58,9 +58,7 @@ namespace TelsaNex.UI
             IntPtr hDC = m.WParam;
             if ((dwStyle & NativeConst.WS_DISABLED) != 0)
             {
-                // GrayText is looked up through IRendererContext, so the renderer must implement
-                // that interface as well as ITextBoxRenderer or this cast throws.
-                NativeMethods.SetTextColor(hDC, ((IRendererContext)_renderer).GetSystemColor(SystemColorIndex.GrayText).Value);
+                NativeMethods.SetTextColor(hDC, _renderer.GetSystemColor(SystemColorIndex.GrayText).Value);
                 NativeMethods.SetBkColor(hDC, _renderer.DisabledBackColor.Value);
                 m.Result = _renderer.DisabledBkgrdBrush.Handle;
                 return;

@@ -94,16 +94,16 @@ namespace TelsaNex.UI
         private void WmUpdateUIState(ref Message m)
         {
             int action = NativeHelper.LOWORD(m.WParam), flags = NativeHelper.HIWORD(m.WParam);
-            if(action == 1) // UIS_SET
+            if(action == NativeMethods.UIS_SET)
             {
-                if((flags & 2) != 0) // UISF_HIDEACCEL
+                if((flags & NativeMethods.UISF_HIDEACCEL) != 0)
                 {
                     _hideAccel = true;
                 }
             }
-            else if(action == 2) // UIS_CLEAR
+            else if(action == NativeMethods.UIS_CLEAR)
             {
-                if((flags & 2) != 0) // UISF_HIDEACCEL
+                if((flags & NativeMethods.UISF_HIDEACCEL) != 0)
                 {
                     _hideAccel = false;
                 }

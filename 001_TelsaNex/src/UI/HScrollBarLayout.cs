@@ -64,16 +64,16 @@ namespace TelsaNex.UI
 		{
 			if (_bounds.Contains(mouse))
 			{
-				if (_parts[0].Contains(mouse))
+				if (_parts[(int)ScrollBarHitCode.UpLeftArrow].Contains(mouse))
 					return ScrollBarHitCode.UpLeftArrow;
 				
-				if (_parts[1].Contains(mouse))
+				if (_parts[(int)ScrollBarHitCode.DownRightArrow].Contains(mouse))
 					return ScrollBarHitCode.DownRightArrow;
 				
-				if (_parts[2].Contains(mouse))
+				if (_parts[(int)ScrollBarHitCode.Thumb].Contains(mouse))
 					return ScrollBarHitCode.Thumb;
 				
-				if (_parts[4].Contains(mouse))
+				if (_parts[(int)ScrollBarHitCode.UpLeftTrack].Contains(mouse))
 					return ScrollBarHitCode.UpLeftTrack;
 				
 				return ScrollBarHitCode.DownRightTrack;
@@ -82,8 +82,8 @@ namespace TelsaNex.UI
 		}
 							
 		#region IScrollBarLayout Collection
-		public bool IsMaximumPos { get { return _parts[2].Right == _track.Right; } }
-		public bool IsMinimumPos { get{ return _parts[2].Left == _track.Left; } }		
+		public bool IsMaximumPos { get { return _parts[(int)ScrollBarHitCode.Thumb].Right == _track.Right; } }
+		public bool IsMinimumPos { get{ return _parts[(int)ScrollBarHitCode.Thumb].Left == _track.Left; } }		
 		public ScrollBarType Type { get{ return ScrollBarType.Horizontal; } }		
 		
 		public int	   Minimum { get { return _minimum; } }
@@ -186,7 +186,7 @@ namespace TelsaNex.UI
 		
 		private int CalculateThumbPosition()
 		{
-			RectangleX thumb = _parts[2];
+			RectangleX thumb = _parts[(int)ScrollBarHitCode.Thumb];
 			int d = _track.Width - thumb.Width;
 			if (d != 0)
 				return _minimum + (int)((long) (thumb.Left - _track.Left) * (_maximum - _minimum - _pageSize + 1) / d);

@@ -422,15 +422,15 @@ namespace TelsaNex.UI
         // DrawText flag, so only center and right add one.
         int align           = item.fmt & (NativeMethods.HDF_LEFT|NativeMethods.HDF_CENTER|NativeMethods.HDF_RIGHT);
 
-        uint textFormat     = (uint)(NativeMethods.DT_SINGLELINE|NativeMethods.DT_VCENTER);
+        uint textFormat     = NativeMethods.DT_SINGLELINE|NativeMethods.DT_VCENTER;
 
         switch(align)
         {
           case NativeMethods.HDF_CENTER:
-            textFormat |= (uint)NativeMethods.DT_CENTER;
+            textFormat |= NativeMethods.DT_CENTER;
             break;
           case NativeMethods.HDF_RIGHT:
-            textFormat |= (uint)NativeMethods.DT_RIGHT;
+            textFormat |= NativeMethods.DT_RIGHT;
             break;
         }
 
@@ -479,7 +479,7 @@ namespace TelsaNex.UI
             item.pszText, 
             text, 
             GetHeaderFont(),
-            textFormat|(uint)NativeMethods.DT_END_ELLIPSIS,
+            textFormat|NativeMethods.DT_END_ELLIPSIS,
             state
             );
         }
@@ -532,12 +532,12 @@ namespace TelsaNex.UI
         // null for a header that has no font set.
         if(_font == null)
         {
-          IntPtr hHeader  = NativeMethods.SendMessageW(
+          IntPtr hFont  = NativeMethods.SendMessageW(
             Handle, NativeMethods.WM_GETFONT, 0, IntPtr.Zero);
 
-          if(hHeader != IntPtr.Zero)
+          if(hFont != IntPtr.Zero)
           {
-            _font = new GDIFont(hHeader);
+            _font = new GDIFont(hFont);
           }
         }
         return _font;

@@ -75,7 +75,7 @@ namespace TelsaNex.UI
 				case NativeMethods.WM_PARENTNOTIFY:   WmParentNotify(ref m);          break;
 				// The reflected custom-draw notification always gets the same fixed result, and no
 				// drawing is done here.
-				case 0x9400:                          SmReflectNmCustomDraw(ref m);   break;
+				case (int)UserMessages.SM_REFLECTNMCUSTOMDRAW: SmReflectNmCustomDraw(ref m);   break;
 				default:
 				base.WndProc(ref m);
 				break;

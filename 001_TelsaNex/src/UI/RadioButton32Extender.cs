@@ -105,8 +105,8 @@ namespace TelsaNex.UI
                 }
                 else visualState = RadioButtonStates.UnCheckedNormal;
 
-                if (_checkState == 1)
-                    visualState = (RadioButtonStates)((int)visualState + 4);
+                if (_checkState == NativeMethods.BST_CHECKED)
+                    visualState = (RadioButtonStates)((int)visualState + (int)RadioButtonStates.CheckedNormal);
 
                 DrawParentBackground(surface, bounds, clip);
                 RectangleX format = bounds;

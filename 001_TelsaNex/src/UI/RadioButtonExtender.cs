@@ -319,7 +319,7 @@ namespace TelsaNex.UI
 				state = RadioButtonStates.UnCheckedNormal;
 
 			if (_control.Checked)
-				state += 4;
+				state += (int)RadioButtonStates.CheckedNormal;
 
 			if (_control.Appearance == Appearance.Normal)
 				DrawRadioButton(surface, bounds, clip, state, enabled);
