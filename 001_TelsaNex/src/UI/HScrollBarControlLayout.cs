@@ -70,16 +70,16 @@ namespace TelsaNex.UI
 		{
 			RectangleX thumb = _parts[THUMB];
 
-			int minr = location.X;
+			int left = location.X;
 
-			if (minr < _track.Left)
-				minr = _track.Left;
+			if (left < _track.Left)
+				left = _track.Left;
 
-			if (minr + thumb.Width > _track.Right)
-				minr = _track.Right - thumb.Width;
+			if (left + thumb.Width > _track.Right)
+				left = _track.Right - thumb.Width;
 
-			_parts[THUMB].X = minr;
-			thumb.X = minr;
+			_parts[THUMB].X = left;
+			thumb.X = left;
 
 			_parts[UPLEFT_TRACK]		= new RectangleX(_track.Left, _track.Top, thumb.Left, _track.Bottom);
 			_parts[DOWNRIGHT_TRACK]	= new RectangleX(thumb.Right, _track.Top, _track.Right, _track.Bottom);

@@ -25,19 +25,19 @@ namespace TelsaNex.UI {
 
     protected override void WndProc(ref Message m) {
       switch (m.Msg) {
-        case (int)NativeMethods.WM_PAINT:
+        case NativeMethods.WM_PAINT:
           WmPaint(ref m);
           return;
 
-        case (int)NativeMethods.WM_MOVE:
+        case NativeMethods.WM_MOVE:
           WmMove(ref m);
           return;
 
-        case (int)NativeMethods.WM_ERASEBKGND:
+        case NativeMethods.WM_ERASEBKGND:
           WmEraseBkgrd(ref m);
           return;
 
-        case (int)NativeMethods.WM_PRINTCLIENT:
+        case NativeMethods.WM_PRINTCLIENT:
           WmPrintClient(ref m);
           return;
       }

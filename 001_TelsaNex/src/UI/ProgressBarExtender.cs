@@ -231,7 +231,7 @@ namespace TelsaNex.UI
 			{
 				_marqueePos = 0;
 				NativeMethods.SetTimer(this.Handle, (UIntPtr)PROGRESSBAR_TIMER_ID,
-									(int)speed, IntPtr.Zero);
+									speed, IntPtr.Zero);
 			}
 		}
 
@@ -404,7 +404,7 @@ namespace TelsaNex.UI
 				// A control that is already in marquee style when extended starts the timer at its
 				// MarqueeAnimationSpeed, the same timer ID that PBM_SETMARQUEE uses.
 				NativeMethods.SetTimer(handle, (UIntPtr)PROGRESSBAR_TIMER_ID,
-									(int)_control.MarqueeAnimationSpeed, IntPtr.Zero);
+									_control.MarqueeAnimationSpeed, IntPtr.Zero);
 			}
 			this.UpdateNCMetrics();
 		}

@@ -101,8 +101,7 @@ namespace TelsaNex.UI
          NativeMethods.COLORSCHEME rebarColor;
          rebarColor = new NativeMethods.COLORSCHEME();
          rebarColor.dwSize = Marshal.SizeOf(typeof(NativeMethods.COLORSCHEME));
-         GDIColor backColor = _renderer.BackColor;
-         rebarColor.clrBtnHighlight = backColor.Value;
+         rebarColor.clrBtnHighlight = _renderer.BackColor.Value;
          rebarColor.clrBtnShadow = _renderer.BackColor.Value;
          NativeMethods.SendMessageW(handle, NativeMethods.RB_SETCOLORSCHEME, 0, ref rebarColor);
       }

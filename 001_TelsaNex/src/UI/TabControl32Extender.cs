@@ -213,18 +213,18 @@ namespace TelsaNex.UI
     {
       if (state != TabItemStates.Selected)
       {
-        TabPart tb_part;
+        TabPart tabPart;
         // An unselected tab within 4 pixels of either window edge uses the edge part. In a
         // 200-pixel-wide control, a tab starting at x = 2 is a left-edge tab, and one ending at
         // 198 (past 196) is a right-edge tab.
         if (tab.X < TAB_BORDER_MARGIN)
-          tb_part = TabPart.TopTabItemLeftEdge;
+          tabPart = TabPart.TopTabItemLeftEdge;
         else if (tab.Right > bounds.Width - TAB_BORDER_MARGIN)
-          tb_part = TabPart.TopTabItemRightEdge;
+          tabPart = TabPart.TopTabItemRightEdge;
         else
-          tb_part = TabPart.TopTabItem;
+          tabPart = TabPart.TopTabItem;
 
-        _renderer.DrawTab(surface, tab, tb_part, state, TabAlignment.Top);
+        _renderer.DrawTab(surface, tab, tabPart, state, TabAlignment.Top);
       }
       else
       {
@@ -232,15 +232,15 @@ namespace TelsaNex.UI
         // match. A tab at x = 2 becomes x = 0 and counts as a left-edge tab.
         tab = new RectangleX(tab.Left - 2, tab.Top - 2, tab.Right + 2, tab.Bottom + 2);
 
-        TabPart tb_part;
+        TabPart tabPart;
         if (tab.X == 0)
-          tb_part = TabPart.TopTabItemLeftEdge;
+          tabPart = TabPart.TopTabItemLeftEdge;
         else if (tab.Right == bounds.Width)
-          tb_part = TabPart.TopTabItemRightEdge;
+          tabPart = TabPart.TopTabItemRightEdge;
         else
-          tb_part = TabPart.TopTabItem;
+          tabPart = TabPart.TopTabItem;
 
-        _renderer.DrawTab(surface, tab, tb_part, state, TabAlignment.Top);
+        _renderer.DrawTab(surface, tab, tabPart, state, TabAlignment.Top);
 
         // Takes back the 2 extra vertical pixels so the selected tab's text sits at the same
         // height as the text in the other tabs.
@@ -250,11 +250,11 @@ namespace TelsaNex.UI
       tab.Inflate(-_padding.X, -_padding.Y);
 
       string text = GetTabText(index);
-      uint dt_flags = (uint) (DrawTextFlag.DT_CENTER | DrawTextFlag.DT_SINGLELINE | DrawTextFlag.DT_NOCLIP | DrawTextFlag.DT_END_ELLIPSIS);
+      uint format = (uint) (DrawTextFlag.DT_CENTER | DrawTextFlag.DT_SINGLELINE | DrawTextFlag.DT_NOCLIP | DrawTextFlag.DT_END_ELLIPSIS);
 
-      _renderer.DrawText(surface, text, tab, null, dt_flags);
+      _renderer.DrawText(surface, text, tab, null, format);
       if (_focused && state == TabItemStates.Selected)
-        _renderer.DrawFocusRectangle(surface, text, tab, null, dt_flags);
+        _renderer.DrawFocusRectangle(surface, text, tab, null, format);
     }
 
     private RectangleX GetDisplayRectangle ()

@@ -78,8 +78,8 @@ namespace TelsaNex.UI
 			{
 				// For reflected colour messages, WParam is the control's DC. The handlers set
 				// colours on it and return a brush handle in Result.
-				case 0x9133:     SmReflectCtlColorEdit(ref m);   break;
-				case 0x9138:     SmReflectCtlColorStatic(ref m); break;
+				case NativeMethods.WM_REFLECT + NativeMethods.WM_CTLCOLOREDIT:     SmReflectCtlColorEdit(ref m);   break;
+				case NativeMethods.WM_REFLECT + NativeMethods.WM_CTLCOLORSTATIC:   SmReflectCtlColorStatic(ref m); break;
 				case NativeMethods.WM_PAINT:
 				WmPaint(ref m);
 				break;
@@ -261,8 +261,7 @@ namespace TelsaNex.UI
 
 			// A bar with an empty thumb has nothing to scroll, so it starts disabled until
 			// OnScroll enables it.
-			RectangleX thumb = VScrollBar.Thumb;
-			if (thumb.IsEmpty)
+			if (VScrollBar.Thumb.IsEmpty)
 				VScrollBar.Enabled = false;
 			if (HScrollBar.Thumb.IsEmpty)
 				HScrollBar.Enabled = false;

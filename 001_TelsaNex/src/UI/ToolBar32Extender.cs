@@ -16,7 +16,7 @@ namespace TelsaNex.UI {
 		private const int MAX_TEXTLENGTH				= 128;
 		private const int DEFAULT_IMAGE_WIDTH			= 16;
 		private const int DEFAULT_DROPDOWN_WIDTH		= 18;
-		private const int DEFAULT_SLPITBUTTON_WIDTH 	= 11;
+		private const int DEFAULT_SPLITBUTTON_WIDTH 	= 11;
 
 		private const int SM_REFLECT_NOTIFY				= 0x9400;
    
@@ -306,7 +306,7 @@ namespace TelsaNex.UI {
 						new RectangleX(
 							bounds.Left, 
 							bounds.Top, 
-							bounds.Right - DEFAULT_SLPITBUTTON_WIDTH, 
+							bounds.Right - DEFAULT_SPLITBUTTON_WIDTH, 
 							bounds.Bottom
 							), 
 						ToolBarParts.SplitButton, 
@@ -315,7 +315,7 @@ namespace TelsaNex.UI {
 						
 				_renderer.DrawButton(surface, 
 						new RectangleX(
-							bounds.Right - DEFAULT_SLPITBUTTON_WIDTH, 
+							bounds.Right - DEFAULT_SPLITBUTTON_WIDTH, 
 							bounds.Top, 
 							bounds.Right, 
 							bounds.Bottom
@@ -427,7 +427,7 @@ namespace TelsaNex.UI {
 
 		private System.Drawing.Size GetButtonSize() {
 			int size = NativeMethods.SendMessageW(this.Handle, NativeConst.TB_GETBUTTONSIZE, 0, 0);
-			return new Size(size & 0xFFFF, (size >> DEFAULT_IMAGE_WIDTH) & 0xFFFF);
+			return new Size(size & 0xFFFF, (size >> 16) & 0xFFFF);
 		}
 
 		private IntPtr GetImageList() {

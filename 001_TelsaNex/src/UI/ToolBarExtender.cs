@@ -33,7 +33,7 @@ namespace TelsaNex.UI {
                     WmEraseBkgrd(ref m);
                     return;
 
-                case 0x9400:
+                case (int)UserMessages.SM_REFLECTNMCUSTOMDRAW:
                     SmReflectNmCustomDraw(ref m);
                     return;
             }
@@ -63,7 +63,7 @@ namespace TelsaNex.UI {
             NativeMethods.NMHDR nmhdr = (NativeMethods.NMHDR)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NMHDR));
             // While the handle is being recreated, the notification goes to the base handler
             // instead of being painted.
-            if (nmhdr.code == (int)NativeMethods.NM_CUSTOMDRAW && !_control.RecreatingHandle) {
+            if (nmhdr.code == NativeMethods.NM_CUSTOMDRAW && !_control.RecreatingHandle) {
                 NativeMethods.NMCUSTOMDRAW ncd = (NativeMethods.NMCUSTOMDRAW)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NMCUSTOMDRAW));
 
                 if (ncd.dwDrawStage == (uint)NativeMethods.CustomDrawStage.PREPAINT) {
@@ -74,7 +74,7 @@ namespace TelsaNex.UI {
                     }
                     // Each handled stage sets its own result value; unhandled stages fall to the
                     // final branch and return zero.
-                    m.Result = new IntPtr(0x30);
+                    m.Result = new IntPtr(NativeMethods.CDRF_NOTIFYITEMDRAW | NativeMethods.CDRF_NOTIFYPOSTPAINT);
                 }
                 else if (ncd.dwDrawStage == (uint)NativeMethods.CustomDrawStage.POSTPAINT) {
                     if (_control.Appearance == ToolBarAppearance.Flat) {
@@ -95,7 +95,7 @@ namespace TelsaNex.UI {
                     }
                     m.Result = IntPtr.Zero;
                 }
-                else if (ncd.dwDrawStage == 0x10001) {
+                else if (ncd.dwDrawStage == NativeMethods.CDDS_ITEMPREPAINT) {
                     if (ncd.rc.IsValid) {
                         // The surface is sized to the whole toolbar client area because item
                         // rectangles are in client coordinates.
@@ -159,7 +159,7 @@ namespace TelsaNex.UI {
                         surface.Detach(ncd.hdc);
                     }
                     // The same result value is returned whether or not the item was drawn.
-                    m.Result = new IntPtr(4);
+                    m.Result = new IntPtr(NativeMethods.CDRF_SKIPDEFAULT);
                 }
                 else {
                     m.Result = IntPtr.Zero;
@@ -300,13 +300,13 @@ namespace TelsaNex.UI {
             // starts 2 pixels below the image height and stops 4 pixels above the bottom; beside
             // the image, it starts 4 pixels to the right of the image width. A 16x16 image in a
             // button with top 0 and bottom 40 gives text from y 18 to 36 underneath.
-            uint flags = 0x8100;
+            uint flags = NativeMethods.DT_END_ELLIPSIS | NativeMethods.DT_NOCLIP;
 
             if (_control.TextAlign == ToolBarTextAlign.Underneath) {
-                flags |= 0x9;
+                flags |= NativeMethods.DT_CENTER | NativeMethods.DT_BOTTOM;
                 textBounds = new RectangleX(bounds.Left, bounds.Top + size.Height + 2, bounds.Right, bounds.Bottom - 4);
             } else {
-                flags |= 0x4;
+                flags |= NativeMethods.DT_VCENTER;
                 textBounds = new RectangleX(bounds.Left + size.Width + 4, bounds.Top, bounds.Right, bounds.Bottom);
             }
             _renderer.DrawText(surface, button.Text, textBounds, part, _font, flags, state);

@@ -100,7 +100,7 @@ namespace TelsaNex.UI {
 			// NM_CUSTOMDRAW is read again as the larger custom draw structure, and other
 			// notifications go to the base procedure.
 			NativeMethods.NMHDR nmh = (NativeMethods.NMHDR) Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NMHDR));
-			if (nmh.code == (int)NativeConstants.NM_CUSTOMDRAW) {
+			if (nmh.code == NativeConstants.NM_CUSTOMDRAW) {
 				// Custom draw message
 				NativeMethods.NMCUSTOMDRAW cd = (NativeMethods.NMCUSTOMDRAW) Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NMCUSTOMDRAW));
 
@@ -122,7 +122,7 @@ namespace TelsaNex.UI {
 					surface.Attach(cd.hdc);
 
 					// dwItemSpec tells which part is being drawn: tick marks, channel or thumb.
-					int ID = (int) ((IntPtr) cd.dwItemSpec).ToInt64();
+					int ID = (int) cd.dwItemSpec.ToInt64();
 
 					switch (ID) {
 						case NativeConstants.TBCD_TICS:
@@ -179,10 +179,9 @@ namespace TelsaNex.UI {
 								// Determin the state of the trackbar
 								int style = NativeHelper.GetWindowLongInt(m.HWnd, NativeConstants.GWL_STYLE);
 								TrackBarThumbStates thumbState;
-								int uiState = cd.uItemState;
 								if ((style & NativeConstants.WS_DISABLED) != 0) {
 									thumbState = TrackBarThumbStates.Disabled;
-								} else if ((uiState & NativeConstants.CDIS_SELECTED) != 0) {
+								} else if ((cd.uItemState & NativeConstants.CDIS_SELECTED) != 0) {
 									thumbState = TrackBarThumbStates.Pressed;
 								} else if (NativeMethods.GetFocus() == m.HWnd) {
 									thumbState = TrackBarThumbStates.Focused;

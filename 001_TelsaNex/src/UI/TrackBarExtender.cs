@@ -164,8 +164,7 @@ namespace TelsaNex.UI
 			{
 				if(gdiColor.IsSystemColor)
 				{
-					GDIBrush gdiBrush = _renderer.GetSystemBrush(gdiColor.ColorIndex); 
-					m.Result = gdiBrush.Handle;
+					m.Result = _renderer.GetSystemBrush(gdiColor.ColorIndex).Handle;
 				}
 			}
 		}
@@ -205,7 +204,7 @@ namespace TelsaNex.UI
 							RectangleX bounds = NativeHelper.GetClientRect(m.HWnd);
 							GDISurface surf = _renderer.GetSurface(bounds.Size);
 							surf.Attach(nmcd.hdc);
-							int dwItemSpec = (int)((IntPtr)nmcd.dwItemSpec).ToInt64();
+							int dwItemSpec = (int)nmcd.dwItemSpec.ToInt64();
 							switch ( dwItemSpec )
 							{
 								case (TBCD_TICS):
@@ -223,7 +222,7 @@ namespace TelsaNex.UI
 								{
 									if (nmcd.rc.IsValid)
 									{
-										RectangleX bound = NativeHelper.ToRectangle(nmcd.rc);
+										RectangleX partRect = NativeHelper.ToRectangle(nmcd.rc);
 										TrackBarParts part = (_control.Orientation == Orientation.Horizontal) ? TrackBarParts.Track : TrackBarParts.TrackVert;
 										if (_drawTransparent && !_thumbRect.IsEmpty)
 										{
@@ -232,7 +231,7 @@ namespace TelsaNex.UI
 											DrawParentBackground(surf, _control.Parent, bounds, _thumbRect);
 											surf.ResetClip();
 										}
-										_renderer.DrawTrackBar(surf, bound, part, TrackBarStates.Normal);
+										_renderer.DrawTrackBar(surf, partRect, part, TrackBarStates.Normal);
 									}
 									m.Result = (IntPtr)NativeMethods.CDRF_SKIPDEFAULT;
 									break;
@@ -242,13 +241,13 @@ namespace TelsaNex.UI
 								{
 									if (nmcd.rc.IsValid)
 									{
-										RectangleX bound = NativeHelper.ToRectangle(nmcd.rc);
-										_thumbRect = bound;
+										RectangleX partRect = NativeHelper.ToRectangle(nmcd.rc);
+										_thumbRect = partRect;
 										if (_drawTransparent)
 										{
-											surf.SelectClip(bound);
+											surf.SelectClip(partRect);
 											// Paint parent background if needed.
-											DrawParentBackground(surf, _control.Parent, bounds, bound);
+											DrawParentBackground(surf, _control.Parent, bounds, partRect);
 											surf.ResetClip();
 										}
 										TrackBarParts part;
@@ -276,12 +275,11 @@ namespace TelsaNex.UI
 
 										// Check the TrackBar state.
 										TrackBarThumbStates state;
-										int uItemState = nmcd.uItemState;
 										if(!_control.Enabled)
 										{
 											state = TrackBarThumbStates.Disabled ;
 										}
-										else if( (uItemState & NativeMethods.CDIS_SELECTED) != 0)
+										else if( (nmcd.uItemState & NativeMethods.CDIS_SELECTED) != 0)
 										{
 											state = TrackBarThumbStates.Pressed;
 										}
@@ -293,7 +291,7 @@ namespace TelsaNex.UI
 										{
 											state = TrackBarThumbStates.Normal;
 										}
-										_renderer.DrawThumb(surf, bound, part, state);
+										_renderer.DrawThumb(surf, partRect, part, state);
 									}
 									m.Result = (IntPtr)NativeMethods.CDRF_SKIPDEFAULT;
 									break;

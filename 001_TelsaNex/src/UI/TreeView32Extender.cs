@@ -122,10 +122,10 @@ namespace TelsaNex.UI {
 			base.OnNcCalcLayout(layout);
 
 			// Calculate border width
-			if ((_exStyle & ((int)ExtendedStyle.WS_EX_STATICEDGE | (int)ExtendedStyle.WS_EX_CLIENTEDGE)) != 0) {
+			if ((_exStyle & (ExtendedStyle.WS_EX_STATICEDGE | ExtendedStyle.WS_EX_CLIENTEDGE)) != 0) {
 				layout.BorderWidth = _renderer.BorderSize;
 			} else {
-				if ((_style & (int)Style.WS_BORDER) != 0) {
+				if ((_style & Style.WS_BORDER) != 0) {
 					layout.BorderWidth = 1;
 				} else {
 					layout.BorderWidth = 0;
@@ -138,9 +138,9 @@ namespace TelsaNex.UI {
 		/// or focus state.
 		/// </summary>
 		protected override void OnNcPaint(GDISurface surface, RectangleX bounds, IntPtr region) {
-			if ((_exStyle & ((int)ExtendedStyle.WS_EX_STATICEDGE | (int)ExtendedStyle.WS_EX_CLIENTEDGE)) != 0) {
+			if ((_exStyle & (ExtendedStyle.WS_EX_STATICEDGE | ExtendedStyle.WS_EX_CLIENTEDGE)) != 0) {
 				_renderer.DrawBorder(surface, bounds, TreeViewStates.Normal);
-			} else if ((_style & (int)Style.WS_BORDER) != 0) {
+			} else if ((_style & Style.WS_BORDER) != 0) {
 				// Notes: According to visual styles, there is no definition for WS_BOARDER
 				// border style. So we must draw it manually.
 				surface.DrawRectangle(bounds, GDIColor.Black);
@@ -158,7 +158,7 @@ namespace TelsaNex.UI {
 				if (visible != scrollBar.Visible) {
 					// Set visibility of the scroll when necessary
 					scrollBar.Visible = visible;
-					int scrollStyle = (scrollBar.Type == ScrollBarType.Vertical ? (int)ScrollStyle.WS_VSCROLL : (int)ScrollStyle.WS_HSCROLL);
+					int scrollStyle = (scrollBar.Type == ScrollBarType.Vertical ? ScrollStyle.WS_VSCROLL : ScrollStyle.WS_HSCROLL);
 					if (visible)
 						style |= scrollStyle;
 					else

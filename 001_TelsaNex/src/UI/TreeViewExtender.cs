@@ -33,7 +33,7 @@ namespace TelsaNex.UI
 		{
 			// The reflected custom-draw notification gets the same fixed result as in the other
 			// list extenders, so the parent goes on with default processing.
-			if (m.Msg == 0x9400)
+			if (m.Msg == (int)UserMessages.SM_REFLECTNMCUSTOMDRAW)
 				m.Result = (IntPtr)0x1000000;
 			else
 				base.WndProc(ref m);

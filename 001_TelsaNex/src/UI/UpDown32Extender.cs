@@ -24,7 +24,7 @@ namespace TelsaNex.UI
 		{
 			get
 			{
-				return (object)_renderer;
+				return _renderer;
 			}
 
 			set
@@ -138,20 +138,20 @@ namespace TelsaNex.UI
 
 				// If the control is enabled then determine the state of the up/down arrows.
 				bool isEnabled = NativeMethods.IsWindowEnabled (m.HWnd);
-				UpDownButtonStates unhotState	= UpDownButtonStates.Normal;
-				UpDownButtonStates hotState		= UpDownButtonStates.Normal;
+				UpDownButtonStates hitButtonState	= UpDownButtonStates.Normal;
+				UpDownButtonStates otherButtonState	= UpDownButtonStates.Normal;
 				if (isEnabled == false)
 				{
-					unhotState	= UpDownButtonStates.Disabled;
-					hotState	= UpDownButtonStates.Disabled;
+					hitButtonState		= UpDownButtonStates.Disabled;
+					otherButtonState	= UpDownButtonStates.Disabled;
 				}
 				else if ((_mouseState & MouseState.Pressed) == MouseState.Pressed)
 				{
-					unhotState = UpDownButtonStates.Pressed;
+					hitButtonState = UpDownButtonStates.Pressed;
 				}
 				else if ((_mouseState & MouseState.Hot) != 0)
 				{
-					unhotState = UpDownButtonStates.Hot;
+					hitButtonState = UpDownButtonStates.Hot;
 				}
 
 				// Paint the background image.
@@ -161,13 +161,13 @@ namespace TelsaNex.UI
 					surface.FillRectangle (clientRect, _renderer.DisabledBkgrdBrush);
 				if (_layout.Orientation == UpDownType.Vertical)
 				{
-					_renderer.DrawButton (surface, _layout.UpRight,		UpDownParts.Up,		((_hitCode==UpDownHitCode.UpRightArrow)?unhotState:hotState));
-					_renderer.DrawButton (surface, _layout.DownLeft,	UpDownParts.Down,	((_hitCode==UpDownHitCode.DownLeftArrow)?unhotState:hotState));
+					_renderer.DrawButton (surface, _layout.UpRight,		UpDownParts.Up,		((_hitCode==UpDownHitCode.UpRightArrow)?hitButtonState:otherButtonState));
+					_renderer.DrawButton (surface, _layout.DownLeft,	UpDownParts.Down,	((_hitCode==UpDownHitCode.DownLeftArrow)?hitButtonState:otherButtonState));
 				}
 				else
 				{
-					_renderer.DrawButton (surface, _layout.UpRight,		UpDownParts.UpHorz,	((_hitCode==UpDownHitCode.UpRightArrow)?unhotState:hotState));
-					_renderer.DrawButton (surface, _layout.DownLeft,	UpDownParts.DownHorz,	((_hitCode==UpDownHitCode.DownLeftArrow)?unhotState:hotState));
+					_renderer.DrawButton (surface, _layout.UpRight,		UpDownParts.UpHorz,	((_hitCode==UpDownHitCode.UpRightArrow)?hitButtonState:otherButtonState));
+					_renderer.DrawButton (surface, _layout.DownLeft,	UpDownParts.DownHorz,	((_hitCode==UpDownHitCode.DownLeftArrow)?hitButtonState:otherButtonState));
 				}
 
 				surface.BitBlt (hdc, rect);
@@ -186,7 +186,7 @@ namespace TelsaNex.UI
 		private void WmNcPaint(ref Message m)
 		{
 			// Retrieve the Window's Device Context
-			IntPtr hdc = NativeMethods.GetDCEx(m.HWnd, IntPtr.Zero, 3);
+			IntPtr hdc = NativeMethods.GetDCEx(m.HWnd, IntPtr.Zero, NativeMethods.DCX_WINDOW | NativeMethods.DCX_CACHE);
 
 			// Create our double buffering surface.
 			RectangleX windowRect	= NativeHelper.GetWindowBounds(m.HWnd);
@@ -229,10 +229,10 @@ namespace TelsaNex.UI
 			if (_hitCode != oldHit)
 				Invalidate();
 
-			if ((int)_mouseState == 0)
+			if (_mouseState == MouseState.None)
 			{
 				_mouseState = MouseState.Hot;
-				if ((NativeHelper.TOINT32(m.WParam) & 1) != 0)
+				if ((NativeHelper.TOINT32(m.WParam) & NativeConstants.MK_LBUTTON) != 0)
 					_mouseState |= MouseState.Pressed;
 			}
 

@@ -39,7 +39,7 @@ namespace TelsaNex.UI
 		{
 			get
 			{
-				return (object)_renderer;
+				return _renderer;
 			}
 
 			set
@@ -118,12 +118,12 @@ namespace TelsaNex.UI
 			}
 
 			// Retrieve the Window's Device Context
-			IntPtr hdc = NativeMethods.GetDCEx(m.HWnd, IntPtr.Zero, 3);
+			IntPtr hdc = NativeMethods.GetDCEx(m.HWnd, IntPtr.Zero, NativeMethods.DCX_WINDOW | NativeMethods.DCX_CACHE);
 
 			// Create our double buffering surface.
 			RectangleX windowRect	= NativeHelper.GetWindowBounds(m.HWnd);
 			RectangleX clientRect	= NativeHelper.GetClientBounds(m.HWnd);
-			PointX p				= windowRect.Location;
+			PointX origin			= windowRect.Location;
 			clientRect.Offset(-windowRect.X, -windowRect.Y);
 			windowRect.Offset(-windowRect.X, -windowRect.Y);
 			GDISurface surface		= _renderer.GetSurface(windowRect.Size);
@@ -148,8 +148,8 @@ namespace TelsaNex.UI
 			
 			if (DesignOverlay != null)
 			{
-				windowRect.Offset(p.X, p.Y);
-				clientRect.Offset(p.X, p.Y);
+				windowRect.Offset(origin.X, origin.Y);
+				clientRect.Offset(origin.X, origin.Y);
 				DesignOverlay.InvalidateOverlays (windowRect, clientRect);
 			}
 			
@@ -291,7 +291,7 @@ namespace TelsaNex.UI
 			else
 				System.Runtime.InteropServices.Marshal.StructureToPtr (calcSize, m.LParam, false);
             
-			m.Result = new IntPtr (0x600);
+			m.Result = new IntPtr (NativeConstants.WVR_VALIDRECTS | NativeConstants.WVR_VREDRAW);
 		}
 
 		#endregion

@@ -310,7 +310,7 @@ namespace TelsaNex.UI
             get { return GetHandle(ThemeClass.PAGE); }
         }
 
-        public static IThemeHandle ProgessBar
+        public static IThemeHandle ProgressBar
         {
             get { return GetHandle(ThemeClass.PROGRESS); }
         }

@@ -333,7 +333,7 @@ namespace TelsaNex.UI
 		/// <summary>
 		/// Reflects the theme handle for a progress bar.
 		/// </summary>
-		public static IThemeHandle ProgessBar
+		public static IThemeHandle ProgressBar
 		{
 			get { return GetHandle(ThemeClass.PROGRESS); }
 		}

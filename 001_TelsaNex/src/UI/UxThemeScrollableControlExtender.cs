@@ -60,9 +60,8 @@ namespace TelsaNex.UI {
         }
 
         protected override void WndProc(ref System.Windows.Forms.Message m) {
-            int msg = m.Msg;
             // Only this message is intercepted; every other message goes to the base handler.
-            if (msg == 0x83) {
+            if (m.Msg == NativeMethods.WM_NCCALCSIZE) {
                 WmNcCalcSize(ref m);
                 return;
             }
@@ -70,35 +69,35 @@ namespace TelsaNex.UI {
         }
 
         private void WmNcCalcSize(ref System.Windows.Forms.Message m) {
-            NativeMethods.NCCALCSIZE_PARAMS nc_params;
-            nc_params = new NativeMethods.NCCALCSIZE_PARAMS();
+            NativeMethods.NCCALCSIZE_PARAMS ncParams;
+            ncParams = new NativeMethods.NCCALCSIZE_PARAMS();
             // When wParam is zero, lParam points to a single rectangle, which stands for rgrc1.
             bool singleRect = (m.WParam == IntPtr.Zero);
 
             // The parameters are read before DefWndProc runs, so the layout works from the
             // rectangle as it was passed in, not as the default handler changed it.
             if (singleRect)
-                nc_params.rgrc1 = (NativeMethods.RECT)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.RECT));
+                ncParams.rgrc1 = (NativeMethods.RECT)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.RECT));
             else
-                nc_params = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
+                ncParams = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
             DefWndProc(ref m);
     
             // The layout runs at origin (0,0) with the window's size, and its result is shifted
             // back by the window's position: a window at (100,50) gets whatever client rectangle
             // the layout returns, moved by 100 and 50.
-            RectangleX bounds = NativeHelper.ToRectangle(nc_params.rgrc1);        
+            RectangleX bounds = NativeHelper.ToRectangle(ncParams.rgrc1);        
             RectangleX windowSize = new RectangleX(bounds.Width, bounds.Height);
             RectangleX clientRect = windowSize;
             OnNcCalcSize(windowSize, ref clientRect);    
             clientRect.Offset(bounds.X, bounds.Y);    
-            nc_params.rgrc1 = NativeHelper.FromRectangle(clientRect);    
+            ncParams.rgrc1 = NativeHelper.FromRectangle(clientRect);    
             // Writing the whole structure back replaces what DefWndProc stored, so the system uses
             // the layout's client rectangle.
             if (singleRect)
-                Marshal.StructureToPtr(nc_params.rgrc1, m.LParam, false);
+                Marshal.StructureToPtr(ncParams.rgrc1, m.LParam, false);
             else
-                Marshal.StructureToPtr(nc_params, m.LParam, false);    
-            m.Result = singleRect ? IntPtr.Zero : new IntPtr(0x600);
+                Marshal.StructureToPtr(ncParams, m.LParam, false);    
+            m.Result = singleRect ? IntPtr.Zero : new IntPtr(NativeConstants.WVR_VALIDRECTS | NativeConstants.WVR_VREDRAW);
         }
 
         protected override void Dispose(bool disposing) {
@@ -139,24 +138,23 @@ namespace TelsaNex.UI {
         }
 
         protected virtual void OnNcCalcLayout(IScrollableControlLayout layout) {
-            int styleEx;
-            // The first value read is GWL_STYLE, which holds the scroll bar bits and the bit
-            // tested into border; the second is the extended style, which holds the edge bits.
-            styleEx = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL_STYLE);
-            bool vertical = ((styleEx & (int)NativeMethods.WS_VSCROLL) != 0);
-            bool horizontal = ((styleEx & (int)NativeMethods.WS_HSCROLL) != 0);
-            bool border = ((styleEx & 0x00800000) != 0);
+            int style;
+            // style holds the scroll bar bits and WS_BORDER; exStyle holds the edge bits.
+            style = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL_STYLE);
+            bool vertical = ((style & NativeMethods.WS_VSCROLL) != 0);
+            bool horizontal = ((style & NativeMethods.WS_HSCROLL) != 0);
+            bool border = ((style & NativeMethods.WS_BORDER) != 0);
 
-            int style = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL_EXSTYLE);
-            bool control3d = ((style & (int)NativeMethods.WS_EX_CLIENTEDGE) != 0);
-            bool staticEdge = ((style & (int)NativeMethods.WS_EX_STATICEDGE) != 0);
+            int exStyle = NativeHelper.GetWindowLongInt(Handle, NativeMethods.GWL_EXSTYLE);
+            bool control3d = ((exStyle & NativeMethods.WS_EX_CLIENTEDGE) != 0);
+            bool staticEdge = ((exStyle & NativeMethods.WS_EX_STATICEDGE) != 0);
 
             _vsbLayout.Visible = vertical;
             _vsbLayout.Enabled = _control.Enabled;
             _hsbLayout.Visible = horizontal;
             _hsbLayout.Enabled = _control.Enabled;
 
-            // Border width follows a fixed order: the bit tested into border gives 1, then a
+            // Border width follows a fixed order: WS_BORDER gives 1, then a
             // client edge gives DEFAULT_BORDER_SIZE (2), then a static edge gives 1, otherwise 0;
             // a window with both a client edge and a static edge therefore gets 2.
             if (border) {

@@ -69,16 +69,16 @@ namespace TelsaNex.UI
 		{
 			RectangleX thumb = _parts[THUMB];
 
-			int minr = location.Y;
+			int top = location.Y;
 
-			if (minr < _track.Top)
-				minr = _track.Top;
+			if (top < _track.Top)
+				top = _track.Top;
 
-			if (minr + thumb.Height > _track.Bottom)
-				minr = _track.Bottom - thumb.Height;
+			if (top + thumb.Height > _track.Bottom)
+				top = _track.Bottom - thumb.Height;
 
-			_parts[THUMB].Y = minr;
-			thumb.Y = minr;
+			_parts[THUMB].Y = top;
+			thumb.Y = top;
 
 			_parts[UPLEFT_TRACK]		= new RectangleX(_track.Left, _track.Top, _track.Right, thumb.Top);
 			_parts[DOWNRIGHT_TRACK]	= new RectangleX(_track.Left, thumb.Bottom, _track.Right, _track.Bottom);

@@ -44,18 +44,18 @@ namespace TelsaNex.UI
 		{
 			NativeMethods.NMHDR nmh = (NativeMethods.NMHDR) Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NMHDR));
 			// A custom draw notification?
-			if ((int) nmh.code == NativeMethods.NM_CUSTOMDRAW)
+			if (nmh.code == NativeMethods.NM_CUSTOMDRAW)
 			{
 				NativeMethods.NMCUSTOMDRAW nmcd = (NativeMethods.NMCUSTOMDRAW) Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NMCUSTOMDRAW));
 				// A notification before the paint cycle begins?
-				if (nmcd.dwDrawStage == 1)		// CDDS_PREPAINT
+				if (nmcd.dwDrawStage == NativeMethods.CDDS_PREPAINT)
 				{
 					// Request the item related notifications
-					m.Result = (IntPtr) 32;		// CDRF_NOTIFYITEMDRAW
+					m.Result = (IntPtr)NativeMethods.CDRF_NOTIFYITEMDRAW;
 				}
-				else if (nmcd.dwDrawStage == 0x10001)		// CDDS_ITEMPREPAINT
+				else if (nmcd.dwDrawStage == NativeMethods.CDDS_ITEMPREPAINT)
 				{
-					int iItem = (int) ((IntPtr) nmcd.dwItemSpec).ToInt64();
+					int iItem = (int) nmcd.dwItemSpec.ToInt64();
 					if (iItem == 1)
 					{
 						RectangleX viewRect = NativeHelper.GetClientRect(m.HWnd);
@@ -65,12 +65,12 @@ namespace TelsaNex.UI
 						memDC.Detach(nmcd.hdc);
 					}
 					// Ok, the parent control, like a page, will continue drawing the background
-					m.Result = (IntPtr) 0;
+					m.Result = (IntPtr)NativeMethods.CDRF_DODEFAULT;
 				}
 				else
 				{
 					// Ok, the parent control, like a page, will continue drawing the background for unhandled notifications
-					m.Result = (IntPtr) 0;
+					m.Result = (IntPtr)NativeMethods.CDRF_DODEFAULT;
 				}
 			}
 			else

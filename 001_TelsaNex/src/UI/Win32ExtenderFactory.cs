@@ -73,24 +73,24 @@ namespace TelsaNex.UI
 
             switch (styles.WinStyle & 0x0F)
             {
-              case (int)ButtonControlStyles.BS_PUSHBUTTON:
-              case (int)ButtonControlStyles.BS_DEFPUSHBUTTON:
+              case ButtonControlStyles.BS_PUSHBUTTON:
+              case ButtonControlStyles.BS_DEFPUSHBUTTON:
                 extender = new Button32Extender(handle);
                 break;
-              case (int)ButtonControlStyles.BS_CHECKBOX:
-              case (int)ButtonControlStyles.BS_AUTOCHECKBOX:
-              case (int)ButtonControlStyles.BS_3STATE:
-              case (int)ButtonControlStyles.BS_AUTO3STATE:
+              case ButtonControlStyles.BS_CHECKBOX:
+              case ButtonControlStyles.BS_AUTOCHECKBOX:
+              case ButtonControlStyles.BS_3STATE:
+              case ButtonControlStyles.BS_AUTO3STATE:
                 extender = new CheckBox32Extender(handle);
                 break;
-              case (int)ButtonControlStyles.BS_RADIOBUTTON:
-              case (int)ButtonControlStyles.BS_AUTORADIOBUTTON:
+              case ButtonControlStyles.BS_RADIOBUTTON:
+              case ButtonControlStyles.BS_AUTORADIOBUTTON:
                 extender = new RadioButton32Extender(handle);
                 break;
-              case (int)ButtonControlStyles.BS_GROUPBOX:
+              case ButtonControlStyles.BS_GROUPBOX:
                  extender = new GroupBox32Extender(handle);
                  break;
-              case (int)ButtonControlStyles.BS_OWNERDRAW:
+              case ButtonControlStyles.BS_OWNERDRAW:
                  extender = new OwnerButton32Extender(handle);
                  break;
             }
@@ -99,7 +99,7 @@ namespace TelsaNex.UI
             extender = new GenericControl32Extender(handle);
             break;
           case Win32Class.ScrollBar:
-            if ((styles.WinStyle & ((int)ScrollBarControlStyles.SBS_SIZEBOX | (int)ScrollBarControlStyles.SBS_SIZEGRIP)) != 0)
+            if ((styles.WinStyle & (ScrollBarControlStyles.SBS_SIZEBOX | ScrollBarControlStyles.SBS_SIZEGRIP)) != 0)
             {
               extender = new SizeBox32Renderer(handle);
             }

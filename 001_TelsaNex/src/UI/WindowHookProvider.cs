@@ -124,8 +124,7 @@ namespace TelsaNex.UI
             {
                 if (disposing && !_disposed)
                 {
-                    ICollection c = _hashTable.Values;
-                    foreach (IDisposable o in c)
+                    foreach (IDisposable o in _hashTable.Values)
                     {
                         if(o!=null)
                         {
@@ -446,8 +445,7 @@ namespace TelsaNex.UI
                 _hookCallWndProcEvent = null;
             }
 
-            ICollection c = _handles.Values;
-            foreach (IExtenderControl e in c)
+            foreach (IExtenderControl e in _handles.Values)
             {
                 e.Extend(false);
                 e.Dispose();
@@ -540,13 +538,13 @@ namespace TelsaNex.UI
 
         private void Dialog_HandleDestroyed(object sender, EventArgs e)
         {
-            IExtenderControl iec = sender as IExtenderControl;
+            IExtenderControl extender = sender as IExtenderControl;
 
-            if (iec != null)
+            if (extender != null)
             {
-                iec.HandleDestroyed -= new EventHandler(this.Dialog_HandleDestroyed);
-                _handles.Remove(iec.Handle);
-                iec.Dispose();
+                extender.HandleDestroyed -= new EventHandler(this.Dialog_HandleDestroyed);
+                _handles.Remove(extender.Handle);
+                extender.Dispose();
             }
         }
 
