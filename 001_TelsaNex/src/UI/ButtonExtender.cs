@@ -6,7 +6,7 @@
  * _hideFocus, _default) that OnPaint reads to pick the button state, focus rectangle and underline
  * display. Renderer must be set before any message arrives, because painting, moving and the
  * flat-style check all dereference _renderer. InitializeControl and RestoreControl form a pair:
- * the first creates the font and applies the flat colour override, and the second releases the
+ * the first creates the font unless FontChanged already did and applies the flat colour override, and the second releases the
  * font and puts the saved colours back.
  */
 using System;

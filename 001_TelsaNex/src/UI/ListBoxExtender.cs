@@ -1,7 +1,7 @@
 /*
  * Repaints a standard or checked list box with the theme renderer: its border, its text and
- * background colours, and its scroll bar states. For checked list boxes, painting and reflected
- * item drawing run inside HookManager drawing hooks. Background and text colours are supplied
+ * background colours, and its scroll bar states. For checked list boxes, painting, print-client,
+ * reflected item drawing and left-button presses run inside HookManager drawing hooks. Background and text colours are supplied
  * through the reflected control-colour message. Border width is worked out in OnNcCalcLayout and
  * drawn in OnNcPaint. OnScroll keeps scroll bar visibility in step with the window's scroll
  * styles. The first paint posts a frame update, so the non-client metrics still get computed for a

@@ -141,8 +141,8 @@ namespace TelsaNex.UI
 
 			NativeMethods.NCCALCSIZE_PARAMS	ncParams = new NativeMethods.NCCALCSIZE_PARAMS();
 			// The rectangle in rgrc1 is shrunk by the border width on every side and written back
-			// to the structure at lParam. For example, a 100x20 rectangle with a 2-pixel 3D border
-			// becomes 96x16.
+			// to lParam: the whole structure when wParam is non-zero, else the single rectangle. For
+			// example, a 100x20 rectangle with a 2-pixel 3D border becomes 96x16.
 			if (m.WParam == IntPtr.Zero)
 				ncParams.rgrc1 = (NativeMethods.RECT)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.RECT));
 			else

@@ -3,8 +3,9 @@
  * the top edge. Window messages are routed to handlers. The paint handler composes the background,
  * the pane and every tab into an off-screen surface taken from the renderer, then copies only the
  * invalid region to the screen. The focus and mouse handlers keep the state that painting reads.
- * Tab count, selection, rectangles and text are queried from the native control by message, and
- * the display rectangle and tab text are cached after their first query.
+ * Tab count, selection, rectangles and text are queried from the native control by message; the
+ * display rectangle is cached until the window's size changes, and the text of the first 16 tabs
+ * after its first query.
  */
 using System;
 using System.Drawing;

@@ -91,8 +91,8 @@ namespace TelsaNex.UI {
             OnNcCalcSize(windowSize, ref clientRect);    
             clientRect.Offset(bounds.X, bounds.Y);    
             ncParams.rgrc1 = NativeHelper.FromRectangle(clientRect);    
-            // Writing the whole structure back replaces what DefWndProc stored, so the system uses
-            // the layout's client rectangle.
+            // Writing the rectangle (the whole structure when wParam is non-zero) back replaces what
+            // DefWndProc stored, so the system uses the layout's client rectangle.
             if (singleRect)
                 Marshal.StructureToPtr(ncParams.rgrc1, m.LParam, false);
             else

@@ -51,9 +51,9 @@ namespace TelsaNex.UI
         private MouseButtons _mouseButtons;
         private MouseState _mouseState;
         /// <summary>
-        /// Pointer offset inside the thumb, recorded when the thumb is pressed. Empty means no drag
-        /// is in progress, and ExecScrollCommand uses that to choose between track and final
-        /// position.
+        /// Pointer offset inside the thumb, recorded when the thumb is pressed. It is empty for a
+        /// press on the thumb's top-left pixel, so _dragging, not this offset, tells
+        /// ExecScrollCommand whether to send the track or the final position.
         /// </summary>
         private PointX _dragPos;
         private bool _dragging;
@@ -418,8 +418,8 @@ namespace TelsaNex.UI
             }
             else
             {
-                // The grab offset is recorded before the command so ExecScrollCommand sees a drag
-                // in progress and sends SB_THUMBTRACK.
+                // The grab offset is recorded and _dragging set before the command so
+                // ExecScrollCommand sees a drag in progress and sends SB_THUMBTRACK.
                 _dragPos = point - (Size)_VScrollLayout.Thumb.Location;
                 _dragging = true;
                 ExecScrollCommand(_hitCode, false);
@@ -434,7 +434,7 @@ namespace TelsaNex.UI
 
             NativeMethods.ReleaseCapture();
 
-            // The offset is cleared first, so the thumb command that follows is sent as
+            // The drag is ended first, so the thumb command that follows is sent as
             // SB_THUMBPOSITION with the final value, before SB_ENDSCROLL.
             if (_dragging)
             {

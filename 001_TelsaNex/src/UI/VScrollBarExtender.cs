@@ -397,7 +397,7 @@ namespace TelsaNex.UI {
 			_mouseState &= ~MouseState.Pressed;
 			_mouseButtons = MouseButtons.None;
 			NativeMethods.ReleaseCapture();
-			// The drag offset is cleared before the thumb command, so the final message is
+			// The drag is ended before the thumb command, so the final message is
 			// SB_THUMBPOSITION rather than SB_THUMBTRACK.
 			if (_dragging) {
 				_dragPos = PointX.Empty;

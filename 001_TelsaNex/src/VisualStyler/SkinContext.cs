@@ -1009,8 +1009,8 @@ namespace TelsaNex.VisualStyler
 
         /// <summary>
         /// Switches the hook manager's hook groups to match the mode and options. Enabling in
-        /// Automatic mode also sends the skin's header and button text colors to the native hooks,
-        /// so _skin must be loaded first.
+        /// Automatic mode also sends the skin's header and button text colors to the native hooks
+        /// when a skin is loaded; with no skin those colors are left out.
         /// </summary>
         private void UpdateSystemHooks(bool enabled)
         {

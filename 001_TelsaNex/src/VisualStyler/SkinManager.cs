@@ -1,6 +1,7 @@
 /*
- * Keeps one skin context per UI thread. CreateContext builds it once per thread and marks the
- * thread in a named thread-local slot, and ShutdownContext clears both. Handlers registered in the
+ * Keeps one skin context per UI thread. CreateContext builds it once per thread (trying again
+ * after a failed build) and marks the thread in a named thread-local slot, and ShutdownContext or
+ * the thread's exit handler clears both. Handlers registered in the
  * static constructor dispose the context when the domain unloads, the process exits or a
  * message-loop thread exits. The context and thread id are thread-static, so every method,
  * including the handlers, sees only the running thread's values, while one shared lock serialises

@@ -167,7 +167,7 @@ namespace TelsaNex.WinForms
           if (chkImportAllColorSchemes.Checked)
           {
             // With import all checked, every normal-size scheme is saved under its own name, and
-            // SelectedFile still names the previewed scheme's file.
+            // SelectedFile names the previewed scheme's file, or is null if saving it failed.
             Cursor = Cursors.WaitCursor;
             ImportColorSchemes();
             Cursor = Cursors.Default;
