@@ -561,14 +561,7 @@ namespace TelsaNex.VisualStyler
                     _skinRenderer.EnableAeroOptimizations = _enableAeroOpt;
                     _skinRenderer.EnableAeroTransitions = _enableAeroTrans;
 
-                    // Tool strips get their own renderer, which wraps the skin renderer and uses
-                    // the style chosen from _toolStripStyle.
-                    TelsaNex.UI.ProfessionalToolStripStyle profStyle = this.GetProfToolStripStyle(_toolStripStyle);
-                    _skinRenderer.ToolStripRenderer = new ProfessionalToolstripRenderer(_skinRenderer, profStyle);
-                    // Skins whose name starts with this prefix get square tool strip edges instead
-                    // of rounded ones.
-                    if (_skin.Name.StartsWith("OSX"))
-                        ((ProfessionalToolstripRenderer)_skinRenderer.ToolStripRenderer).RoundedEdges = false;
+                    this.CreateToolStripRenderer();
 
                     // update system metrics:
                     HookManager.SetSystemMetrics((int)MetricType.CaptionHeight, _skin.Metrics.CaptionHeightAdjust);
@@ -942,17 +935,27 @@ namespace TelsaNex.VisualStyler
         }
 
         /// <summary>
+        /// Tool strips get their own renderer, which wraps the skin renderer and uses the style
+        /// chosen from _toolStripStyle. Skins whose name starts with "OSX" get square tool strip
+        /// edges instead of rounded ones.
+        /// </summary>
+        private void CreateToolStripRenderer()
+        {
+            TelsaNex.UI.ProfessionalToolStripStyle profStyle = this.GetProfToolStripStyle(_toolStripStyle);
+            _skinRenderer.ToolStripRenderer = new ProfessionalToolstripRenderer(_skinRenderer, profStyle);
+            if (_skin.Name.StartsWith("OSX"))
+                ((ProfessionalToolstripRenderer)_skinRenderer.ToolStripRenderer).RoundedEdges = false;
+        }
+
+        /// <summary>
         /// Builds a fresh tool strip renderer for the current style and gives it to every tool
         /// strip extender.
         /// </summary>
         private void UpdateToolStripControls()
         {
-            TelsaNex.UI.ProfessionalToolStripStyle profStyle = this.GetProfToolStripStyle(_toolStripStyle);
             // The new tool strip renderer replaces the one set in LoadSkin and is reached through
             // the skin renderer.
-            _skinRenderer.ToolStripRenderer = new ProfessionalToolstripRenderer(_skinRenderer, profStyle);
-            if (_skin.Name.StartsWith("OSX"))
-                ((ProfessionalToolstripRenderer)_skinRenderer.ToolStripRenderer).RoundedEdges = false;
+            this.CreateToolStripRenderer();
 
             IExtenderControl[] extenders = new IExtenderControl[_hookProvider.Windows.Count];
             _hookProvider.Windows.Values.CopyTo(extenders, 0);
