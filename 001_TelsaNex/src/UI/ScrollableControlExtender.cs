@@ -732,29 +732,13 @@ namespace TelsaNex.UI
         {
             NativeMethods.NCCALCSIZE_PARAMS ncsize = new NativeMethods.NCCALCSIZE_PARAMS();
 
-            // With wParam false, lParam points to a single rectangle in parent coordinates.
-            if (m.WParam == IntPtr.Zero)
-            {
-                int left = Marshal.ReadInt32(m.LParam, 0);
-                int top = Marshal.ReadInt32(m.LParam, 4);
-                int right = Marshal.ReadInt32(m.LParam, 8);
-                int bottom = Marshal.ReadInt32(m.LParam, 12);
-
-                RectangleX single = new RectangleX(right - left, bottom - top);
-                RectangleX singleClient = single;
-
-                OnNcCalcSize(single, ref singleClient);
-                singleClient.Offset(left, top);
-
-                Marshal.WriteInt32(m.LParam, 0, singleClient.Left);
-                Marshal.WriteInt32(m.LParam, 4, singleClient.Top);
-                Marshal.WriteInt32(m.LParam, 8, singleClient.Right);
-                Marshal.WriteInt32(m.LParam, 12, singleClient.Bottom);
-
-                m.Result = IntPtr.Zero;
-                return;
-            }
-            ncsize = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
+            // With wParam false, lParam points to a single rectangle in parent coordinates, which
+            // stands for rgrc1.
+            bool singleRect = m.WParam == IntPtr.Zero;
+            if (singleRect)
+                ncsize.rgrc1 = (NativeMethods.RECT)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.RECT));
+            else
+                ncsize = (NativeMethods.NCCALCSIZE_PARAMS)Marshal.PtrToStructure(m.LParam, typeof(NativeMethods.NCCALCSIZE_PARAMS));
 
             RectangleX rect = NativeHelper.ToRectangle(ncsize.rgrc1);
             RectangleX window = new RectangleX(rect.Width, rect.Height);
@@ -765,6 +749,12 @@ namespace TelsaNex.UI
             client.Offset(rect.X, rect.Y);
             ncsize.rgrc1 = NativeHelper.FromRectangle(client);
 
+            if (singleRect)
+            {
+                Marshal.StructureToPtr(ncsize.rgrc1, m.LParam, false);
+                m.Result = IntPtr.Zero;
+                return;
+            }
             Marshal.StructureToPtr(ncsize, m.LParam, false);
 
             // The result flags are returned instead of default processing, so the system keeps the
