@@ -288,18 +288,18 @@ namespace TelsaNex.WinForms
         if ((_styleInfo[i].Size == FontSize.NormalSize) && (!_styleInfo[i].IsCompactStyle))
         {
           // A failure on one scheme is reported, and the loop goes on to save the remaining ones.
+          string fileName = _skinDir + @"\" + this._styleInfo[i].ToString() + ".vssf";
           try
           {
             using (VisualStyleFile vsf = MSStylesFile.ToFile(this._styleInfo[i]))
             {
               vsf.RenameImages(ImageRenameMode.RenameImages);
-              vsf.Save(_skinDir + @"\" + this._styleInfo[i].ToString() + ".vssf");
+              vsf.Save(fileName);
             }
           }
           catch (Exception ex)
           {
-            if (string.Equals(_skinDir + @"\" + this._styleInfo[i].ToString() + ".vssf", _selectedFile,
-                              StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(fileName, _selectedFile, StringComparison.OrdinalIgnoreCase))
             {
               _selectedFile = null;
             }
