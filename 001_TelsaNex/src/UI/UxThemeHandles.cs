@@ -211,13 +211,17 @@ namespace TelsaNex.UI
 			{
 				lock (_synchObject)
 				{
-					if (_handles[(int) themeClass] == null && _themeState == 1)
+					// Checked again under the lock, so two threads never both open the slot.
+					if (_handles[(int) themeClass] == null)
 					{
-						_handles[(int) themeClass] = new ThemeHandle(themeClass);
-					}
-					else if (_handles[(int) themeClass] == null)
-					{
-						_handles[(int) themeClass] = new PseudoHandle(themeClass);
+						if (_themeState == 1)
+						{
+							_handles[(int) themeClass] = new ThemeHandle(themeClass);
+						}
+						else
+						{
+							_handles[(int) themeClass] = new PseudoHandle(themeClass);
+						}
 					}
 				}
 			}
