@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using TelsaNex.Drawing;
 using TelsaNex.UI;
@@ -43,8 +44,9 @@ namespace Tests.UI
 				combo.Items.AddRange(new object[] { "a", "b" });
 				var button = new Button { Text = "OK" };
 				var check = new CheckBox();
+				var progress = new ProgressBar();
 				Control[] controls = { button, check, new RadioButton(), new Label(), new TextBox(), list, combo, new ListView(),
-					new TreeView(), tabs, new ToolStrip(), new StatusBar(), new HScrollBar(), new VScrollBar(), new Panel() };
+					new TreeView(), tabs, new ToolStrip(), new StatusBar(), new HScrollBar(), new VScrollBar(), new Panel(), progress };
 				form.Controls.AddRange(controls);
 				form.Show();
 
@@ -83,6 +85,13 @@ namespace Tests.UI
 					}
 					Gdi.DeleteDC(dc);
 					NativeMethods.DeleteObject(hbitmap);
+
+					// A size request with wParam zero carries a single rectangle, answered with zero.
+					IntPtr rect = Marshal.AllocHGlobal(16);
+					Message calc = Message.Create(progress.Handle, NativeMethods.WM_NCCALCSIZE, IntPtr.Zero, rect);
+					progress.WindowTarget.OnMessage(ref calc);
+					Marshal.FreeHGlobal(rect);
+					Assert.Equal(IntPtr.Zero, calc.Result);
 
 					// Drawing the caption leaves the caption part's margins as the skin gives them.
 					var formRenderer = (IFormRenderer)context.Renderer;

@@ -241,6 +241,12 @@ namespace TelsaNex.UI
 		/// <param name="m">A Message, representing the message to process.</param>
 		private void WmNcCalcSize(ref Message m)
 		{
+			// With wParam zero, lParam points at a single rectangle, which stays as it is.
+			if (m.WParam == IntPtr.Zero)
+			{
+				m.Result = IntPtr.Zero;
+				return;
+			}
 			NativeMethods.NCCALCSIZE_PARAMS nccalc_params = new NativeMethods.NCCALCSIZE_PARAMS();
 			nccalc_params = (NativeMethods.NCCALCSIZE_PARAMS)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam,
 														typeof(NativeMethods.NCCALCSIZE_PARAMS));
