@@ -126,7 +126,8 @@ namespace Tests.Skins
 				VisualStylePart button = skin.Button.Element, radio = skin.RadioButton.Element;
 				int[] before = button.ImageFile.GetBitmapBits();
 				GDIColor text = button.TextColor;
-				foreach (string name in new[] { "BUTTON.PUSHBUTTON", "button.radiobutton" })
+				string glyph = file.Images["down.png"];
+				foreach (string name in new[] { "BUTTON.PUSHBUTTON", "button.radiobutton", "combobox.dropdownbutton" })
 					colorizer.ColorizedElements[name].Colorized = true;
 
 				colorizer.AdjustLevels(120, 0, 0);
@@ -142,6 +143,12 @@ namespace Tests.Skins
 				Assert.Equal(Rgb(255, 0, 255), Pixel(radio.ImageFile, 0, 0));
 				Assert.NotEqual(Rgb(90, 105, 130), Pixel(radio.ImageFile, 6, 1));
 				Assert.Equal(new GDIColor(90, 105, 130), skin.Edit.Element.BorderColor);
+
+				// Saving writes a part's recoloured glyph image into the folder and the file.
+				string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName + Path.DirectorySeparatorChar;
+				Assert.True(colorizer.ApplyChanges(file, folder));
+				Assert.NotEqual(glyph, file.Images["down.png"]);
+				Assert.Equal(System.Convert.FromBase64String(file.Images["down.png"]), File.ReadAllBytes(folder + "down.png"));
 
 				colorizer.ResetColorization(false);
 				Assert.Equal(before, button.ImageFile.GetBitmapBits());

@@ -452,12 +452,21 @@ namespace TelsaNex.VisualStyles
                     _imagesModified = false;
                 }
 
-                // ImageFile1 to ImageFile5 are glyphs for ImageGlyph parts but images otherwise.
-                // ColorizeImages marks the latter only in _imagesModified, so the second test
-                // makes them save whenever this part is saved; the colorizer calls this method
-                // only while IsModified is true.
+                // GlyphImageFile is a glyph, and ImageFile1 to ImageFile5 are glyphs for ImageGlyph
+                // parts but images otherwise. ColorizeImages marks the latter only in
+                // _imagesModified, so the second test makes them save whenever this part is saved;
+                // the colorizer calls this method only while IsModified is true.
                 if (_glyphsModified || _part.GlyphType != GlyphType.ImageGlyph)
                 {
+                    if (_part.GlyphImageFile != null)
+                    {
+                        buffer = Convert.ToArray(_part.GlyphImageFile);
+
+                        File.WriteAllBytes(imagePath + _part.GlyphImageName, buffer);
+
+                        file.Images[_part.GlyphImageName] = Convert.ToBase64String(buffer);
+                    }
+
                     if (_part.ImageFile1 != null)
                     {
                         buffer = Convert.ToArray(_part.ImageFile1);
